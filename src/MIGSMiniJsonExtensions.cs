@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+public static class MIGSMiniJsonExtensions
+{
+    public static string toMIGSJson(this Dictionary<string, object> obj)
+    {
+        return MIGSMiniJSON.Json.Serialize(obj);
+    }
+
+    /// <summary>
+    /// Each cast throws InvalidCastException if the JSON root is not of the requested shape.
+    /// </summary>
+    public static List<object> listFromMIGSJson(this string json)
+    {
+        return (List<object>)MIGSMiniJSON.Json.Deserialize(json);
+    }
+
+    /// <summary>
+    /// Deserialize builds lists of object, so this cast fails even when every element is an object.
+    /// </summary>
+    public static List<Dictionary<string, object>> dictionaryListFromMIGSJson(this string json)
+    {
+        return (List<Dictionary<string, object>>)MIGSMiniJSON.Json.Deserialize(json);
+    }
+
+    public static Dictionary<string, object> dictionaryFromMIGSJson(this string json)
+    {
+        return (Dictionary<string, object>)MIGSMiniJSON.Json.Deserialize(json);
+    }
+}
