@@ -40,6 +40,7 @@ public class ChallengeManager : MonoBehaviour
 	//=========================================================================
 	void Start()
 	{
+		Initialize();
 	}
 	
 	

@@ -127,9 +127,9 @@ public class FlowCatalogState : MonoBehaviour
         {
             _updatePage(-1);
         }
-        else if (gb.ButtonType >= GameButton.ButtonFunction.Catalog_Hats)
+        else if (gb.ButtonType >= GameButton.ButtonFunction.Catalog_Tab_0)
         {
-            int goalPage = (int)(gb.ButtonType - GameButton.ButtonFunction.Catalog_Hats);
+            int goalPage = (int)(gb.ButtonType - GameButton.ButtonFunction.Catalog_Tab_0);
             // Restarting by name replaces a turn already in progress.
             StopCoroutine("AutomateTurn");
             StartCoroutine("AutomateTurn", goalPage);

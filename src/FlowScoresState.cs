@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using RensaVel.CoreUnitySystems;
 using RensaVel.CoreUnitySystems.FSM;
-using RensaVel.CoreUnitySystems.Analytics;
-using RensaVel.CoreUnitySystems.Logging;
 using RensaVel.Localization;
 //--- 'end using's --- END ---
 #endregion

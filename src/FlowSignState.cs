@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using RensaVel.CoreUnitySystems;
 using RensaVel.CoreUnitySystems.FSM;
-using RensaVel.CoreUnitySystems.Gui;
 using RensaVel.Localization;
 
 /// <summary>

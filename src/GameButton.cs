@@ -1,5 +1,4 @@
 using UnityEngine;
-using RensaVel.CoreUnitySystems.Gui;
 
 /// <summary>
 /// Tags a UI button with its function and plays its click sound on press.

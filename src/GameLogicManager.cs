@@ -631,7 +631,7 @@ public class GameLogicManager : MonoBehaviour
 	public void OnBagEnter( Product p )
 	{
 		// Price callout and bag shake
-		PriceCalloutRef.ShowScore( p.PriceInCents );
+		PriceCalloutRef.ShowScore( p.PriceInCents, Mathf.RoundToInt( FrenzyMeter / ComboGainPerScan ) );
 		StartCoroutine( "BagWiggle" );
 	}
 	

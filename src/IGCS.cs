@@ -1,5 +1,3 @@
-using JsonFx.Json;
-
 /// <summary>
 /// Handlers receive a success flag and the result as a string.
 /// </summary>

@@ -22,6 +22,10 @@ public class InitActionGCS : InitAction
             GCS.Instance.lockCache(false);
             GCS.Instance.load();
         }
+        else
+        {
+            OnComplete();
+        }
 
         // The action finishes only when OnComplete runs from GCSInitDone.
         return WaitTillComplete();

@@ -74,7 +74,7 @@ public partial class InputManager : MonoBehaviour {
 			int touchID = (i < 0) ? i : Input.touches[i].fingerId;
 			TouchPhase phase = TouchPhase.Began;
 			Vector3 position = Vector3.zero;
-			bool ok = getTouchInfo( i, out phase, out position );
+			bool ok = getTouchInfo( touchID, out phase, out position );
 			if( !ok) {continue;}
 			// first we check to see if there is an owner, and if that owner accepts the input
 			IInputHandler owner = getOwner( touchID );

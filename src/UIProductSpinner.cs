@@ -211,7 +211,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 		{
 			if( m_Product != null )
 			{
-				if( m_Product.ProductCategory == Product.Category.Grocery )
+				if( m_Product.ProductCategory == Product.Category.Scannable )
 				{
 					ScanlineRef.gameObject.SetActive( true );
 				}
@@ -354,7 +354,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 			// priority is not applied.
 			m_InputMgr.PriorityHasChanged();
 
-			if( m_Product.ProductCategory == Product.Category.Grocery )
+			if( m_Product.ProductCategory == Product.Category.Scannable )
 			{
 				ScanlineRef.gameObject.SetActive( true );
 				ScanlineRef.Reset();
@@ -382,7 +382,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 	{
 		m_Product = p;
 
-		if( m_Product.ProductCategory == Product.Category.Grocery )
+		if( m_Product.ProductCategory == Product.Category.Scannable )
 		{
 			ScanlineRef.gameObject.SetActive( true );
 			ScanlineRef.Reset();
@@ -393,8 +393,8 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 	IEnumerator BringProduct()
 	{
 		// Grocery items are moved slightly farther back and have no "up" factor
-		float distFactor = ( m_Product.ProductCategory == Product.Category.Grocery ) ? 1.6f : 2.0f;
-		float upFactor = ( m_Product.ProductCategory == Product.Category.Grocery ) ? 0.0f : 0.4f;
+		float distFactor = ( m_Product.ProductCategory == Product.Category.Scannable ) ? 1.6f : 2.0f;
+		float upFactor = ( m_Product.ProductCategory == Product.Category.Scannable ) ? 0.0f : 0.4f;
 	
 		Vector3 startPos = m_Product.transform.position;
 		Vector3 worldPos = MainCameraRef.transform.TransformPoint( new Vector3( 0, m_Product.TapRadius * upFactor, m_Product.TapRadius * distFactor ) );

@@ -63,7 +63,7 @@ public class UIQuadBuilder : UIRect
 	{		
 	}
 
-	public override void markDirty (bool rebuildImmediate)
+	public override void markDirty (bool rebuildImmediate = false)
 	{
 		base.markDirty(rebuildImmediate);
 

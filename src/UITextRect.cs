@@ -431,7 +431,7 @@ public class UITextRect : UIQuadBuilder
 				}
 
 				// If the break point hits, or the word has been wrapped and is now totally on a single line, move us to the next line
-				if ((FontRef.WrapStyle == UIFont.WordWrapStyle.Normal && (ch == ' ' || ch == '-')) || (FontRef.WrapStyle == UIFont.WordWrapStyle.PerCharacter))
+				if ((FontRef.WrapStyle == UIFont.WordWrapStyle.Standard && (ch == ' ' || ch == '-')) || (FontRef.WrapStyle == UIFont.WordWrapStyle.PerCharacter))
 				{
 					// Under PerCharacter every character is its own word, so a break can land
 					// between any two characters.

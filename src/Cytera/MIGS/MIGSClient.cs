@@ -4,8 +4,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Timers;
-using JsonFx;
-using JsonFx.Json;
 using RensaVel.CoreUnitySystems;
 using Cytera.MIGS.DeepEquals;
 

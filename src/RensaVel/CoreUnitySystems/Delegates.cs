@@ -3,7 +3,6 @@ using System;
 namespace RensaVel.CoreUnitySystems
 {
 	public delegate void DelegateABInitResult(bool success);
-	public delegate void DelegateBurstlyCurrencyUpdated(string currency, int amount);
 	public delegate void DelegateEmailResult(bool success, string message);
 	/// <summary>
 	/// T must derive from BaseEvent, and the handler returns a bool.

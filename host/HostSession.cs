@@ -1,0 +1,181 @@
+using System;
+using System.Globalization;
+using System.IO;
+using GcsServerStandIn;
+using UnityEngine;
+
+namespace Host
+{
+	/// <summary>
+	/// One run of the game on the engine stand-in: the scenes registered, Intro loaded, and the typed
+	/// commands carried out. The tests drive the game through this same class.
+	/// </summary>
+	public class HostSession
+	{
+		/// <summary>A tap holds the finger down this long before it is lifted.</summary>
+		const int TAP_FRAMES = 1;
+		/// <summary>A drag moves the finger over this many frames.</summary>
+		const int DRAG_FRAMES = 10;
+
+		/// <summary>The hosts the GCS client names; the setting points them at the stand-in.</summary>
+		static readonly string[] CONFIG_SERVER_HOSTS = { "int.configservice.example", "stage.configservice.example", "api.configservice.example" };
+
+		readonly TextWriter m_Out;
+
+		/// <summary>The configuration-server stand-in, or null when the run goes without it.</summary>
+		public ConfigServer ConfigServer { get; private set; }
+
+		public HostSession(TextWriter output)
+		{
+			m_Out = output;
+		}
+
+		/// <summary>Starts the configuration server (from its data file; none when null) and the game.</summary>
+		public void Start(string configDataFile)
+		{
+			EngineHost.Reset();
+			WWWHosts.Clear();
+			if (configDataFile != null)
+			{
+				ConfigServer = new ConfigServer(configDataFile);
+				ConfigServer.Start();
+				foreach (string host in CONFIG_SERVER_HOSTS)
+					WWWHosts.Map(host, "127.0.0.1:" + ConfigServer.Port);
+			}
+			Scenes.Register();
+			Application.LoadLevel("Intro");
+			// The intro waits a few frames, then loads Main; give it a second of game time.
+			EngineHost.RunFor(1f);
+		}
+
+		public void Start()
+		{
+			Start(GcsServerStandIn.ConfigServer.DefaultDataFilePath);
+		}
+
+		public void Stop()
+		{
+			PlayerPrefs.Save();
+			if (ConfigServer != null)
+				ConfigServer.Stop();
+		}
+
+		/// <summary>Carries out one typed command; false when the session should end.</summary>
+		public bool Execute(string line)
+		{
+			string[] parts = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0)
+				return true;
+			switch (parts[0].ToLowerInvariant())
+			{
+				case "quit":
+					return false;
+				case "wait":
+					EngineHost.RunFor(parts.Length > 1 ? ParseFloat(parts[1]) : 1f);
+					break;
+				case "key":
+					if (parts.Length < 2 || !Enum.TryParse(parts[1], true, out KeyCode key))
+					{
+						m_Out.WriteLine("usage: key <KeyCode>");
+						break;
+					}
+					EngineHost.QueueKeyDown(key);
+					EngineHost.Step();
+					EngineHost.Step();
+					break;
+				case "tap":
+					if (parts.Length < 2) { m_Out.WriteLine("usage: tap <GameObject name>"); break; }
+					Tap(string.Join(" ", parts, 1, parts.Length - 1));
+					break;
+				case "drag":
+					if (parts.Length < 4) { m_Out.WriteLine("usage: drag <name> <dx> <dy>"); break; }
+					Drag(string.Join(" ", parts, 1, parts.Length - 3), ParseFloat(parts[parts.Length - 2]), ParseFloat(parts[parts.Length - 1]));
+					break;
+				case "alert":
+					if (EngineHost.PendingAlert == null) { m_Out.WriteLine("no alert is shown"); break; }
+					EngineHost.AnswerAlert(parts.Length > 1 && parts[1].ToLowerInvariant() == "ok");
+					EngineHost.Step();
+					break;
+				default:
+					m_Out.WriteLine("unknown command: " + parts[0] + " (tap, drag, key, wait, alert, quit)");
+					break;
+			}
+			m_Out.Flush();
+			return !EngineHost.QuitRequested;
+		}
+
+		static float ParseFloat(string s)
+		{
+			return float.Parse(s, CultureInfo.InvariantCulture);
+		}
+
+		public void Tap(string name)
+		{
+			Vector2 pos;
+			if (!ScreenPointOf(name, out pos))
+				return;
+			EngineHost.QueueTouch(0, TouchPhase.Began, pos);
+			for (int i = 0; i < TAP_FRAMES; i++)
+				EngineHost.Step();
+			EngineHost.QueueTouch(0, TouchPhase.Ended, pos);
+			EngineHost.Step();
+			EngineHost.Step();
+		}
+
+		public void Drag(string name, float dx, float dy)
+		{
+			Vector2 start;
+			if (!ScreenPointOf(name, out start))
+				return;
+			EngineHost.QueueTouch(0, TouchPhase.Began, start);
+			EngineHost.Step();
+			for (int i = 1; i <= DRAG_FRAMES; i++)
+			{
+				EngineHost.QueueTouch(0, TouchPhase.Moved, start + new Vector2(dx, dy) * ((float)i / DRAG_FRAMES));
+				EngineHost.Step();
+			}
+			EngineHost.QueueTouch(0, TouchPhase.Ended, start + new Vector2(dx, dy));
+			EngineHost.Step();
+			EngineHost.Step();
+		}
+
+		/// <summary>Where on the screen the named active object is seen: the centre of its UIRect
+		/// through the camera that draws its layer, else its position through the main camera.</summary>
+		bool ScreenPointOf(string name, out Vector2 pos)
+		{
+			pos = Vector2.zero;
+			GameObject go = GameObject.Find(name);
+			if (go == null)
+			{
+				m_Out.WriteLine("no active object named " + name);
+				return false;
+			}
+			Vector3 world = go.transform.position;
+			UIRect rect = go.GetComponent<UIRect>();
+			if (rect != null)
+			{
+				Rect clip = rect.getClippingRect();
+				world = go.transform.TransformPoint(new Vector3(clip.center.x, -clip.center.y, 0f));
+			}
+			Camera cam = CameraFor(go);
+			if (cam == null)
+			{
+				m_Out.WriteLine("no camera sees " + name);
+				return false;
+			}
+			Vector3 screen = cam.WorldToScreenPoint(world);
+			pos = new Vector2(screen.x, screen.y);
+			return true;
+		}
+
+		static Camera CameraFor(GameObject go)
+		{
+			foreach (Camera c in Camera.allCameras)
+			{
+				if ((c.cullingMask & (1 << go.layer)) != 0 && (go.GetComponent<UIRect>() == null) == (c.gameObject.tag != "UICamera"))
+					return c;
+			}
+			return Camera.main;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using UnityEngine;
+using RensaVel.CoreUnitySystems.PoolStrategies;
+
+namespace RensaVel.CoreUnitySystems
+{
+	/// <summary>
+	/// The GameObject pools by prefab name (used through Singleton&lt;GameObjectPoolManager&gt;).
+	/// </summary>
+	public class GameObjectPoolManager
+	{
+		private Dictionary<string, GameObjectPool> mPools = new Dictionary<string, GameObjectPool>();
+
+		public GameObjectPool CreatePool(GameObject prefab, int capacity, IObjectPoolFullStrategy fullStrategy)
+		{
+			GameObjectPool pool = new GameObjectPool(prefab, capacity, fullStrategy);
+			mPools[prefab.name] = pool;
+			return pool;
+		}
+
+		/// <summary>
+		/// The pool of that prefab, or null when there is none.
+		/// </summary>
+		public GameObjectPool GetPool(string prefabName)
+		{
+			GameObjectPool pool;
+			mPools.TryGetValue(prefabName, out pool);
+			return pool;
+		}
+	}
+}

@@ -1,0 +1,85 @@
+// Stand-in for the A/B testing Java plug-in (com.ct.abtestingunity.ABTestingUnity): keeps and logs what it is asked, answers the named init callback, and returns each value's default unless a test set one.
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+
+namespace ABTesting
+{
+	[AndroidJavaStandIn("com.ct.abtestingunity.ABTestingUnity")]
+	public class ABTestingUnity
+	{
+		/// <summary>Every call it was asked, in order ("Initialize ...", "GetIntResult ...").</summary>
+		public static readonly List<string> Calls = new List<string>();
+
+		static ABTestingUnity s_Instance;
+		static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
+
+		public static int DebugLog { get; private set; }
+
+		/// <summary>Test-only: the value the plug-in holds for a content and key.</summary>
+		public static void SetValue(string content, string key, object value)
+		{
+			s_Values[content + "/" + key] = value;
+		}
+
+		public static ABTestingUnity getInstance()
+		{
+			if (s_Instance == null)
+			{
+				s_Instance = new ABTestingUnity();
+			}
+			return s_Instance;
+		}
+
+		/// <summary>Answers the named method on the named GameObject: "0" when it has a user and an app id, else "1".</summary>
+		public static void Initialize(string userId, string appId, string secret, string callbackGameObjectName, string callbackMethodName, int useIntegration, string app)
+		{
+			Record("Initialize user " + userId + " app id " + appId + " integration " + useIntegration + " app " + app);
+			string result = string.IsNullOrEmpty(userId) || string.IsNullOrEmpty(appId) ? "1" : "0";
+			MainThreadQueue.UnitySendMessage(callbackGameObjectName, callbackMethodName, result);
+		}
+
+		public void SetDebugLog(int on)
+		{
+			DebugLog = on;
+			Record("SetDebugLog " + on);
+		}
+
+		public int GetIntResult(string content, string key, int defaultValue)
+		{
+			int result = Find(content, key, out object value) ? System.Convert.ToInt32(value, CultureInfo.InvariantCulture) : defaultValue;
+			Record("GetIntResult " + content + " " + key + " " + defaultValue + " -> " + result);
+			return result;
+		}
+
+		public float GetFloatResult(string content, string key, float defaultValue)
+		{
+			float result = Find(content, key, out object value) ? System.Convert.ToSingle(value, CultureInfo.InvariantCulture) : defaultValue;
+			Record("GetFloatResult " + content + " " + key + " " + defaultValue.ToString(CultureInfo.InvariantCulture) + " -> " + result.ToString(CultureInfo.InvariantCulture));
+			return result;
+		}
+
+		public string GetStringResult(string content, string key, string defaultValue)
+		{
+			string result = Find(content, key, out object value) ? System.Convert.ToString(value, CultureInfo.InvariantCulture) : defaultValue;
+			Record("GetStringResult " + content + " " + key + " " + defaultValue + " -> " + result);
+			return result;
+		}
+
+		public void FlushLog()
+		{
+			Record("FlushLog");
+		}
+
+		static bool Find(string content, string key, out object value)
+		{
+			return s_Values.TryGetValue(content + "/" + key, out value);
+		}
+
+		static void Record(string call)
+		{
+			Calls.Add(call);
+			Debug.Log("ABTestingUnity: " + call);
+		}
+	}
+}

@@ -1,0 +1,159 @@
+// Stand-in for the device and player around the engine (not Unity API): host/ and the tests register
+// scenes, step frames, feed input, answer alerts and set the screen and the data folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		class Alert
+		{
+			public string Message;
+			public Action<bool> OnAnswer;
+		}
+
+		/// <summary>Seconds per frame.</summary>
+		public static float FixedStep = 1f / 30f;
+
+		public static int ScreenWidth { get; set; } = 640;
+		public static int ScreenHeight { get; set; } = 960;
+
+		static readonly List<string> s_SceneNames = new List<string>();
+		static readonly List<Action> s_SceneBuilders = new List<Action>();
+		static readonly List<Alert> s_Alerts = new List<Alert>();
+		static string s_PersistentDataPath;
+		internal static bool s_QuitRequested;
+
+		/// <summary>
+		/// Application.persistentDataPath: set here, else the environment variable PERSISTENT_DATA_PATH, else
+		/// "&lt;home&gt;/.checkout-game"; created if missing.
+		/// </summary>
+		public static string PersistentDataPath
+		{
+			get
+			{
+				string path = s_PersistentDataPath;
+				if (string.IsNullOrEmpty(path)) path = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
+				if (string.IsNullOrEmpty(path)) path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".checkout-game");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+			set { s_PersistentDataPath = value; }
+		}
+
+		/// <summary>Adds a scene (its build index is the order of registration); the same name again replaces its builder.</summary>
+		public static void RegisterScene(string name, Action build)
+		{
+			int index = s_SceneNames.IndexOf(name);
+			if (index >= 0)
+			{
+				s_SceneBuilders[index] = build;
+				return;
+			}
+			s_SceneNames.Add(name);
+			s_SceneBuilders.Add(build);
+		}
+
+		internal static int SceneIndex(string name)
+		{
+			return s_SceneNames.IndexOf(name);
+		}
+
+		internal static string SceneName(int index)
+		{
+			return index >= 0 && index < s_SceneNames.Count ? s_SceneNames[index] : null;
+		}
+
+		internal static Action SceneBuilder(int index)
+		{
+			return index >= 0 && index < s_SceneBuilders.Count ? s_SceneBuilders[index] : null;
+		}
+
+		/// <summary>Runs one frame.</summary>
+		public static void Step()
+		{
+			Runtime.Frame();
+		}
+
+		/// <summary>Runs frames until that much unscaled game time has passed.</summary>
+		public static void RunFor(float seconds)
+		{
+			double end = Time.s_Unscaled + seconds;
+			while (Time.s_Unscaled < end - 1e-6) Step();
+		}
+
+		/// <summary>Destroys every object, forgets the loaded scene, time, input, alerts and the PlayerPrefs in memory.</summary>
+		public static void Reset()
+		{
+			Runtime.Reset();
+			Time.Reset();
+			Input.Reset();
+			Application.Reset();
+			PlayerPrefs.Drop();
+			MainThreadQueue.Clear();
+			s_Alerts.Clear();
+			s_QuitRequested = false;
+		}
+
+		public static void QueueTouch(int fingerId, TouchPhase phase, Vector2 position)
+		{
+			Input.QueueTouch(fingerId, phase, position);
+		}
+
+		public static void QueueKeyDown(KeyCode key)
+		{
+			Input.QueueKeyDown(key);
+		}
+
+		public static void QueueMouse(int button, bool down, Vector2 position)
+		{
+			Input.QueueMouse(button, down, position);
+		}
+
+		/// <summary>The text of the alert dialog now shown, or null.</summary>
+		public static string PendingAlert
+		{
+			get { return s_Alerts.Count > 0 ? s_Alerts[0].Message : null; }
+		}
+
+		/// <summary>Shows the device's alert dialog (after any already shown); onAnswer gets true for OK.</summary>
+		public static void ShowAlert(string message, string okText, string cancelText, Action<bool> onAnswer)
+		{
+			Debug.Log("Alert: " + message + " [" + okText + (string.IsNullOrEmpty(cancelText) ? "" : " / " + cancelText) + "]");
+			Alert alert = new Alert();
+			alert.Message = message;
+			alert.OnAnswer = onAnswer;
+			s_Alerts.Add(alert);
+		}
+
+		/// <summary>Answers the alert now shown.</summary>
+		public static void AnswerAlert(bool ok)
+		{
+			if (s_Alerts.Count == 0)
+			{
+				Debug.LogWarning("AnswerAlert: no alert is shown");
+				return;
+			}
+			Alert alert = s_Alerts[0];
+			s_Alerts.RemoveAt(0);
+			Debug.Log("Alert answered: " + (ok ? "ok" : "cancel"));
+			if (alert.OnAnswer == null) return;
+			try
+			{
+				alert.OnAnswer(ok);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+
+		/// <summary>Application.Quit was called.</summary>
+		public static bool QuitRequested
+		{
+			get { return s_QuitRequested; }
+		}
+	}
+}
