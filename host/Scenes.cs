@@ -1,3 +1,5 @@
+using RensaVel.CoreUnitySystems;
+using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 
 namespace Host
@@ -25,9 +27,17 @@ namespace Host
 			intro.SetActive(true);
 		}
 
+		/// <summary>Main: the bootstrap (configuration, environment, init actions), the GCS client and
+		/// the screens' state machine that the bootstrap begins when start-up is complete.</summary>
 		static void BuildMain()
 		{
 			GameObject main = new GameObject("Main");
+			main.SetActive(false);
+			main.AddComponent<RensaVel.GCS.GCS>();
+			StateMachine machine = main.AddComponent<StateMachine>();
+			BaseGameController bootstrap = main.AddComponent<BaseGameController>();
+			bootstrap.StateMachineRef = machine;
+			main.SetActive(true);
 		}
 	}
 }

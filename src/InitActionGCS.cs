@@ -27,7 +27,7 @@ public class InitActionGCS : InitAction
             OnComplete();
         }
 
-        // The action finishes only when OnComplete runs from GCSInitDone.
+        // With GCS running, the action finishes when OnComplete runs from GCSInitDone.
         return WaitTillComplete();
     }
 

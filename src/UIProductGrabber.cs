@@ -27,8 +27,9 @@ public class UIProductGrabber : UIWidgetBase, IInputHandler
 			return false;
 		}
 		
+		TouchPhase phase;
 		Vector3 screenPos;
-		if( !_getScreenPos( id, out screenPos ) )
+		if( !m_InputMgr.getTouchInfo( id, out phase, out screenPos ) )
 		{
 			return false;
 		}
@@ -155,31 +156,5 @@ public class UIProductGrabber : UIWidgetBase, IInputHandler
 		}
 		
 		return best;
-	}
-	
-	/// <summary>
-	/// The screen point of a finger as the InputManager numbers them: -1 is the mouse, others are
-	/// touch finger ids.
-	/// </summary>
-	bool _getScreenPos( int id, out Vector3 screenPos )
-	{
-		screenPos = Vector3.zero;
-		
-		if( id < 0 )
-		{
-			screenPos = Input.mousePosition;
-			return true;
-		}
-		
-		foreach( Touch t in Input.touches )
-		{
-			if( t.fingerId == id )
-			{
-				screenPos = new Vector3( t.position.x, t.position.y, 0.0f );
-				return true;
-			}
-		}
-		
-		return false;
 	}
 }

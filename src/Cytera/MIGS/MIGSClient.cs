@@ -1485,8 +1485,8 @@ namespace Cytera.MIGS
                     
 					// How far down the list to begin
 					int desiredStartIndex = userEntryPosition + numEntriesAfterUser;
-					if(desiredStartIndex > endIndex) {
-						desiredStartIndex = endIndex - 1;
+					if(desiredStartIndex > newArray.Count) {
+						desiredStartIndex = newArray.Count;
 					}
                     
 					// Move up the desired start index by the number of returned entries				
@@ -2233,18 +2233,19 @@ namespace Cytera.MIGS
 				if(finalProfileString != null) {
 					Dictionary<string, object> updatedProfileDictionary = MIGSMiniJsonExtensions.dictionaryFromMIGSJson(finalProfileString);
 					if(updatedProfileDictionary != null) {
-						if(!compareObjects.Compare(updatedProfileDictionary, gameObject)) {
-							MIGSServerConnection newConnection = this._createMIGSServerConnection();
-							this._sendUpdateProfileRequest(newConnection);
-						} else {
-							MIGSUtils.debugLog("Using server data, so we don't need to call update-profile");
-						}
-						
 						// Write the (updated) Full profile to the profile.json
 						if(!MIGSFileIO.WriteStringToFile(mMIGSDirectory + "/profile.json", finalProfileString)) {
 							MIGSUtils.errorLog("_parseGetProfileResponse error: couldn't write profile.json");
 						} else {
 							this._loadAndMergeFactoryProfileFieldsIntoProfile();
+						}
+						
+						// update-profile sends profile.json, so it goes after the write
+						if(!compareObjects.Compare(updatedProfileDictionary, gameObject)) {
+							MIGSServerConnection newConnection = this._createMIGSServerConnection();
+							this._sendUpdateProfileRequest(newConnection);
+						} else {
+							MIGSUtils.debugLog("Using server data, so we don't need to call update-profile");
 						}
 					}
 				}
@@ -2415,7 +2416,7 @@ namespace Cytera.MIGS
 					string jsonString = MIGSFileIO.ReadStringFromFile(mMIGSDirectory + "/" + friendsCacheFilename);
 					if(jsonString != null) {
 						MIGSUtils.debugLog("cached friends JSON=" + jsonString);
-						friends = MIGSMiniJsonExtensions.dictionaryListFromMIGSJson(jsonString);
+						friends = MIGSUtils.getListFromDictionary(MIGSMiniJsonExtensions.dictionaryFromMIGSJson(jsonString), "friends");
 					} else {
 						MIGSUtils.errorLog("_parseGetFriendsResponse error: couldn't find " + friendsCacheFilename);
 					}

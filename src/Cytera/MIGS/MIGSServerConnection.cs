@@ -148,8 +148,8 @@ namespace Cytera.MIGS
                 try
                 {
                     // Indexing throws when the reply has no ETag, leaving the previous value in
-                    // place.
-                    mETagValue = www.responseHeaders["ETag"];
+                    // place. The engine gives header names upper-cased.
+                    mETagValue = www.responseHeaders["ETAG"];
                 }
                 catch (Exception)
                 {

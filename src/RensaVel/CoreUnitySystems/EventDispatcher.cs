@@ -31,19 +31,9 @@ namespace RensaVel.CoreUnitySystems
 			list.Add(handler, (int)priority);
 		}
 
-		public bool RemoveListener<T>(EventHandlerDelegate<T> handler) where T : BaseEvent
-		{
-			PriorityLinkedList<Delegate> list;
-			if (!mListeners.TryGetValue(typeof(T), out list))
-			{
-				return false;
-			}
-			return list.Remove(handler);
-		}
-
 		/// <summary>
 		/// Sends the event to the listeners of T. Returns true when a listener stopped it.
-		/// Listeners added or removed while the event runs take effect from the next event.
+		/// Listeners added while the event runs take effect from the next event.
 		/// </summary>
 		public bool DispatchEvent<T>(T evt) where T : BaseEvent
 		{

@@ -11,13 +11,6 @@ namespace RensaVel.CoreUnitySystems
 	{
 		private Dictionary<string, GameObjectPool> mPools = new Dictionary<string, GameObjectPool>();
 
-		public GameObjectPool CreatePool(GameObject prefab, int capacity, IObjectPoolFullStrategy fullStrategy)
-		{
-			GameObjectPool pool = new GameObjectPool(prefab, capacity, fullStrategy);
-			mPools[prefab.name] = pool;
-			return pool;
-		}
-
 		/// <summary>
 		/// The pool of that prefab, or null when there is none.
 		/// </summary>

@@ -74,6 +74,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame.</summary>
 		public static void Step()
 		{
+			WWW.AwaitInFlight();
 			Runtime.Frame();
 		}
 

@@ -71,6 +71,11 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_Client = new HttpClient();
 
+		/// <summary>How long (real time) a frame waits for a request in flight: game time runs faster
+		/// than the clock, so without the wait no answer would ever arrive within a game timeout.</summary>
+		const int FRAME_WAIT_MS = 2000;
+		static readonly List<DateTime> s_InFlight = new List<DateTime>();
+
 		readonly string m_Url;
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		volatile bool m_Done;
@@ -103,7 +108,35 @@ namespace UnityEngine
 					headerList.Add(new KeyValuePair<string, string>(entry.Key.ToString(), entry.Value == null ? "" : entry.Value.ToString()));
 				}
 			}
-			Task.Run(() => Request(postData, headerList));
+			DateTime started = DateTime.UtcNow;
+			lock (s_InFlight) s_InFlight.Add(started);
+			Task.Run(async delegate
+			{
+				await Request(postData, headerList);
+				lock (s_InFlight)
+				{
+					s_InFlight.Remove(started);
+					System.Threading.Monitor.PulseAll(s_InFlight);
+				}
+			});
+		}
+
+		/// <summary>Called before each frame: waits until the requests in flight are answered, each for at
+		/// most FRAME_WAIT_MS after it was sent (a server that does not answer then runs into game timeouts).</summary>
+		internal static void AwaitInFlight()
+		{
+			lock (s_InFlight)
+			{
+				while (true)
+				{
+					DateTime now = DateTime.UtcNow;
+					double wait = 0;
+					foreach (DateTime started in s_InFlight)
+						wait = Math.Max(wait, (started.AddMilliseconds(FRAME_WAIT_MS) - now).TotalMilliseconds);
+					if (wait <= 0) return;
+					System.Threading.Monitor.Wait(s_InFlight, (int)Math.Ceiling(wait));
+				}
+			}
 		}
 
 		public string url { get { return m_Url; } }

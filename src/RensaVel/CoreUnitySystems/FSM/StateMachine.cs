@@ -6,8 +6,7 @@ namespace RensaVel.CoreUnitySystems.FSM
 	/// <summary>
 	/// Keeps the current state of the screens: Begin enters StartState, every frame the current
 	/// state gets a StateUpdateEvent, and a change (from a Signal) raises the exit event on the
-	/// old state and the enter event on the new one. A change asked for while another is under
-	/// way (from an enter or exit handler) follows right after it.
+	/// old state and the enter event on the new one, with the same StateChangeArgs.
 	/// </summary>
 	public class StateMachine : MonoBehaviour
 	{
@@ -18,7 +17,7 @@ namespace RensaVel.CoreUnitySystems.FSM
 		private State mCurrentState = null;
 		private Transition mTransition = new Transition();
 		private Queue<State> mPendingStates = new Queue<State>();
-		private bool mChangingState = false;
+		private bool mBusy = false;
 
 		public static StateMachine Instance
 		{
@@ -52,15 +51,22 @@ namespace RensaVel.CoreUnitySystems.FSM
 			ChangeState(StartState);
 		}
 
+		/// <summary>
+		/// Leaves the current state for endState. Asked for during another change or during the
+		/// current state's update, it follows right after that.
+		/// </summary>
 		public void ChangeState(State endState)
 		{
 			mPendingStates.Enqueue(endState);
-			if (mChangingState)
+			if (!mBusy)
 			{
-				return;
+				PerformPendingChanges();
 			}
+		}
 
-			mChangingState = true;
+		private void PerformPendingChanges()
+		{
+			mBusy = true;
 			try
 			{
 				while (mPendingStates.Count > 0)
@@ -77,15 +83,29 @@ namespace RensaVel.CoreUnitySystems.FSM
 			{
 				// A handler that throws drops the changes still queued behind it.
 				mPendingStates.Clear();
-				mChangingState = false;
+				mBusy = false;
 			}
 		}
 
 		void Update()
 		{
-			if (mCurrentState != null && !mChangingState)
+			if (mCurrentState == null)
+			{
+				return;
+			}
+
+			mBusy = true;
+			try
 			{
 				mCurrentState.EventDispatcher.DispatchEvent(new StateUpdateEvent());
+			}
+			finally
+			{
+				mBusy = false;
+			}
+			if (mPendingStates.Count > 0)
+			{
+				PerformPendingChanges();
 			}
 		}
 	}
