@@ -84,12 +84,12 @@ namespace Example
 			EngineHost.PersistentDataPath = dataPath;
 			HostSession session = new HostSession(Console.Out);
 			session.Start();
-			Wait(1f);
 			if (BaseGameController.Instance == null)
 			{
 				Console.WriteLine("Main has no bootstrap (BaseGameController)");
 				return 1;
 			}
+			Until(() => BaseGameController.Instance.InitManager.IsComplete);
 
 			MigsServer server = new MigsServer(MigsServer.DefaultDataFilePath, Path.Combine(dataPath, "migs-server-state.json"));
 			server.Start();

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using GcsServerStandIn;
+using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 
 namespace Host
@@ -91,17 +92,39 @@ namespace Host
 					if (parts.Length < 4) { m_Out.WriteLine("usage: drag <name> <dx> <dy>"); break; }
 					Drag(string.Join(" ", parts, 1, parts.Length - 3), ParseFloat(parts[parts.Length - 2]), ParseFloat(parts[parts.Length - 1]));
 					break;
+				case "look":
+					Look();
+					break;
 				case "alert":
 					if (EngineHost.PendingAlert == null) { m_Out.WriteLine("no alert is shown"); break; }
 					EngineHost.AnswerAlert(parts.Length > 1 && parts[1].ToLowerInvariant() == "ok");
 					EngineHost.Step();
 					break;
 				default:
-					m_Out.WriteLine("unknown command: " + parts[0] + " (tap, drag, key, wait, alert, quit)");
+					m_Out.WriteLine("unknown command: " + parts[0] + " (tap, drag, key, wait, look, alert, quit)");
 					break;
 			}
 			m_Out.Flush();
 			return !EngineHost.QuitRequested;
+		}
+
+		/// <summary>The plain stand-in for the screen: the current screen, its visible texts and active buttons.</summary>
+		public void Look()
+		{
+			StateMachine machine = StateMachine.Instance;
+			m_Out.WriteLine("screen: " + (machine != null && machine.CurrentState != null ? machine.CurrentState.name : "(none)"));
+			foreach (UITextRect text in UnityEngine.Object.FindObjectsOfType(typeof(UITextRect)))
+			{
+				if (text.gameObject.activeInHierarchy && (text.renderer == null || text.renderer.enabled))
+					m_Out.WriteLine("  text " + text.name + ": " + text.Text);
+			}
+			foreach (UIButton button in UnityEngine.Object.FindObjectsOfType(typeof(UIButton)))
+			{
+				if (button.enabled && button.gameObject.activeInHierarchy)
+					m_Out.WriteLine("  button " + button.name);
+			}
+			if (EngineHost.PendingAlert != null)
+				m_Out.WriteLine("  alert: " + EngineHost.PendingAlert);
 		}
 
 		static float ParseFloat(string s)

@@ -1,5 +1,3 @@
-using RensaVel.CoreUnitySystems;
-using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 
 namespace Host
@@ -12,7 +10,7 @@ namespace Host
 		public static void Register()
 		{
 			EngineHost.RegisterScene("Intro", BuildIntro);
-			EngineHost.RegisterScene("Main", BuildMain);
+			EngineHost.RegisterScene("Main", MainScene.Build);
 		}
 
 		/// <summary>Intro: the IntroScene component with its spinning loading marker.</summary>
@@ -25,19 +23,6 @@ namespace Host
 			IntroScene scene = intro.AddComponent<IntroScene>();
 			scene.LoadingTransform = loading.transform;
 			intro.SetActive(true);
-		}
-
-		/// <summary>Main: the bootstrap (configuration, environment, init actions), the GCS client and
-		/// the screens' state machine that the bootstrap begins when start-up is complete.</summary>
-		static void BuildMain()
-		{
-			GameObject main = new GameObject("Main");
-			main.SetActive(false);
-			main.AddComponent<RensaVel.GCS.GCS>();
-			StateMachine machine = main.AddComponent<StateMachine>();
-			BaseGameController bootstrap = main.AddComponent<BaseGameController>();
-			bootstrap.StateMachineRef = machine;
-			main.SetActive(true);
 		}
 	}
 }
