@@ -41,7 +41,7 @@ namespace Tests
 				Server.Start();
 			foreach (string host in Server.Hosts)
 				WWWHosts.Map(host, "127.0.0.1:" + Server.Port);
-			Assert.True(Until(() => BaseGameController.Instance != null && BaseGameController.Instance.InitManager.IsComplete));
+			Assert.True(RunUntil(() => BaseGameController.Instance != null && BaseGameController.Instance.InitManager.IsComplete));
 			MIGSLibraryInstance library = new MIGSLibraryInstance();
 			library.Configure(BaseGameController.Instance.Configurator.GetDictionaryForSystem(typeof(MIGSLibraryInstance)));
 			if (privateKey != null)
@@ -64,8 +64,13 @@ namespace Tests
 			return Server.Requests.Where(r => r.Call == call).ToList();
 		}
 
+		public bool Until(Func<bool> done)
+		{
+			return RunUntil(done);
+		}
+
 		/// <summary>Runs frames in real time until done, at most ten seconds.</summary>
-		public static bool Until(Func<bool> done)
+		public static bool RunUntil(Func<bool> done)
 		{
 			DateTime end = DateTime.UtcNow.AddSeconds(10);
 			while (!done() && DateTime.UtcNow < end)
@@ -387,7 +392,7 @@ namespace Tests
 			string dataPath = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
 			using (TestGame game = new TestGame(dataPath))
 			{
-				Assert.True(MigsSession.Until(() => BaseGameController.Instance.InitManager.IsComplete));
+				Assert.True(MigsSession.RunUntil(() => BaseGameController.Instance.InitManager.IsComplete));
 				Assert.Equal(3, ABTestManager.GetInt("checkout", "beltSpeed", 3));
 				ABTestManager.SetUserID("5200a1c0e4b0f1a2b3c4d0aa");
 				Assert.Empty(AddOnManager.Instance.GetAllAddOnsWithInterface(typeof(IConfigurable)));
@@ -396,8 +401,8 @@ namespace Tests
 			ABTesting.ABTestingUnity.SetValue("checkout", "cashierNote", "Have a nice day");
 			using (TestGame game = new TestGame(dataPath))
 			{
-				Assert.True(MigsSession.Until(() => BaseGameController.Instance.InitManager.IsComplete));
-				Assert.True(MigsSession.Until(() => ABTestManager.IsDataReady));
+				Assert.True(MigsSession.RunUntil(() => BaseGameController.Instance.InitManager.IsComplete));
+				Assert.True(MigsSession.RunUntil(() => ABTestManager.IsDataReady));
 				Assert.True(ABTestManager.IsDataReady);
 				Assert.Equal(5, ABTestManager.GetInt("checkout", "beltSpeed", 3));
 				Assert.Equal(1.5f, ABTestManager.GetFloat("checkout", "frenzyRate", 1.5f));

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
+using LoopbackServerStandIn;
 
 namespace GcsServerStandIn
 {
@@ -33,7 +32,7 @@ namespace GcsServerStandIn
 	/// V1 answers HTTP 200 with a "response" block carrying status, message and timestamp;
 	/// V2 answers errors with an HTTP error status.
 	/// </summary>
-	public class ConfigServer
+	public class ConfigServer : LoopbackServer
 	{
 		public static string DefaultDataFilePath
 		{
@@ -43,16 +42,12 @@ namespace GcsServerStandIn
 		private const string TimeFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
 
 		private string m_dataFilePath;
-		private HttpListener m_listener;
-		private Thread m_thread;
 		private List<ConfigRequest> m_requests = new List<ConfigRequest>();
 
 		public ConfigServer(string dataFilePath)
 		{
 			m_dataFilePath = dataFilePath;
 		}
-
-		public int Port { get; private set; }
 
 		public DateTime LastModified
 		{
@@ -74,68 +69,12 @@ namespace GcsServerStandIn
 			}
 		}
 
-		/// <summary>
-		/// Port 0 picks a free port.
-		/// </summary>
-		public void Start(int port = 0)
+		protected override void Fail(HttpListenerContext context, Exception e)
 		{
-			if (port == 0)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			Port = port;
-			m_listener = new HttpListener();
-			m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			m_listener.Start();
-			m_thread = new Thread(Listen);
-			m_thread.IsBackground = true;
-			m_thread.Start();
+			Write(context.Response, 500, new JsonObject { ["message"] = e.Message });
 		}
 
-		public void Stop()
-		{
-			if (m_listener != null)
-			{
-				m_listener.Close();
-				m_listener = null;
-			}
-			if (m_thread != null)
-			{
-				m_thread.Join();
-				m_thread = null;
-			}
-		}
-
-		private void Listen()
-		{
-			HttpListener listener = m_listener;
-			while (true)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					// closed by Stop
-					return;
-				}
-				try
-				{
-					Answer(context);
-				}
-				catch (Exception e)
-				{
-					Write(context.Response, 500, new JsonObject { ["message"] = e.Message });
-				}
-			}
-		}
-
-		private void Answer(HttpListenerContext context)
+		protected override void Answer(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
 			string rawUrl = request.RawUrl;

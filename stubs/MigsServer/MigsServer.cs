@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Threading;
+using LoopbackServerStandIn;
 
 namespace MigsServerStandIn
 {
@@ -36,7 +35,7 @@ namespace MigsServerStandIn
 	/// are read from it at construction and written to it by Stop. No receipt is valid unless
 	/// SetReceiptValid named it.
 	/// </summary>
-	public class MigsServer
+	public class MigsServer : LoopbackServer
 	{
 		public static string DefaultDataFilePath
 		{
@@ -51,8 +50,6 @@ namespace MigsServerStandIn
 		private readonly string m_stateFilePath;
 		private readonly HashSet<string> m_validReceipts = new HashSet<string>();
 		private readonly List<MigsRequest> m_requests = new List<MigsRequest>();
-		private HttpListener m_listener;
-		private Thread m_thread;
 
 		public MigsServer(string dataFilePath, string stateFilePath = null)
 		{
@@ -67,8 +64,6 @@ namespace MigsServerStandIn
 				m_state = new JsonObject { ["accounts"] = m_data["accounts"].DeepClone(), ["nextGiftId"] = 1 };
 			}
 		}
-
-		public int Port { get; private set; }
 
 		/// <summary>
 		/// The host names the deployments answer for.
@@ -101,39 +96,9 @@ namespace MigsServerStandIn
 			}
 		}
 
-		/// <summary>
-		/// Port 0 picks a free port.
-		/// </summary>
-		public void Start(int port = 0)
+		public override void Stop()
 		{
-			if (port == 0)
-			{
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
-			Port = port;
-			m_listener = new HttpListener();
-			m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			m_listener.Start();
-			m_thread = new Thread(Listen);
-			m_thread.IsBackground = true;
-			m_thread.Start();
-		}
-
-		public void Stop()
-		{
-			if (m_listener != null)
-			{
-				m_listener.Close();
-				m_listener = null;
-			}
-			if (m_thread != null)
-			{
-				m_thread.Join();
-				m_thread = null;
-			}
+			base.Stop();
 			if (m_stateFilePath != null)
 			{
 				lock (m_state)
@@ -231,36 +196,20 @@ namespace MigsServerStandIn
 			}
 		}
 
-		private void Listen()
+		protected override void Fail(HttpListenerContext context, Exception e)
 		{
-			HttpListener listener = m_listener;
-			while (true)
+			Write(context.Response, 500, Result(false, 500, e.Message), null);
+		}
+
+		protected override void Answer(HttpListenerContext context)
+		{
+			lock (m_state)
 			{
-				HttpListenerContext context;
-				try
-				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					// closed by Stop
-					return;
-				}
-				try
-				{
-					lock (m_state)
-					{
-						Answer(context);
-					}
-				}
-				catch (Exception e)
-				{
-					Write(context.Response, 500, Result(false, 500, e.Message), null);
-				}
+				AnswerCall(context);
 			}
 		}
 
-		private void Answer(HttpListenerContext context)
+		private void AnswerCall(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
 			Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
