@@ -1,16 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using RensaVel.CoreUnitySystems;
+using RensaVel.CoreUnitySystems.FSM;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
+	/// <summary>The framework under the game: start-up, events, configuration and the state machine.</summary>
 	public class FrameworkTests
 	{
 		[Fact]
-		public void Probe()
+		public void BootstrapRunsEveryConfiguredActionThenBeginsAtAgeGate()
 		{
 			using (TestGame game = new TestGame())
 			{
-				System.IO.File.WriteAllText("/tmp/fw-probe.log", game.Log.ToString());
+				string log = game.Log.ToString();
+				BaseGameController bootstrap = BaseGameController.Instance;
+				Assert.True(bootstrap.InitManager.IsComplete);
+				Assert.Equal(8, bootstrap.mInitActions.Count);
+				foreach (string action in bootstrap.mInitActions)
+					Assert.Contains("Init action complete: " + action.Substring(action.LastIndexOf('.') + 1), log);
+
+				foreach (Type manager in new[] { typeof(BurstlyAndroidManager), typeof(GooglePlayGameServicesAndroidManager), typeof(ABTestAndroidManager), typeof(EmailAndroidManager), typeof(AnalyticsManager) })
+					Assert.True(UnityEngine.Object.FindObjectOfType(manager) != null, manager.Name + " not created");
+				Assert.Contains("Created ComScoreAndroidManager", log);
+				// GCS, enabled in the configuration, made its cache under the data folder.
+				Assert.True(Directory.Exists(Path.Combine(game.DataPath, "Caches")));
+
+				Assert.Equal("AgeGate", StateMachine.Instance.CurrentState.name);
 			}
+		}
+
+		[Fact]
+		public void DispatcherRunsByPriorityAndStopsAtTrue()
+		{
+			EventDispatcher dispatcher = new EventDispatcher();
+			List<string> calls = new List<string>();
+			bool stop = false;
+			dispatcher.AddListener<StateUpdateEvent>(e => { calls.Add("low"); return false; }, EventDispatcher.Priority.LOW);
+			dispatcher.AddListener<StateUpdateEvent>(e => { calls.Add("default1"); return false; });
+			dispatcher.AddListener<StateUpdateEvent>(e => { calls.Add("high"); return false; }, EventDispatcher.Priority.HIGH);
+			dispatcher.AddListener<StateUpdateEvent>(e => { calls.Add("default2"); return stop; });
+
+			Assert.False(dispatcher.DispatchEvent(new StateUpdateEvent()));
+			Assert.Equal(new[] { "high", "default1", "default2", "low" }, calls);
+
+			calls.Clear();
+			stop = true;
+			Assert.True(dispatcher.DispatchEvent(new StateUpdateEvent()));
+			Assert.Equal(new[] { "high", "default1", "default2" }, calls);
+		}
+
+		/// <summary>
+		/// The bootstrap on a configuration of the test's own, with GCS and analytics disabled or
+		/// not listed at all: neither starts (a missing entry counts as disabled), and start-up
+		/// still completes, InitActionGCS included.
+		/// </summary>
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void DisabledOrMissingSystemIsNotStartedAndStartUpCompletes(bool listedAsDisabled)
+		{
+			const string name = "FrameworkTestConfig";
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt");
+			string disabled = listedAsDisabled
+				? ",{\"system\":\"RensaVel.GCS.GCS\",\"enabled\":false,\"values\":{}},{\"system\":\"RensaVel.CoreUnitySystems.AnalyticsManager\",\"enabled\":false,\"values\":{}}"
+				: "";
+			File.WriteAllText(file, "{\"systems\":["
+				+ "{\"system\":\"RensaVel.CoreUnitySystems.BaseGameController\",\"enabled\":true,\"values\":{\"mInitActions\":[\"InitActionGCS\",\"RensaVel.CoreUnitySystems.InitActionELVOFENAnalytics\"]}},"
+				+ "{\"system\":\"RensaVel.CoreUnitySystems.EnvironmentManager\",\"enabled\":true,\"values\":{\"mStore\":\"Google\",\"mBundleVersion\":\"1.0.0\"}}"
+				+ disabled + "]}");
+
+			TextWriter previousOut = Console.Out;
+			StringWriter log = new StringWriter();
+			string dataPath = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
+			try
+			{
+				Console.SetOut(log);
+				EngineHost.Reset();
+				EngineHost.PersistentDataPath = dataPath;
+				GameObject main = new GameObject("Main");
+				main.SetActive(false);
+				main.AddComponent<RensaVel.GCS.GCS>();
+				BaseGameController bootstrap = main.AddComponent<BaseGameController>();
+				bootstrap.ConfigurationFile = name + ".txt";
+				main.SetActive(true);
+				EngineHost.RunFor(1f);
+
+				Assert.True(bootstrap.InitManager.IsComplete, log.ToString());
+				Assert.Contains("Init action complete: InitActionGCS", log.ToString());
+				Assert.Contains("Init action complete: InitActionELVOFENAnalytics", log.ToString());
+				Assert.True(RensaVel.GCS.GCS.Instance != null);
+				Assert.False(Directory.Exists(Path.Combine(dataPath, "Caches")), "GCS was started");
+				Assert.True(UnityEngine.Object.FindObjectOfType(typeof(AnalyticsManager)) == null, "AnalyticsManager was created");
+			}
+			finally
+			{
+				Console.SetOut(previousOut);
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void SignalRaisesExitOnOldStateThenEnterOnNewWithTheSameArgs()
+		{
+			EngineHost.Reset();
+			GameObject root = new GameObject("Machine");
+			StateMachine machine = root.AddComponent<StateMachine>();
+			State from = new GameObject("From").AddComponent<State>();
+			State to = new GameObject("To").AddComponent<State>();
+			Signal signal = new GameObject("Go").AddComponent<Signal>();
+			signal.EndState = to;
+			machine.StartState = from;
+			machine.Begin();
+
+			List<string> calls = new List<string>();
+			StateChangeArgs exitArgs = null;
+			StateChangeArgs enterArgs = null;
+			from.EventDispatcher.AddListener<StateExitEvent>(e => { calls.Add("exit From"); exitArgs = e.mArgs; return false; });
+			to.EventDispatcher.AddListener<StateEnterEvent>(e => { calls.Add("enter To"); enterArgs = e.mArgs; return false; });
+			signal.ActivateSignal();
+
+			Assert.Equal(new[] { "exit From", "enter To" }, calls);
+			Assert.Same(exitArgs, enterArgs);
+			Assert.Same(from, enterArgs.StartState);
+			Assert.Same(to, enterArgs.EndState);
+			Assert.Same(to, machine.CurrentState);
 		}
 	}
 }
