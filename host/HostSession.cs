@@ -108,23 +108,41 @@ namespace Host
 			return !EngineHost.QuitRequested;
 		}
 
-		/// <summary>The plain stand-in for the screen: the current screen, its visible texts and active buttons.</summary>
+		/// <summary>The plain stand-in for the screen: the current screen, the texts and active buttons in
+		/// its cameras' view, and the products on the checkout.</summary>
 		public void Look()
 		{
 			StateMachine machine = StateMachine.Instance;
 			m_Out.WriteLine("screen: " + (machine != null && machine.CurrentState != null ? machine.CurrentState.name : "(none)"));
 			foreach (UITextRect text in UnityEngine.Object.FindObjectsOfType(typeof(UITextRect)))
 			{
-				if (text.gameObject.activeInHierarchy && (text.renderer == null || text.renderer.enabled))
+				if ((text.renderer == null || text.renderer.enabled) && InView(text.gameObject))
 					m_Out.WriteLine("  text " + text.name + ": " + text.Text);
 			}
 			foreach (UIButton button in UnityEngine.Object.FindObjectsOfType(typeof(UIButton)))
 			{
-				if (button.enabled && button.gameObject.activeInHierarchy)
+				if (button.enabled && InView(button.gameObject))
 					m_Out.WriteLine("  button " + button.name);
+			}
+			foreach (Product product in UnityEngine.Object.FindObjectsOfType(typeof(Product)))
+			{
+				if (InView(product.gameObject))
+					m_Out.WriteLine("  product " + product.name);
 			}
 			if (EngineHost.PendingAlert != null)
 				m_Out.WriteLine("  alert: " + EngineHost.PendingAlert);
+		}
+
+		/// <summary>Active, and its position inside the view of the camera that draws it.</summary>
+		static bool InView(GameObject go)
+		{
+			if (!go.activeInHierarchy)
+				return false;
+			Camera cam = CameraFor(go);
+			if (cam == null)
+				return false;
+			Vector3 v = cam.WorldToScreenPoint(go.transform.position);
+			return v.z > 0f && v.x >= 0f && v.x <= Screen.width && v.y >= 0f && v.y <= Screen.height;
 		}
 
 		static float ParseFloat(string s)
