@@ -41,7 +41,6 @@ namespace GooglePlayGames
 		static GooglePlayGameServicesBridge s_Instance;
 
 		bool m_SignedIn;
-		bool m_SignedInBefore;
 		public readonly Dictionary<string, Achievement> Achievements = new Dictionary<string, Achievement>();
 		public readonly List<Score> Scores = new List<Score>();
 
@@ -65,10 +64,13 @@ namespace GooglePlayGames
 			SignIn();
 		}
 
+		/// <summary>The device keeps the account of a player who signed in and did not sign out, across launches.</summary>
+		static string SignedInFile { get { return System.IO.Path.Combine(Application.persistentDataPath, "google-play-games-account"); } }
+
 		/// <summary>Signs in again without asking only a player who signed in before and did not sign out.</summary>
 		public void attemptAutoSignIn()
 		{
-			if (!m_SignedInBefore || SignInUnavailable)
+			if (!System.IO.File.Exists(SignedInFile) || SignInUnavailable)
 			{
 				Debug.Log("GooglePlayGameServices: auto sign-in ignored");
 				Send("OnAutoSignInIgnored", string.Empty);
@@ -85,7 +87,7 @@ namespace GooglePlayGames
 		public void signOut()
 		{
 			m_SignedIn = false;
-			m_SignedInBefore = false;
+			System.IO.File.Delete(SignedInFile);
 			Debug.Log("GooglePlayGameServices: signed out");
 		}
 
@@ -272,7 +274,7 @@ namespace GooglePlayGames
 		void SignIn()
 		{
 			m_SignedIn = true;
-			m_SignedInBefore = true;
+			System.IO.File.WriteAllText(SignedInFile, LocalPlayerName);
 			Debug.Log("GooglePlayGameServices: signed in as " + LocalPlayerName);
 			Send("OnSignInSucceeded", string.Empty);
 		}

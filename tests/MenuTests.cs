@@ -1,0 +1,412 @@
+using System;
+using System.IO;
+using RensaVel.CoreUnitySystems.FSM;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The menu screens played through typed commands: age gate, main menu, difficulty select,
+	/// options, about, how to play, scores, catalogue, the interstitial promo and the challenges overlay.</summary>
+	public class MenuTests
+	{
+		/// <summary>A data folder whose PlayerPrefs already hold an age given at the gate.</summary>
+		static string DataWithAge(int age)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(path);
+			File.WriteAllText(Path.Combine(path, "PlayerPrefs.json"),
+				"{\"ints\":{\"PlayerAge\":" + age + ",\"ShownAgeGate\":1},\"floats\":{},\"strings\":{}}");
+			return path;
+		}
+
+		/// <summary>The game started past the age gate, the main menu revealed.</summary>
+		static TestGame AtMainMenu(int age = 25)
+		{
+			TestGame game = new TestGame(DataWithAge(age));
+			game.Run("wait 4");
+			return game;
+		}
+
+		static string Screen()
+		{
+			return StateMachine.Instance.CurrentState.name;
+		}
+
+		static string TextOf(string name)
+		{
+			return GameObject.Find(name).GetComponent<UITextRect>().Text;
+		}
+
+		static string Look(TestGame game)
+		{
+			int start = game.Log.ToString().Length;
+			game.Session.Look();
+			return game.Log.ToString().Substring(start);
+		}
+
+		// ---------------------------------------------------------------- age gate
+
+		[Fact]
+		public void GoodAgeIsStoredAndLeadsToTheMainMenu()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1");
+				Assert.Equal("AgeGate", Screen());
+				game.Run("tap Key2", "tap Key7", "tap Key9", "tap KeyBack", "tap Enter");
+				Assert.Equal("MainMenu", Screen());
+				Assert.Equal(27, PlayerPrefs.GetInt("PlayerAge"));
+				Assert.Equal(1, PlayerPrefs.GetInt("ShownAgeGate"));
+			}
+		}
+
+		[Fact]
+		public void AgeAbove130FlashesErrAndIsNotStored()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1", "tap Key9", "tap Key9", "tap Key9", "tap Key9");
+				Assert.Equal("999", TextOf("AgeDisplay"));
+				game.Run("tap Enter");
+				Assert.Equal("ERR", TextOf("AgeDisplay"));
+				game.Run("wait 1");
+				Assert.Equal(string.Empty, TextOf("AgeDisplay"));
+				Assert.Equal("AgeGate", Screen());
+				Assert.False(PlayerPrefs.HasKey("PlayerAge"));
+			}
+		}
+
+		[Fact]
+		public void SecondStartSkipsTheAgeGate()
+		{
+			string data;
+			using (TestGame first = new TestGame())
+			{
+				data = first.DataPath;
+				first.Run("wait 1", "tap Key4", "tap Key0", "tap Enter");
+			}
+			using (TestGame second = new TestGame(data))
+			{
+				second.Run("wait 1");
+				Assert.Equal("MainMenu", Screen());
+				// The gate's music is set only when the gate is shown.
+				Assert.DoesNotContain("SetSwitch Music/Switch AgeGate", second.Log.ToString());
+			}
+		}
+
+		/// <summary>Under 13 the banner is targeted gate=0, Google Play is neither signed in nor offered, and
+		/// the Scores screen hides its leaderboard button; from 13 all of it is there.</summary>
+		[Theory]
+		[InlineData(12, "gate=0")]
+		[InlineData(13, "gate=1")]
+		public void AgeRuleAt13(int age, string gate)
+		{
+			using (TestGame game = AtMainMenu(age))
+			{
+				string log = game.Log.ToString();
+				Assert.Contains("banner Xpromo Tile shown (targeting " + gate + ")", log);
+				Assert.Equal(age >= 13, log.Contains("GooglePlayGameServices: auto sign-in"));
+				game.Run("tap OptionsButton");
+				Assert.Equal(age >= 13, GameObject.Find("GooglePlay") != null);
+				game.Run("tap Back", "tap ScoresButton");
+				Assert.Equal(age >= 13, GameObject.Find("Leaderboard") != null);
+			}
+		}
+
+		// ---------------------------------------------------------------- main menu
+
+		[Fact]
+		public void IntroRevealOpensTheDoorsAndShowsTheMenu()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				string look = Look(game);
+				foreach (string button in new[] { "Play", "OptionsButton", "ScoresButton", "CatalogButton", "Challenges", "ReferralStore" })
+					Assert.Contains("button " + button + "\n", look);
+				Assert.Contains("text GameTitle: Supermarket Checkout", look);
+				Assert.Null(GameObject.Find("IntroDoors"));
+				Assert.Contains("SFX/DoorOpen", game.Log.ToString());
+			}
+		}
+
+		[Fact]
+		public void BackOnTheMainMenuAsksWhetherToQuit()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("key Escape", "alert cancel");
+				Assert.False(EngineHost.QuitRequested);
+				Assert.Equal("MainMenu", Screen());
+				game.Run("key Escape", "alert ok");
+				Assert.True(EngineHost.QuitRequested);
+			}
+		}
+
+		[Fact]
+		public void ReferralStoreButtonOpensTheStore()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap ReferralStore");
+				Assert.Contains("ReferralStoreManager: Show (1)", game.Log.ToString());
+				Assert.Equal("MainMenu", Screen());
+			}
+		}
+
+		[Fact]
+		public void ChallengesOverlayShowsTheGoalsUntilDismissed()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap Challenges", "wait 1");
+				string look = Look(game);
+				Assert.Contains("text Goal1Text: Play 1 rounds", look);
+				Assert.DoesNotContain("button Play\n", look);
+				game.Run("tap GoalsOK", "wait 1");
+				Assert.Null(GameObject.Find("GoalsPanel"));
+				Assert.NotNull(GameObject.Find("Play"));
+			}
+		}
+
+		// ---------------------------------------------------------------- difficulty select
+
+		[Theory]
+		[InlineData("Easy", GameLogicManager.Difficulty.Easy, "EASY")]
+		[InlineData("Hard", GameLogicManager.Difficulty.Hard, "HARD")]
+		public void DifficultyIsStoredAndTheRoundStarts(string button, GameLogicManager.Difficulty difficulty, string stored)
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap Play");
+				Assert.Equal("DifficultySelect", Screen());
+				game.Run("tap " + button, "wait 3");
+				Assert.Contains("State DifficultySelect -> InGame", game.Log.ToString());
+				Assert.Equal(difficulty, GameLogicManager.Instance.DifficultySetting);
+				Assert.Equal(stored, PlayerPrefs.GetString("Difficulty"));
+				GameLogicManager logic = GameLogicManager.Instance;
+				float speed = difficulty == GameLogicManager.Difficulty.Easy ? logic.ConveyorSpeed_Easy : logic.ConveyorSpeed_Hard;
+				foreach (ConveyorBelt belt in UnityEngine.Object.FindObjectsOfType(typeof(ConveyorBelt)))
+					Assert.Equal(speed, belt.Speed);
+			}
+		}
+
+		// ---------------------------------------------------------------- options, about, how to play
+
+		[Fact]
+		public void SoundAndMusicTogglesSurviveARestart()
+		{
+			string data;
+			using (TestGame game = AtMainMenu())
+			{
+				data = game.DataPath;
+				game.Run("tap OptionsButton");
+				Assert.Equal("On", TextOf("SoundLabel"));
+				game.Run("tap Sound", "tap Music");
+				Assert.Equal("Off", TextOf("SoundLabel"));
+				Assert.Equal("Off", TextOf("MusicLabel"));
+			}
+			using (TestGame game = new TestGame(data))
+			{
+				game.Run("wait 4", "tap OptionsButton");
+				Assert.False(GameLogicManager.Instance.SFX_Enabled);
+				Assert.False(GameLogicManager.Instance.MUSIC_Enabled);
+				Assert.Equal("Off", TextOf("SoundLabel"));
+				Assert.Equal("Off", TextOf("MusicLabel"));
+			}
+		}
+
+		[Fact]
+		public void GooglePlayToggleSignsInAndOut()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap OptionsButton", "tap GooglePlay", "wait 1");
+				Assert.True(RensaVel.CoreUnitySystems.GooglePlayGameServicesManager.Instance.IsSignedIn());
+				Assert.Equal("On", TextOf("GooglePlayLabel"));
+				game.Run("tap GooglePlay", "wait 1");
+				Assert.False(RensaVel.CoreUnitySystems.GooglePlayGameServicesManager.Instance.IsSignedIn());
+			}
+		}
+
+		[Fact]
+		public void AboutShowsTheVersionAndOpensTheLinksAfterAConfirm()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap OptionsButton", "tap AboutButton");
+				Assert.Equal("Version 1.0.0", TextOf("Version"));
+				game.Run("tap Terms", "alert ok", "tap Privacy", "alert cancel", "tap Support", "alert ok");
+				string log = game.Log.ToString();
+				Assert.Contains("Application.OpenURL: https://www.checkout-game.example/terms", log);
+				Assert.DoesNotContain("Application.OpenURL: https://www.checkout-game.example/privacy", log);
+				Assert.Contains("Application.OpenURL: https://www.checkout-game.example/support", log);
+				game.Run("tap Back");
+				Assert.Equal("Options", Screen());
+			}
+		}
+
+		[Fact]
+		public void HowToPlayFromOptionsReturnsToOptions()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap OptionsButton", "tap HowToPlayButton");
+				Assert.Contains("text HowToPlayGrab: Grab a product from the belt.", Look(game));
+				game.Run("tap Back");
+				Assert.Equal("Options", Screen());
+				game.Run("tap Back");
+				Assert.Equal("MainMenu", Screen());
+			}
+		}
+
+		[Fact]
+		public void HowToPlayFromPauseReturnsToPause()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap Play", "tap Easy", "wait 8", "key Escape", "wait 1");
+				Assert.Equal("Pause", Screen());
+				game.Run("tap HowToPlayButton");
+				Assert.Equal("HowToPlay", Screen());
+				game.Run("key Escape");
+				Assert.Equal("Pause", Screen());
+			}
+		}
+
+		// ---------------------------------------------------------------- scores
+
+		[Fact]
+		public void ScoresFromTheMenuScrollThroughTenPlacesAndReturnToTheMenu()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap ScoresButton", "tap Hard");
+				Assert.Equal("Scores", Screen());
+				string look = Look(game);
+				Assert.Contains("text Place: 8.", look);
+				Assert.DoesNotContain("text Place: 10.", look);
+				Assert.NotNull(GameObject.Find("ScrollArrow"));
+				game.Run("drag ScoresList 0 300", "wait 0.5");
+				Assert.Contains("text Place: 10.", Look(game));
+				Assert.Null(GameObject.Find("ScrollArrow"));
+				game.Run("tap Back");
+				Assert.Equal("MainMenu", Screen());
+			}
+		}
+
+		[Fact]
+		public void ScoresFromTheResultsReturnToTheResults()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap Play", "tap Normal", "wait 8");
+				for (int i = 0; i < 40 && GameObject.Find("GoalsOK") == null; i++)
+					game.Run("wait 1");
+				game.Run("tap GoalsOK", "wait 3");
+				Assert.Equal("Results", Screen());
+				game.Run("tap ScoresButton");
+				Assert.Equal("Scores", Screen());
+				game.Run("tap Back", "wait 3");
+				Assert.Contains("State Scores -> Results", game.Log.ToString());
+				Assert.Equal("Results", Screen());
+			}
+		}
+
+		// ---------------------------------------------------------------- catalogue
+
+		[Fact]
+		public void CatalogueTabsNextAndPreviousTurnThePages()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("tap CatalogButton", "wait 0.5");
+				Assert.Equal("Dairy", TextOf("CatalogTitle"));
+				Assert.Equal("Milk", ShownProduct(0));
+				Assert.NotNull(GameObject.Find("Home"));
+				Assert.Null(GameObject.Find("Back"));
+				game.Run("tap Previous", "wait 0.5");
+				Assert.Equal("General", TextOf("CatalogTitle"));
+				Assert.Equal("GlowSword", ShownProduct(0));
+				Assert.Equal("Snowman", ShownProduct(1));
+				Assert.Null(ShownProduct(2));
+				game.Run("tap Next", "wait 0.5");
+				Assert.Equal("Dairy", TextOf("CatalogTitle"));
+				game.Run("tap TabProduce", "wait 2");
+				Assert.Equal("Produce", TextOf("CatalogTitle"));
+				Assert.Equal("Banana", ShownProduct(0));
+				game.Run("tap Home");
+				Assert.Equal("MainMenu", Screen());
+			}
+		}
+
+		/// <summary>The product the catalogue slot's view shows (its copy keeps the prefab's name), or null.</summary>
+		static string ShownProduct(int slot)
+		{
+			GameObject view = GameObject.Find("CatalogView" + slot);
+			GameObject product = view.GetComponent<ProductView>().Product;
+			return product == null ? null : product.name.Replace("(Clone)", string.Empty);
+		}
+
+		// ---------------------------------------------------------------- interstitial
+
+		/// <summary>Plays from the menu into a round, then pauses and leaves it for the menu.</summary>
+		static void PlayAndLeave(TestGame game, string difficulty)
+		{
+			game.Run("tap Play", "tap " + difficulty, "wait 8", "key Escape", "wait 1", "tap Menu", "wait 1");
+		}
+
+		/// <summary>The first round starts at once; later ones pass the interstitial, shown on every third
+		/// entry (the entries between lead straight into the round). Shown, its product is spun until the
+		/// scan line reads its barcode, which dismisses it into the round and opens the promoted game's page.</summary>
+		[Fact]
+		public void InterstitialShowsOnEveryThirdLaterRoundAndIsDismissedByAScan()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				PlayAndLeave(game, "Easy");
+				PlayAndLeave(game, "Normal");
+				PlayAndLeave(game, "Hard");
+				string log = game.Log.ToString();
+				Assert.Equal(1, Count(log, "State DifficultySelect -> InGame"));
+				Assert.Equal(2, Count(log, "State DifficultySelect -> Interstitial"));
+				Assert.Equal(2, Count(log, "State Interstitial -> InGame"));
+				game.Run("tap Play", "tap Easy", "wait 0.5");
+				Assert.Equal("Interstitial", Screen());
+				Assert.Equal("Play the snowy puzzle game now!", TextOf("PromoCallToAction"));
+				for (int i = 0; i < 20 && Screen() == "Interstitial"; i++)
+					game.Run("drag PromoSpinner 40 0", "wait 2");
+				log = game.Log.ToString();
+				Assert.Contains("SFX/Beep/Success", log);
+				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));
+				Assert.Contains("Application.OpenURL: http://games.", log);
+			}
+		}
+
+		[Fact]
+		public void InterstitialSkipLeadsIntoTheRound()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				PlayAndLeave(game, "Easy");
+				PlayAndLeave(game, "Easy");
+				PlayAndLeave(game, "Easy");
+				game.Run("tap Play", "tap Easy", "wait 0.5");
+				Assert.Equal("Interstitial", Screen());
+				game.Run("tap Back");
+				string log = game.Log.ToString();
+				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));
+				Assert.DoesNotContain("Application.OpenURL", log);
+				Assert.Null(GameObject.Find("PromoSpinner"));
+			}
+		}
+
+		static int Count(string text, string part)
+		{
+			int n = 0;
+			for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + 1))
+				n++;
+			return n;
+		}
+	}
+}

@@ -1,0 +1,368 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The round in the scene host/ builds: count-in, tutorial, grab, spin and scan, a product reaching the
+	/// ground, pause, belt speed by difficulty; and the rules the round rests on (frenzy meter, goals, level).
+	/// </summary>
+	public class RoundTests
+	{
+		/// <summary>Through the age gate and the menus to a round at that difficulty; returns once the
+		/// count-in is over.</summary>
+		static TestGame StartRound(string difficulty = "Normal")
+		{
+			TestGame game = new TestGame();
+			game.Run("wait 3", "tap Key2", "tap Key5", "tap Enter", "wait 6", "tap Play", "wait 1", "tap " + difficulty, "wait 7.5");
+			return game;
+		}
+
+		static string Screen()
+		{
+			return RensaVel.CoreUnitySystems.FSM.StateMachine.Instance.CurrentState.name;
+		}
+
+		static string Text(string name)
+		{
+			return GameObject.Find(name).GetComponent<UITextRect>().Text;
+		}
+
+		/// <summary>What the player sees riding the belts: the name of the first product there.</summary>
+		static string ProductOnBelt()
+		{
+			foreach (GameObject item in ProductSpawner.Instance.SpawnedItems)
+			{
+				if (item.activeInHierarchy)
+					return item.name;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Turns the held product until the scanner beeps, as a player watching its barcode would: produce has
+		/// no barcode, so its code is read off the code sheet and typed; otherwise each try reads how the barcode
+		/// faces the camera, and drags (up-down turns it about the screen's x, left-right about its y) to bring
+		/// it face-on and level, then waits for the sweeping scan line.
+		/// </summary>
+		static void ScanHeld(TestGame game)
+		{
+			UIProductSpinner spinner = GameLogicManager.Instance.SpinnerRef;
+			Product p = spinner.SpinProduct;
+			if (p.ProductCategory == Product.Category.Produce)
+			{
+				foreach (char digit in Text("CodeSheet" + p.ProductName + "Code"))
+					game.Run("tap Code" + digit);
+				return;
+			}
+			float degreesPerPixel = 1.4f;
+			for (int attempt = 0; attempt < 6 && spinner.SpinProduct == p; attempt++)
+			{
+				Quaternion cam = Camera.main.transform.rotation;
+				Quaternion seen = Quaternion.Inverse(cam) * p.Barcode.transform.rotation;
+				Quaternion onProduct = p.Barcode.transform.localRotation;
+				Quaternion level = (seen * Vector3.right).x >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
+				// The spinner turns the product about its own axes given by the screen's; in the screen's
+				// basis the turn needed is x(a) y(b) x(c).
+				Quaternion m = onProduct * Quaternion.Inverse(seen) * level * Quaternion.Inverse(onProduct);
+				Vector3 col0 = m * Vector3.right, col1 = m * Vector3.up, col2 = m * Vector3.forward;
+				float b = Mathf.Acos(Mathf.Clamp(col0.x, -1f, 1f)) * Mathf.Rad2Deg;
+				float a, c;
+				if (Mathf.Abs(Mathf.Sin(b * Mathf.Deg2Rad)) < 1e-3f)
+				{
+					a = Mathf.Atan2(col1.z, col1.y) * Mathf.Rad2Deg;
+					c = 0f;
+				}
+				else
+				{
+					a = Mathf.Atan2(col0.y, -col0.z) * Mathf.Rad2Deg;
+					c = Mathf.Atan2(col1.x, col2.x) * Mathf.Rad2Deg;
+				}
+				degreesPerPixel = Drag(game, p, 0f, a, degreesPerPixel);
+				degreesPerPixel = Drag(game, p, -b, 0f, degreesPerPixel);
+				degreesPerPixel = Drag(game, p, 0f, c, degreesPerPixel);
+				game.Run("wait 2");
+			}
+		}
+
+		/// <summary>One drag turning the held product by about that many degrees; returns the turn per pixel it made.</summary>
+		static float Drag(TestGame game, Product p, float degreesX, float degreesY, float degreesPerPixel)
+		{
+			float pixels = (degreesX + degreesY) / degreesPerPixel;
+			if (Mathf.Abs(pixels) < 2f || GameLogicManager.Instance.SpinnerRef.SpinProduct != p)
+				return degreesPerPixel;
+			Quaternion before = p.transform.rotation;
+			game.Run(FormattableString.Invariant($"drag Spinner {(degreesX != 0f ? pixels : 0f):0.#} {(degreesY != 0f ? pixels : 0f):0.#}"), "wait 2");
+			float turned = Quaternion.Angle(before, p.transform.rotation);
+			return turned > 5f && turned < 175f ? turned / Mathf.Abs(pixels) : degreesPerPixel;
+		}
+
+		[Fact]
+		public void ScanAddsPriceAndReceiptItem()
+		{
+			using (TestGame game = StartRound())
+			{
+				Assert.Contains("Fabric: PlaySound VO/Ready", game.Log.ToString());
+				Assert.Contains("Fabric: PlaySound VO/Scan", game.Log.ToString());
+				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TUTORIAL_GRAB}"), Text("TutorialText"));
+				string name = ProductOnBelt();
+				Product p = GameObject.Find(name).GetComponent<Product>();
+				game.Run("drag " + name + " 0 0", "wait 1.2");
+				Assert.Same(p, GameLogicManager.Instance.SpinnerRef.SpinProduct);
+				ScanHeld(game);
+				game.Run("wait 2");
+
+				Assert.Contains("Fabric: PlaySound SFX/Beep/Success", game.Log.ToString());
+				Assert.Single(GameLogicManager.Instance.ReceiptItems);
+				Assert.Equal(1, ProfileManager.Instance.ProductsScanned);
+				Assert.Equal(p.PriceInCents, GameLogicManager.Instance.ReceiptItems[0].PriceInCents);
+				Assert.Equal(string.Format("${0}.{1:00}", p.PriceInCents / 100, p.PriceInCents % 100), Text("Score"));
+				// The tutorial is over and play goes on.
+				Assert.Equal(1, PlayerPrefs.GetInt(GameLogicManager.PREF_HAS_SHOWN_TUTORIAL));
+				Assert.Null(GameObject.Find("TutorialText"));
+				Assert.True(ProductSpawner.Instance.enabled);
+			}
+		}
+
+		[Fact]
+		public void ProductReachingTheGroundEndsTheRound()
+		{
+			using (TestGame game = StartRound())
+			{
+				game.Run("wait 8");
+				Assert.Contains("OOPS!", game.Log.ToString());
+				// The first goal, a round played, is met as the round ends: its toast shows with the check.
+				Assert.Equal("Play 1 rounds", Text("GoalToastText"));
+				Assert.NotNull(GameObject.Find("GoalToastCheck"));
+				Assert.Equal(1, ProfileManager.Instance.RoundsPlayed);
+				// The goals panel waits for the player before the round ends.
+				game.Run("wait 5");
+				Assert.Equal("InGame", Screen());
+				game.Run("tap GoalsOK", "wait 1");
+				Assert.Contains("State InGame -> Sign", game.Log.ToString());
+				Assert.Equal(0, ProfileManager.Instance.PlayerLevel);
+			}
+		}
+
+		[Fact]
+		public void PauseResumeAndLeave()
+		{
+			using (TestGame game = StartRound())
+			{
+				Transform product = GameObject.Find(ProductOnBelt()).transform;
+				game.Run("tap PauseButton", "wait 0.5");
+				Assert.Equal("Pause", Screen());
+				Vector3 at = product.position;
+				game.Run("wait 1");
+				Assert.Equal(at, product.position);
+				Assert.Equal("Sound on", Text("SoundLabel"));
+
+				game.Run("tap Resume", "wait 0.5");
+				Assert.Equal("InGame", Screen());
+				Assert.True(product.position.z < at.z - 0.5f);
+
+				game.Run("tap PauseButton", "wait 0.5", "tap Menu", "wait 1");
+				Assert.Equal("MainMenu", Screen());
+				Assert.Null(GameObject.Find("Score"));
+			}
+		}
+
+		[Fact]
+		public void BeltsRunAtTheDifficultysSpeed()
+		{
+			using (TestGame game = StartRound("Hard"))
+			{
+				Assert.Equal("HARD", PlayerPrefs.GetString("Difficulty"));
+				foreach (ConveyorBelt belt in GameLogicManager.Instance.Conveyors)
+					Assert.Equal(GameLogicManager.Instance.ConveyorSpeed_Hard, belt.Speed);
+				Transform product = GameObject.Find(ProductOnBelt()).transform;
+				float z = product.position.z;
+				game.Run("wait 1");
+				Assert.Equal(GameLogicManager.Instance.ConveyorSpeed_Hard, z - product.position.z, 1);
+			}
+		}
+
+		[Fact]
+		public void FrenzyMeterFillsDrainsAndRunsTheFrenzy()
+		{
+			using (TestGame game = StartRound("Easy"))
+			{
+				// The tutorial's product is held, so none reaches the ground while the meter is watched.
+				game.Run("drag " + ProductOnBelt() + " 0 0");
+				GameLogicManager logic = GameLogicManager.Instance;
+				LightMeter meter = GameObject.Find("FrenzyMeterLeft").GetComponent<LightMeter>();
+				Product milk = Prefab("Milk");
+				logic.OnBeep(milk);
+				game.Run("wait 2");
+				// Each scan adds its share; outside frenzy the meter drains by the drain speed per second.
+				Assert.Equal(logic.ComboGainPerScan - 2f * logic.ComboDrainSpeed, meter.Value, 3);
+				logic.OnBeep(milk);
+				logic.OnBeep(milk);
+				Assert.Null(GameObject.Find("FrenzyBanner"));
+				logic.OnBeep(milk);
+				// Full: frenzy, the belts speed up to 2.6 times and products come 2.4 times as often.
+				Assert.NotNull(GameObject.Find("FrenzyBanner"));
+				Assert.Equal(1, ProfileManager.Instance.FrenzyCount);
+				game.Run("wait 2");
+				Assert.Equal(logic.ConveyorSpeed_Easy * 2.6f, logic.Conveyors[0].Speed, 3);
+				Assert.Equal(2.4f, ProductSpawner.Instance.SpawnSpeedFactor);
+				logic.OnBeep(milk);
+				Assert.True(GameObject.Find("Sparkle2").GetComponent<ParticleSystem>().isPlaying);
+				// The frenzy drains over its duration, then all goes back.
+				game.Run("wait 3.5");
+				Assert.Null(GameObject.Find("FrenzyBanner"));
+				Assert.Equal(0f, meter.Value);
+				Assert.Equal(logic.ConveyorSpeed_Easy, logic.Conveyors[0].Speed);
+				Assert.Equal(1f, ProductSpawner.Instance.SpawnSpeedFactor);
+			}
+		}
+
+		static Product Prefab(string name)
+		{
+			return ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == name).GetComponent<Product>();
+		}
+
+		/// <summary>Sets the player's level and lets the goals be picked again, as the main menu does.</summary>
+		static void AtLevel(int level)
+		{
+			ProfileManager.Instance.SetPlayerLevel(level);
+			ChallengeManager.Instance.ResetChallenges();
+		}
+
+		static Challenge Goal(int slot)
+		{
+			return ChallengeManager.Instance.GetActiveChallenge(slot);
+		}
+
+		/// <summary>A frenzy as the game logic reports it: to the profile, then to the goals.</summary>
+		static void Frenzy()
+		{
+			ProfileManager.Instance.FrenzyStart();
+			ChallengeManager.Instance.OnFrenzyStart();
+		}
+
+		[Fact]
+		public void FrenzyGoalsCountByTheirScope()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1");
+				// One round: reach frenzy once in a round; a new round starts the count again.
+				Assert.Equal("T1_FRENZY", Goal(1).ID);
+				Frenzy();
+				Assert.True(Goal(1).Completed);
+				ChallengeManager.Instance.OnGameReset();
+				Assert.False(Goal(1).Completed);
+
+				// Lifetime: three frenzies in all, counted by the profile (one so far).
+				AtLevel(1);
+				Assert.Equal("T2_FRENZY", Goal(1).ID);
+				Assert.Equal("2 more frenzies to go", Goal(1).LocalisedProgress);
+				Frenzy();
+				Assert.False(Goal(1).Completed);
+				Frenzy();
+				Assert.True(Goal(1).Completed);
+
+				// Since activated: two more than when it was first picked, the target kept across restarts.
+				AtLevel(2);
+				Assert.Equal("T3_FRENZY", Goal(1).ID);
+				Assert.Equal(5, PlayerPrefs.GetInt(Goal(1).PrefSaveKey));
+				Frenzy();
+				Assert.False(Goal(1).Completed);
+				Frenzy();
+				Assert.True(Goal(1).Completed);
+			}
+		}
+
+		[Fact]
+		public void RoundsPlayedGoalsCountByTheirScope()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1");
+				ProfileManager profile = ProfileManager.Instance;
+				// Lifetime: one round in all.
+				Assert.Equal("Play 1 rounds", Goal(0).LocalisedDescription);
+				profile.RoundFinished(100);
+				ChallengeManager.Instance.OnRoundEnded(100);
+				Assert.True(Goal(0).Completed);
+
+				// Since activated: three more rounds than the one already played.
+				AtLevel(1);
+				Assert.Equal("Play 4 rounds", Goal(0).LocalisedDescription);
+				for (int round = 2; round <= 4; round++)
+				{
+					Assert.False(Goal(0).Completed);
+					Assert.Equal((5 - round) + " more rounds to go", Goal(0).LocalisedProgress);
+					profile.RoundFinished(100);
+					ChallengeManager.Instance.OnRoundEnded(100);
+				}
+				Assert.True(Goal(0).Completed);
+			}
+		}
+
+		[Fact]
+		public void ProductCountGoalCountsItsProductInOneRound()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1");
+				ChallengeManager goals = ChallengeManager.Instance;
+				Assert.Equal("Scan Milk 2 times in one round", Goal(2).LocalisedDescription);
+				goals.OnProductScanned(Prefab("Bread"));
+				goals.OnProductScanned(Prefab("Milk"));
+				game.Run("wait 0.5");
+				Assert.Equal("Scan Milk 2 times: 1 to go", Text("GoalToastText"));
+				Assert.Null(GameObject.Find("GoalToastCheck"));
+				goals.OnGameReset();
+				goals.OnProductScanned(Prefab("Milk"));
+				Assert.False(Goal(2).Completed);
+				goals.OnProductScanned(Prefab("Milk"));
+				Assert.True(Goal(2).Completed);
+				game.Run("wait 0.5");
+				Assert.Equal("Scan Milk 2 times in one round", Text("GoalToastText"));
+				Assert.NotNull(GameObject.Find("GoalToastCheck"));
+			}
+		}
+
+		[Fact]
+		public void RecipeGoalWantsItsProductsInARow()
+		{
+			using (TestGame game = new TestGame())
+			{
+				game.Run("wait 1");
+				AtLevel(1);
+				ChallengeManager goals = ChallengeManager.Instance;
+				Assert.Equal("Scan in a row: Milk, Bread", Goal(2).LocalisedDescription);
+				foreach (string name in new[] { "Bread", "Milk", "Chips", "Bread", "Milk", "Milk" })
+					goals.OnProductScanned(Prefab(name));
+				Assert.False(Goal(2).Completed);
+				goals.OnProductScanned(Prefab("Bread"));
+				Assert.True(Goal(2).Completed);
+			}
+		}
+
+		[Fact]
+		public void CompletingTheGoalsRaisesTheLevel()
+		{
+			using (TestGame game = StartRound())
+			{
+				// Two of the three first goals met in play; the third, a round played, as it ends.
+				Frenzy();
+				ChallengeManager.Instance.OnProductScanned(Prefab("Milk"));
+				ChallengeManager.Instance.OnProductScanned(Prefab("Milk"));
+				game.Run("wait 12");
+				Assert.Equal(1, ProfileManager.Instance.PlayerLevel);
+				Assert.Equal(1, PlayerPrefs.GetInt("Achievement_LV_0_Unlocked"));
+				Assert.Equal("Bag Packer", Text("OldRank"));
+				game.Run("wait 4");
+				// The next tier's goals, then the products unlocked at the new level.
+				Assert.Equal("Play 4 rounds", Text("Goal1Text"));
+				game.Run("tap GoalsOK", "wait 1");
+				Assert.Equal("ProductUnlock", Screen());
+				Assert.Equal(new[] { "Steak", "Ketchup", "Apple" }, GameLogicManager.Instance.ProductUnlockList);
+			}
+		}
+	}
+}

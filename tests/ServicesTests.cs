@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using Cytera.ELVOFENAnalytics;
+using GooglePlayGames;
+using RensaVel.CoreUnitySystems.FSM;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The platform services on their stand-ins, through the real managers made by their init actions: the
+	/// main-menu banner, the interstitials around a round, age-gated targeting, the Options Google Play toggle,
+	/// the level achievement and the leaderboard score, the results' share, and the round's analytics.
+	/// </summary>
+	public class ServicesTests
+	{
+		const string PREGAME = "Pregame Interstitial";
+		const string POSTGAME = "Postgame Interstitial";
+
+		/// <summary>The stand-ins keep static state across runs: back to a fresh device.</summary>
+		static void ResetStandIns()
+		{
+			GooglePlayGameServicesBridge bridge = GooglePlayGameServicesBridge.instance();
+			if (bridge.isSignedIn())
+				bridge.signOut();
+			bridge.Achievements.Clear();
+			bridge.Scores.Clear();
+			GooglePlayGameServicesBridge.SignInUnavailable = false;
+			BurstlyAds.SetNoFill(PREGAME, false);
+			BurstlyAds.SetNoFill(POSTGAME, false);
+			global::Share.ShareHelper.Shares.Clear();
+			ELVOFENAnalytics.Events.Clear();
+		}
+
+		/// <summary>A new player through the age gate to the revealed main menu.</summary>
+		static TestGame AtMenu(string age)
+		{
+			TestGame game = new TestGame();
+			game.Run("wait 1");
+			foreach (char digit in age)
+				game.Run("tap Key" + digit);
+			game.Run("tap Enter", "wait 6");
+			Assert.Equal("MainMenu", Screen());
+			return game;
+		}
+
+		static string Screen()
+		{
+			return StateMachine.Instance.CurrentState.name;
+		}
+
+		static string Text(string name)
+		{
+			return GameObject.Find(name).GetComponent<UITextRect>().Text;
+		}
+
+		/// <summary>Runs the game half a second at a time until the condition holds (at most that long).</summary>
+		static void Until(TestGame game, Func<bool> condition, float seconds)
+		{
+			for (float t = 0f; t < seconds && !condition(); t += 0.5f)
+				game.Run("wait 0.5");
+			Assert.True(condition(), "timed out on " + Screen());
+		}
+
+		/// <summary>Each line appears in the log after the one before it.</summary>
+		static void InOrder(TestGame game, params string[] lines)
+		{
+			string log = game.Log.ToString();
+			int at = 0;
+			foreach (string line in lines)
+			{
+				int found = log.IndexOf(line, at, StringComparison.Ordinal);
+				Assert.True(found >= 0, "not in the log (in order): " + line);
+				at = found + line.Length;
+			}
+		}
+
+		/// <summary>From the main menu to a round at Normal, past the pre-game ad and the count-in.</summary>
+		static void StartRound(TestGame game)
+		{
+			game.Run("tap Play", "wait 1", "tap Normal");
+			Until(game, () => Screen() == "InGame", 5f);
+			game.Run("wait 7.5");
+		}
+
+		/// <summary>The round runs until a product falls; the goals panel is dismissed; on to the results.</summary>
+		static void EndRound(TestGame game)
+		{
+			Until(game, () => GameObject.Find("GoalsOK") != null, 30f);
+			game.Run("tap GoalsOK");
+			Until(game, () => Screen() != "InGame", 5f);
+			if (Screen() == "ProductUnlock")
+				game.Run("tap OK", "wait 1");
+			if (Screen() == "Sign")
+				game.Run("tap OK", "wait 1");
+			Until(game, () => Screen() == "Results" && BurstlyAds.GetPlacement(POSTGAME).IsShown == false, 5f);
+		}
+
+		[Fact]
+		public void MainMenuBannerIsShownAndHidden()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				BurstlyAds.Placement banner = BurstlyAds.GetPlacement("Xpromo Tile");
+				Assert.True(banner.IsInView && banner.IsShown);
+				game.Run("tap Play", "wait 1");
+				Assert.False(banner.IsInView || banner.IsShown);
+				InOrder(game, "BurstlyAds: banner placement Xpromo Tile zone checkout-zone-banner",
+					"State AgeGate -> MainMenu", "BurstlyAds: banner Xpromo Tile added to view", "BurstlyAds: banner Xpromo Tile shown",
+					"State MainMenu -> DifficultySelect", "BurstlyAds: banner Xpromo Tile removed from view");
+			}
+		}
+
+		[Fact]
+		public void InterstitialsComeBeforeTheRoundAndBeforeTheResults()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
+				Assert.Equal("BurstlyAd", Screen());
+				Assert.True(BurstlyAds.GetPlacement(PREGAME).IsShown);
+				game.Run("wait 1");
+				Assert.Equal("InGame", Screen());
+				EndRound(game);
+				InOrder(game, "State InGame -> BurstlyAd", "BurstlyAds: interstitial Pregame Interstitial full screen",
+					"OnBurstlyInterstitialShown called", "BurstlyAds: interstitial Pregame Interstitial dismissed",
+					"OnBurstlyFullScreenInterstitialDismissed called", "State BurstlyAd -> InGame", "OOPS!",
+					"State Results -> BurstlyAd", "BurstlyAds: interstitial Postgame Interstitial full screen (targeting gate=1,gameplaylength=",
+					"OnBurstlyInterstitialShown called", "BurstlyAds: interstitial Postgame Interstitial dismissed",
+					"OnBurstlyFullScreenInterstitialDismissed called", "State BurstlyAd -> Results");
+			}
+		}
+
+		[Fact]
+		public void InterstitialThatFailsLetsTheRoundBegin()
+		{
+			ResetStandIns();
+			BurstlyAds.SetNoFill(PREGAME, true);
+			using (TestGame game = AtMenu("25"))
+			{
+				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.2");
+				Assert.Equal("InGame", Screen());
+				InOrder(game, "State InGame -> BurstlyAd", "BurstlyAds: interstitial Pregame Interstitial failed, no ad cached",
+					"OnBurstlyInterstitialFailed called", "State BurstlyAd -> InGame");
+			}
+		}
+
+		[Fact]
+		public void InterstitialThatNeverEntersFullScreenLetsTheRoundBeginAfterTwoSeconds()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				// The SDK's messages go astray: it takes the ad but the game never hears it enter full screen.
+				BurstlyAds.setCallbackGameObjectName("Elsewhere");
+				game.Run("tap Play", "wait 1", "tap Normal", "wait 1.5");
+				Assert.Equal("BurstlyAd", Screen());
+				game.Run("wait 1");
+				Assert.Equal("InGame", Screen());
+				Assert.DoesNotContain("OnBurstlyInterstitialShown called", game.Log.ToString());
+				InOrder(game, "BurstlyAds: interstitial Pregame Interstitial full screen", "UnitySendMessage: no GameObject named Elsewhere",
+					"State BurstlyAd -> InGame");
+			}
+		}
+
+		[Fact]
+		public void TargetingIsAgeGated()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("12"))
+			{
+				Assert.Equal("gate=0", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
+				// The round count is the game's own, kept for the process's session.
+				int round = GameLogicManager.NumRoundsThisSession + 1;
+				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
+				Assert.Equal("gate=0,roundnumber=" + round, BurstlyAds.GetPlacement(PREGAME).Targeting);
+				Assert.Contains("BurstlyAds: targeting Pregame Interstitial = gate=0,roundnumber=" + round, game.Log.ToString());
+			}
+			ResetStandIns();
+			using (TestGame game = AtMenu("13"))
+			{
+				Assert.Equal("gate=1", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
+				int round = GameLogicManager.NumRoundsThisSession + 1;
+				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
+				Assert.Equal("gate=1,roundnumber=" + round, BurstlyAds.GetPlacement(PREGAME).Targeting);
+			}
+		}
+
+		[Fact]
+		public void OptionsToggleSignsInAndOut()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				GooglePlayGameServicesBridge bridge = GooglePlayGameServicesBridge.instance();
+				game.Run("tap OptionsButton", "wait 1");
+				Assert.Equal("Off", Text("GooglePlayLabel"));
+				game.Run("tap GooglePlay", "wait 1");
+				Assert.True(bridge.isSignedIn());
+				Assert.Equal("On", Text("GooglePlayLabel"));
+				game.Run("tap GooglePlay", "wait 1");
+				Assert.False(bridge.isSignedIn());
+				Assert.Equal("Off", Text("GooglePlayLabel"));
+				InOrder(game, "GooglePlayGameServices: signed in as Local Player", "GooglePlayGameServicesAndroidManager: OnSignInSucceeded",
+					"GooglePlayGameServices: signed out");
+			}
+		}
+
+		[Fact]
+		public void SignInFailureTurnsTheToggleOff()
+		{
+			ResetStandIns();
+			GooglePlayGameServicesBridge.SignInUnavailable = true;
+			using (TestGame game = AtMenu("25"))
+			{
+				game.Run("tap OptionsButton", "wait 1", "tap GooglePlay", "wait 1");
+				Assert.False(GooglePlayGameServicesBridge.instance().isSignedIn());
+				Assert.False(GameObject.Find("GooglePlay").GetComponent<UIToggle>().IsOn);
+				Assert.Equal("Off", Text("GooglePlayLabel"));
+				Assert.NotNull(EngineHost.PendingAlert);
+				InOrder(game, "GooglePlayGameServices: sign-in failed", "GooglePlayGameServicesAndroidManager: OnSignInFailed", "Alert: ");
+			}
+		}
+
+		/// <summary>Signed in from Options, then back at the main menu.</summary>
+		static void SignIn(TestGame game)
+		{
+			game.Run("tap OptionsButton", "wait 1", "tap GooglePlay", "wait 1", "tap Back", "wait 1");
+			Assert.True(GooglePlayGameServicesBridge.instance().isSignedIn());
+		}
+
+		[Fact]
+		public void PlayerWhoSignedInIsSignedInAutomaticallyAtTheNextLaunch()
+		{
+			ResetStandIns();
+			string data;
+			using (TestGame game = AtMenu("25"))
+			{
+				SignIn(game);
+				data = game.DataPath;
+			}
+			using (TestGame game = new TestGame(data))
+			{
+				game.Run("wait 5");
+				Assert.Equal("MainMenu", Screen());
+				Assert.True(GooglePlayGameServicesBridge.instance().isSignedIn());
+				Assert.DoesNotContain("auto sign-in ignored", game.Log.ToString());
+				InOrder(game, "GooglePlayGameServices: signed in as Local Player", "GooglePlayGameServicesAndroidManager: OnSignInSucceeded");
+			}
+			// Another device (data folder) holds no account: nothing signs in by itself there.
+			using (TestGame game = AtMenu("25"))
+				InOrder(game, "GooglePlayGameServices: auto sign-in ignored", "GooglePlayGameServicesAndroidManager: OnAutoSignInIgnored");
+		}
+
+		[Fact]
+		public void LevelGainedUnlocksItsAchievementOnTheBridge()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				SignIn(game);
+				StartRound(game);
+				// The first goals met in play as the game logic reports them; the third, a round played, as it ends.
+				ProfileManager.Instance.FrenzyStart();
+				ChallengeManager.Instance.OnFrenzyStart();
+				Product milk = ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == "Milk").GetComponent<Product>();
+				ChallengeManager.Instance.OnProductScanned(milk);
+				ChallengeManager.Instance.OnProductScanned(milk);
+				Until(game, () => ProfileManager.Instance.PlayerLevel == 1, 30f);
+				GooglePlayGameServicesBridge.Achievement a = GooglePlayGameServicesBridge.instance().Achievements["achievement_level_1"];
+				Assert.Equal(GooglePlayGameServicesBridge.STATE_UNLOCKED, a.State);
+				InOrder(game, "OOPS!", "GooglePlayGameServices: achievement achievement_level_1 unlocked",
+					"GooglePlayGameServicesAndroidManager: OnAchievementUnlocked");
+			}
+		}
+
+		/// <summary>Only bananas ride the belts (the spawner's own forcing); one is grabbed and its code typed.</summary>
+		static void ScanABanana(TestGame game)
+		{
+			ProductSpawner.Instance.ForceSpawnPrefab = ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == "Banana");
+			ProductSpawner.Instance.ForceSpawning = true;
+			StartRound(game);
+			Until(game, () => GameObject.Find("Banana(Clone)") != null, 15f);
+			game.Run("drag Banana(Clone) 0 0", "wait 1.2", "tap Code4", "tap Code0", "tap Code1", "wait 2");
+			Assert.Equal(79, GameLogicManager.Instance.Score);
+		}
+
+		[Fact]
+		public void HighScoreIsPostedToTheLeaderboard()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				SignIn(game);
+				ScanABanana(game);
+				Until(game, () => GameObject.Find("GoalsOK") != null, 30f);
+				game.Run("tap GoalsOK");
+				Until(game, () => Screen() != "InGame", 5f);
+				game.Run("wait 0.5");
+				Assert.Equal("Sign", Screen());
+				long best;
+				Assert.True(GooglePlayGameServicesBridge.instance().TryGetBest("Leaderboard_Normal", out best));
+				Assert.Equal(79, best);
+				InOrder(game, "State InGame -> Sign", "GooglePlayGameServices: score 79 submitted to Leaderboard_Normal (new best)",
+					"GooglePlayGameServicesAndroidManager: OnSubmitScoreSucceeded");
+			}
+		}
+
+		[Fact]
+		public void ShareSendsTheBragTextWithTheScore()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				ScanABanana(game);
+				EndRound(game);
+				game.Run("tap Share", "wait 1");
+				global::Share.ShareHelper.Shared shared = Assert.Single(global::Share.ShareHelper.Shares);
+				Assert.Contains("$0.79", shared.Text);
+				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TITLE}"), shared.AppName);
+				Assert.Equal(RensaVel.GCS.GCS.Instance.queryValue("parameters", "LINK_APP_GOOGLE", false, null) as string, shared.Url);
+				Assert.StartsWith("http", shared.Url);
+				InOrder(game, "State BurstlyAd -> Results", "ELVOFENAnalytics: LogGameAction context=social action=share", "ShareHelper plug-in: share from ");
+			}
+		}
+
+		[Fact]
+		public void RoundAnalyticsAreKeptInOrder()
+		{
+			ResetStandIns();
+			using (TestGame game = AtMenu("25"))
+			{
+				StartRound(game);
+				EndRound(game);
+				List<string> seen = new List<string>();
+				foreach (ELVOFENAnalytics.AnalyticsEvent e in ELVOFENAnalytics.Events)
+				{
+					Assert.Equal(RensaVel.CoreUnitySystems.EnvironmentManager.UDID, e.Data["player_id"]);
+					seen.Add(e.Context != null ? e.Context + ":" + (e.Data.GetValueOrDefault("type") ?? e.Data["location"]) : e.Data["context"] + ":" + e.Data["action"]);
+				}
+				Assert.Equal(new[] { "social:age_gate", "ad_action:impression", "arcade:game_start", "goals:complete_goal", "arcade:fail", "timing:arcade" }, seen);
+				InOrder(game, "LogGameAction context=social action=age_gate level=25", "LogAnalyticsEventWithContext [ad_action] creative=Main_Button",
+					"LogGameAction context=arcade action=game_start", "LogGameAction context=goals action=complete_goal type=T1_ROUNDS",
+					"LogGameAction context=arcade action=fail", "LogAnalyticsEventWithContext [timing] location=arcade elapsed_time=");
+			}
+		}
+	}
+}
