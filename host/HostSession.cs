@@ -109,7 +109,7 @@ namespace Host
 		}
 
 		/// <summary>The plain stand-in for the screen: the current screen, the texts and active buttons in
-		/// its cameras' view, and the products on the checkout.</summary>
+		/// its cameras' view, the products on the checkout and those shown spinning.</summary>
 		public void Look()
 		{
 			StateMachine machine = StateMachine.Instance;
@@ -129,20 +129,29 @@ namespace Host
 				if (InView(product.gameObject))
 					m_Out.WriteLine("  product " + product.name);
 			}
+			foreach (ProductView view in UnityEngine.Object.FindObjectsOfType(typeof(ProductView)))
+			{
+				if (view.Product != null && view.Product.activeInHierarchy)
+					m_Out.WriteLine("  product " + view.Product.name + " (shown spinning)");
+			}
 			if (EngineHost.PendingAlert != null)
 				m_Out.WriteLine("  alert: " + EngineHost.PendingAlert);
 		}
 
-		/// <summary>Active, and its position inside the view of the camera that draws it.</summary>
+		/// <summary>Active, and inside the view of a camera that draws its layer.</summary>
 		static bool InView(GameObject go)
 		{
 			if (!go.activeInHierarchy)
 				return false;
-			Camera cam = CameraFor(go);
-			if (cam == null)
-				return false;
-			Vector3 v = cam.WorldToScreenPoint(go.transform.position);
-			return v.z > 0f && v.x >= 0f && v.x <= Screen.width && v.y >= 0f && v.y <= Screen.height;
+			foreach (Camera cam in Camera.allCameras)
+			{
+				if ((cam.cullingMask & (1 << go.layer)) == 0)
+					continue;
+				Vector3 v = cam.WorldToScreenPoint(go.transform.position);
+				if (v.z > 0f && v.x >= 0f && v.x <= Screen.width && v.y >= 0f && v.y <= Screen.height)
+					return true;
+			}
+			return false;
 		}
 
 		static float ParseFloat(string s)
