@@ -82,7 +82,7 @@ namespace Host
 			flow.CameraAnimator = ctx.MainCamera.GetComponent<Animator>();
 
 			// The store's doors in front of the main camera, opened by the intro reveal.
-			GameObject doors = SceneKit.Child(ctx.Main.transform, "IntroDoors", new Vector3(0f, 5f, -7f));
+			GameObject doors = SceneKit.Child(ctx.Main.transform, "IntroDoors", ctx.MainCamera.transform.TransformPoint(new Vector3(0f, 0f, 2f)));
 			doors.AddComponent<Animator>();
 			SceneKit.Child(doors.transform, "DoorLeft", new Vector3(-1f, 0f, 0f));
 			SceneKit.Child(doors.transform, "DoorRight", new Vector3(1f, 0f, 0f));
@@ -352,6 +352,9 @@ namespace Host
 		{
 			GameObject screen = ScreenObject(ctx, "Interstitial");
 			FlowInterstitialState flow = screen.AddComponent<FlowInterstitialState>();
+			// Every second entry: the flavour turns on each exit, skipped ones too, so the shown entries go
+			// sword scan, hidden-object find, snowman scan (with 3 only the snowman would ever show).
+			flow.Frequency = 2;
 			Transform cam = ctx.MainCamera.transform;
 
 			GameObject root = MenuRoot(ctx, "InterstitialMenu", true);
@@ -364,6 +367,7 @@ namespace Host
 
 			// The hidden-object promo: products standing in front of the main camera behind the promo's doors.
 			GameObject hidden = SceneKit.Child(cam, "HiddenPromoScene");
+			hidden.transform.localRotation = Quaternion.identity;
 			hidden.SetActive(false);
 			flow.InterstitialSceneRef = hidden;
 			flow.DoorAnimator = SceneKit.Child(hidden.transform, "PromoDoors", new Vector3(0f, 0f, 3.5f)).AddComponent<Animator>();
@@ -392,6 +396,7 @@ namespace Host
 
 			// The scan promo: a product held in front of the main camera, spun until its barcode crosses the promo's scan line.
 			GameObject scan = SceneKit.Child(cam, "ScanPromoScene");
+			scan.transform.localRotation = Quaternion.identity;
 			scan.SetActive(false);
 			flow.InterstitialScene_SW = scan;
 			flow.LightSaberRef = PromoProduct(ctx, scan.transform, "GlowSword", "PromoSword");
@@ -440,7 +445,8 @@ namespace Host
 				copy.name = name;
 				copy.transform.parent = scene;
 				copy.transform.localPosition = new Vector3(0f, 0f, p.TapRadius * 1.6f);
-				copy.transform.localRotation = Quaternion.identity;
+				// Upright, as products stand on the belts (the spinner turns them about the camera's axes from there).
+				copy.transform.rotation = Quaternion.identity;
 				copy.rigidbody.isKinematic = true;
 				return copy.GetComponent<Product>();
 			}

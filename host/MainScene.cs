@@ -61,14 +61,14 @@ namespace Host
 			SceneKit.Child(main.transform, "EventManager").AddComponent<Fabric.EventManager>();
 			SceneKit.Child(main.transform, "AudioObject").AddComponent<AudioObject>();
 
-			GameObject mainCamera = SceneKit.Child(null, "Main Camera", new Vector3(0f, 5f, -10f));
+			GameObject mainCamera = SceneKit.Child(main.transform, "Main Camera", new Vector3(0f, 5f, -10f));
 			mainCamera.tag = "MainCamera";
 			ctx.MainCamera = mainCamera.AddComponent<Camera>();
 			ctx.MainCamera.fieldOfView = 60f;
 			ctx.MainCamera.cullingMask = ~(1 << SceneKit.UI_LAYER);
 			mainCamera.AddComponent<Animator>();
 
-			GameObject uiCamera = SceneKit.Child(null, "UI Camera", UI_ORIGIN + new Vector3(0f, 0f, -100f));
+			GameObject uiCamera = SceneKit.Child(main.transform, "UI Camera", UI_ORIGIN + new Vector3(0f, 0f, -100f));
 			uiCamera.tag = "UICamera";
 			uiCamera.layer = SceneKit.UI_LAYER;
 			ctx.UICamera = uiCamera.AddComponent<Camera>();
@@ -77,7 +77,7 @@ namespace Host
 			ctx.UICamera.cullingMask = 1 << SceneKit.UI_LAYER;
 			ctx.UICamera.depth = 1f;
 
-			GameObject uiRoot = SceneKit.Child(null, "UI", UI_ORIGIN);
+			GameObject uiRoot = SceneKit.Child(main.transform, "UI", UI_ORIGIN);
 			uiRoot.layer = SceneKit.UI_LAYER;
 			ctx.UIRoot = uiRoot.transform;
 			SceneKit.Font(ctx.UIRoot);
@@ -91,10 +91,6 @@ namespace Host
 			BuildMenus(ctx);
 
 			machine.StartState = ctx.States["AgeGate"];
-			// The cameras and the UI are roots of their own, as in the scene file; all wake together.
-			mainCamera.transform.parent = main.transform;
-			uiCamera.transform.parent = main.transform;
-			uiRoot.transform.parent = main.transform;
 			main.SetActive(true);
 		}
 	}

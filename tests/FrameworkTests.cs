@@ -75,7 +75,7 @@ namespace Tests
 
 			TextWriter previousOut = Console.Out;
 			StringWriter log = new StringWriter();
-			string dataPath = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
+			string dataPath = TestGame.NewDataPath();
 			try
 			{
 				Console.SetOut(log);

@@ -1,8 +1,6 @@
-using System;
-using System.IO;
-using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -10,34 +8,6 @@ namespace Tests
 	/// options, about, how to play, scores, catalogue, the interstitial promo and the challenges overlay.</summary>
 	public class MenuTests
 	{
-		/// <summary>A data folder whose PlayerPrefs already hold an age given at the gate.</summary>
-		static string DataWithAge(int age)
-		{
-			string path = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(path);
-			File.WriteAllText(Path.Combine(path, "PlayerPrefs.json"),
-				"{\"ints\":{\"PlayerAge\":" + age + ",\"ShownAgeGate\":1},\"floats\":{},\"strings\":{}}");
-			return path;
-		}
-
-		/// <summary>The game started past the age gate, the main menu revealed.</summary>
-		static TestGame AtMainMenu(int age = 25)
-		{
-			TestGame game = new TestGame(DataWithAge(age));
-			game.Run("wait 4");
-			return game;
-		}
-
-		static string Screen()
-		{
-			return StateMachine.Instance.CurrentState.name;
-		}
-
-		static string TextOf(string name)
-		{
-			return GameObject.Find(name).GetComponent<UITextRect>().Text;
-		}
-
 		static string Look(TestGame game)
 		{
 			int start = game.Log.ToString().Length;
@@ -53,9 +23,9 @@ namespace Tests
 			using (TestGame game = new TestGame())
 			{
 				game.Run("wait 1");
-				Assert.Equal("AgeGate", Screen());
+				Assert.Equal("AgeGate", CurrentScreen());
 				game.Run("tap Key2", "tap Key7", "tap Key9", "tap KeyBack", "tap Enter");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 				Assert.Equal(27, PlayerPrefs.GetInt("PlayerAge"));
 				Assert.Equal(1, PlayerPrefs.GetInt("ShownAgeGate"));
 			}
@@ -72,7 +42,7 @@ namespace Tests
 				Assert.Equal("ERR", TextOf("AgeDisplay"));
 				game.Run("wait 1");
 				Assert.Equal(string.Empty, TextOf("AgeDisplay"));
-				Assert.Equal("AgeGate", Screen());
+				Assert.Equal("AgeGate", CurrentScreen());
 				Assert.False(PlayerPrefs.HasKey("PlayerAge"));
 			}
 		}
@@ -89,7 +59,7 @@ namespace Tests
 			using (TestGame second = new TestGame(data))
 			{
 				second.Run("wait 1");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 				// The gate's music is set only when the gate is shown.
 				Assert.DoesNotContain("SetSwitch Music/Switch AgeGate", second.Log.ToString());
 			}
@@ -137,7 +107,7 @@ namespace Tests
 			{
 				game.Run("key Escape", "alert cancel");
 				Assert.False(EngineHost.QuitRequested);
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 				game.Run("key Escape", "alert ok");
 				Assert.True(EngineHost.QuitRequested);
 			}
@@ -150,7 +120,7 @@ namespace Tests
 			{
 				game.Run("tap ReferralStore");
 				Assert.Contains("ReferralStoreManager: Show (1)", game.Log.ToString());
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 			}
 		}
 
@@ -179,7 +149,7 @@ namespace Tests
 			using (TestGame game = AtMainMenu())
 			{
 				game.Run("tap Play");
-				Assert.Equal("DifficultySelect", Screen());
+				Assert.Equal("DifficultySelect", CurrentScreen());
 				game.Run("tap " + button, "wait 3");
 				Assert.Contains("State DifficultySelect -> InGame", game.Log.ToString());
 				Assert.Equal(difficulty, GameLogicManager.Instance.DifficultySetting);
@@ -242,7 +212,7 @@ namespace Tests
 				Assert.DoesNotContain("Application.OpenURL: https://www.checkout-game.example/privacy", log);
 				Assert.Contains("Application.OpenURL: https://www.checkout-game.example/support", log);
 				game.Run("tap Back");
-				Assert.Equal("Options", Screen());
+				Assert.Equal("Options", CurrentScreen());
 			}
 		}
 
@@ -254,9 +224,9 @@ namespace Tests
 				game.Run("tap OptionsButton", "tap HowToPlayButton");
 				Assert.Contains("text HowToPlayGrab: Grab a product from the belt.", Look(game));
 				game.Run("tap Back");
-				Assert.Equal("Options", Screen());
+				Assert.Equal("Options", CurrentScreen());
 				game.Run("tap Back");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 			}
 		}
 
@@ -266,11 +236,11 @@ namespace Tests
 			using (TestGame game = AtMainMenu())
 			{
 				game.Run("tap Play", "tap Easy", "wait 8", "key Escape", "wait 1");
-				Assert.Equal("Pause", Screen());
+				Assert.Equal("Pause", CurrentScreen());
 				game.Run("tap HowToPlayButton");
-				Assert.Equal("HowToPlay", Screen());
+				Assert.Equal("HowToPlay", CurrentScreen());
 				game.Run("key Escape");
-				Assert.Equal("Pause", Screen());
+				Assert.Equal("Pause", CurrentScreen());
 			}
 		}
 
@@ -282,7 +252,7 @@ namespace Tests
 			using (TestGame game = AtMainMenu())
 			{
 				game.Run("tap ScoresButton", "tap Hard");
-				Assert.Equal("Scores", Screen());
+				Assert.Equal("Scores", CurrentScreen());
 				string look = Look(game);
 				Assert.Contains("text Place: 8.", look);
 				Assert.DoesNotContain("text Place: 10.", look);
@@ -291,7 +261,7 @@ namespace Tests
 				Assert.Contains("text Place: 10.", Look(game));
 				Assert.Null(GameObject.Find("ScrollArrow"));
 				game.Run("tap Back");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 			}
 		}
 
@@ -301,15 +271,12 @@ namespace Tests
 			using (TestGame game = AtMainMenu())
 			{
 				game.Run("tap Play", "tap Normal", "wait 8");
-				for (int i = 0; i < 40 && GameObject.Find("GoalsOK") == null; i++)
-					game.Run("wait 1");
-				game.Run("tap GoalsOK", "wait 3");
-				Assert.Equal("Results", Screen());
+				LetAProductFall(game);
+				Until(game, () => CurrentScreen() == "Results", 10f);
 				game.Run("tap ScoresButton");
-				Assert.Equal("Scores", Screen());
-				game.Run("tap Back", "wait 3");
+				Assert.Equal("Scores", CurrentScreen());
+				game.Run("tap Back");
 				Assert.Contains("State Scores -> Results", game.Log.ToString());
-				Assert.Equal("Results", Screen());
 			}
 		}
 
@@ -336,7 +303,7 @@ namespace Tests
 				Assert.Equal("Produce", TextOf("CatalogTitle"));
 				Assert.Equal("Banana", ShownProduct(0));
 				game.Run("tap Home");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 			}
 		}
 
@@ -350,36 +317,58 @@ namespace Tests
 
 		// ---------------------------------------------------------------- interstitial
 
-		/// <summary>Plays from the menu into a round, then pauses and leaves it for the menu.</summary>
-		static void PlayAndLeave(TestGame game, string difficulty)
+		/// <summary>Plays from the menu into an easy round (nothing reaches the floor in its first seconds), then
+		/// pauses and leaves it for the menu; a promo shown on the way in is skipped.</summary>
+		static void PlayAndLeave(TestGame game, bool skipPromo = false)
 		{
-			game.Run("tap Play", "tap " + difficulty, "wait 8", "key Escape", "wait 1", "tap Menu", "wait 1");
+			game.Run("tap Play", "tap Easy", "wait 0.5");
+			if (skipPromo)
+				game.Run("tap Back");
+			game.Run("wait 7.5", "key Escape", "wait 1", "tap Menu", "wait 1");
 		}
 
-		/// <summary>The first round starts at once; later ones pass the interstitial, shown on every third
-		/// entry (the entries between lead straight into the round). Shown, its product is spun until the
-		/// scan line reads its barcode, which dismisses it into the round and opens the promoted game's page.</summary>
+		/// <summary>The first round starts at once; later ones pass the interstitial, shown on every second
+		/// entry (the entries between lead straight into the round), the sword's scan promo first. Shown, its
+		/// product is spun until the scan line reads its barcode, which dismisses it into the round and opens
+		/// the promoted game's page.</summary>
 		[Fact]
-		public void InterstitialShowsOnEveryThirdLaterRoundAndIsDismissedByAScan()
+		public void InterstitialShowsOnEverySecondLaterRoundAndIsDismissedByAScan()
 		{
 			using (TestGame game = AtMainMenu())
 			{
-				PlayAndLeave(game, "Easy");
-				PlayAndLeave(game, "Normal");
-				PlayAndLeave(game, "Hard");
+				PlayAndLeave(game);
+				PlayAndLeave(game);
 				string log = game.Log.ToString();
 				Assert.Equal(1, Count(log, "State DifficultySelect -> InGame"));
-				Assert.Equal(2, Count(log, "State DifficultySelect -> Interstitial"));
-				Assert.Equal(2, Count(log, "State Interstitial -> InGame"));
+				Assert.Equal(1, Count(log, "State DifficultySelect -> Interstitial"));
+				Assert.Equal(1, Count(log, "State Interstitial -> InGame"));
 				game.Run("tap Play", "tap Easy", "wait 0.5");
-				Assert.Equal("Interstitial", Screen());
-				Assert.Equal("Play the snowy puzzle game now!", TextOf("PromoCallToAction"));
-				for (int i = 0; i < 20 && Screen() == "Interstitial"; i++)
-					game.Run("drag PromoSpinner 40 0", "wait 2");
+				Assert.Equal("Interstitial", CurrentScreen());
+				Assert.Equal("Play the space battle game now!", TextOf("PromoCallToAction"));
+				Assert.Contains("product PromoSword\n", Look(game));
+				// Turn it until the barcode shows (its frame appears), then tilt it onto the line, the other way
+				// when a tilt took it further off.
+				float lastY = float.NaN;
+				int tilt = 10;
+				for (int i = 0; i < 30 && CurrentScreen() == "Interstitial"; i++)
+				{
+					GameObject frame = GameObject.Find("PromoScanFrame");
+					if (frame == null)
+					{
+						lastY = float.NaN;
+						game.Run("drag PromoSpinner 15 0", "wait 1.5");
+						continue;
+					}
+					float y = frame.transform.localPosition.y;
+					if (!float.IsNaN(lastY) && Mathf.Abs(y) > Mathf.Abs(lastY))
+						tilt = -tilt;
+					lastY = y;
+					game.Run("drag PromoSpinner 0 " + tilt, "wait 1.5");
+				}
 				log = game.Log.ToString();
 				Assert.Contains("SFX/Beep/Success", log);
 				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));
-				Assert.Contains("Application.OpenURL: http://games.", log);
+				Assert.Contains("Application.OpenURL: http://www.", log);
 			}
 		}
 
@@ -388,16 +377,53 @@ namespace Tests
 		{
 			using (TestGame game = AtMainMenu())
 			{
-				PlayAndLeave(game, "Easy");
-				PlayAndLeave(game, "Easy");
-				PlayAndLeave(game, "Easy");
+				PlayAndLeave(game);
+				PlayAndLeave(game);
 				game.Run("tap Play", "tap Easy", "wait 0.5");
-				Assert.Equal("Interstitial", Screen());
+				Assert.Equal("Interstitial", CurrentScreen());
 				game.Run("tap Back");
 				string log = game.Log.ToString();
 				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));
 				Assert.DoesNotContain("Application.OpenURL", log);
 				Assert.Null(GameObject.Find("PromoSpinner"));
+			}
+		}
+
+		/// <summary>The promo shown after the sword's is the hidden-object find: a wrong product tapped does
+		/// nothing; the one the prompt asks for shows the results with it spinning, and Play Now dismisses
+		/// into the round and opens the maker's page.</summary>
+		[Fact]
+		public void InterstitialHiddenObjectFoundShowsItThenPlayNowDismisses()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				PlayAndLeave(game);
+				PlayAndLeave(game);
+				PlayAndLeave(game, true);
+				PlayAndLeave(game);
+				game.Run("tap Play", "tap Easy", "wait 2");
+				Assert.Equal("Interstitial", CurrentScreen());
+				string prompt = TextOf("FindPrompt");
+				string target = null, other = null;
+				foreach (HiddenTarget t in Object.FindObjectsOfType(typeof(HiddenTarget)))
+				{
+					if (prompt == "Find the " + RensaVel.Localization.LocUtil.Localize("{" + t.name + "}") + "!")
+						target = t.name;
+					else
+						other = t.name;
+				}
+				game.Run("tap " + other);
+				Assert.Null(GameObject.Find("FoundText"));
+				game.Run("tap " + target, "wait 1");
+				string look = Look(game);
+				Assert.Contains("text FoundText: You found it!", look);
+				Assert.Contains("product " + target + "(Clone) (shown spinning)", look);
+				Assert.Null(GameObject.Find("HiddenPromoScene"));
+				game.Run("tap PlayNow");
+				string log = game.Log.ToString();
+				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));
+				Assert.Contains("Application.OpenURL: http://www.", log);
+				Assert.Null(GameObject.Find("InterstitialMenu"));
 			}
 		}
 

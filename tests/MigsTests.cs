@@ -153,7 +153,7 @@ namespace Tests
 		[Fact]
 		public void MigsAccountIsFoundOrCreatedThenReusedFromTheStoredId()
 		{
-			string dataPath = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
+			string dataPath = TestGame.NewDataPath();
 			MigsServer server = new MigsServer(MigsServer.DefaultDataFilePath);
 			server.Start();
 			string first;
@@ -389,7 +389,7 @@ namespace Tests
 		[Fact]
 		public void MigsABValuesAndAddOns()
 		{
-			string dataPath = Path.Combine(Path.GetTempPath(), "checkout-tests", Guid.NewGuid().ToString("N"));
+			string dataPath = TestGame.NewDataPath();
 			using (TestGame game = new TestGame(dataPath))
 			{
 				Assert.True(MigsSession.RunUntil(() => BaseGameController.Instance.InitManager.IsComplete));

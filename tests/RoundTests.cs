@@ -1,6 +1,6 @@
-using System;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -10,92 +10,13 @@ namespace Tests
 	/// </summary>
 	public class RoundTests
 	{
-		/// <summary>Through the age gate and the menus to a round at that difficulty; returns once the
-		/// count-in is over.</summary>
+		/// <summary>A new player through the age gate and the menus to a round at that difficulty; returns once
+		/// the count-in is over.</summary>
 		static TestGame StartRound(string difficulty = "Normal")
 		{
-			TestGame game = new TestGame();
-			game.Run("wait 3", "tap Key2", "tap Key5", "tap Enter", "wait 6", "tap Play", "wait 1", "tap " + difficulty, "wait 7.5");
+			TestGame game = NewPlayer("25");
+			IntoRound(game, difficulty);
 			return game;
-		}
-
-		static string Screen()
-		{
-			return RensaVel.CoreUnitySystems.FSM.StateMachine.Instance.CurrentState.name;
-		}
-
-		static string Text(string name)
-		{
-			return GameObject.Find(name).GetComponent<UITextRect>().Text;
-		}
-
-		/// <summary>What the player sees riding the belts: the name of the first product there.</summary>
-		static string ProductOnBelt()
-		{
-			foreach (GameObject item in ProductSpawner.Instance.SpawnedItems)
-			{
-				if (item.activeInHierarchy)
-					return item.name;
-			}
-			return null;
-		}
-
-		/// <summary>
-		/// Turns the held product until the scanner beeps, as a player watching its barcode would: produce has
-		/// no barcode, so its code is read off the code sheet and typed; otherwise each try reads how the barcode
-		/// faces the camera, and drags (up-down turns it about the screen's x, left-right about its y) to bring
-		/// it face-on and level, then waits for the sweeping scan line.
-		/// </summary>
-		static void ScanHeld(TestGame game)
-		{
-			UIProductSpinner spinner = GameLogicManager.Instance.SpinnerRef;
-			Product p = spinner.SpinProduct;
-			if (p.ProductCategory == Product.Category.Produce)
-			{
-				foreach (char digit in Text("CodeSheet" + p.ProductName + "Code"))
-					game.Run("tap Code" + digit);
-				return;
-			}
-			float degreesPerPixel = 1.4f;
-			for (int attempt = 0; attempt < 6 && spinner.SpinProduct == p; attempt++)
-			{
-				Quaternion cam = Camera.main.transform.rotation;
-				Quaternion seen = Quaternion.Inverse(cam) * p.Barcode.transform.rotation;
-				Quaternion onProduct = p.Barcode.transform.localRotation;
-				Quaternion level = (seen * Vector3.right).x >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
-				// The spinner turns the product about its own axes given by the screen's; in the screen's
-				// basis the turn needed is x(a) y(b) x(c).
-				Quaternion m = onProduct * Quaternion.Inverse(seen) * level * Quaternion.Inverse(onProduct);
-				Vector3 col0 = m * Vector3.right, col1 = m * Vector3.up, col2 = m * Vector3.forward;
-				float b = Mathf.Acos(Mathf.Clamp(col0.x, -1f, 1f)) * Mathf.Rad2Deg;
-				float a, c;
-				if (Mathf.Abs(Mathf.Sin(b * Mathf.Deg2Rad)) < 1e-3f)
-				{
-					a = Mathf.Atan2(col1.z, col1.y) * Mathf.Rad2Deg;
-					c = 0f;
-				}
-				else
-				{
-					a = Mathf.Atan2(col0.y, -col0.z) * Mathf.Rad2Deg;
-					c = Mathf.Atan2(col1.x, col2.x) * Mathf.Rad2Deg;
-				}
-				degreesPerPixel = Drag(game, p, 0f, a, degreesPerPixel);
-				degreesPerPixel = Drag(game, p, -b, 0f, degreesPerPixel);
-				degreesPerPixel = Drag(game, p, 0f, c, degreesPerPixel);
-				game.Run("wait 2");
-			}
-		}
-
-		/// <summary>One drag turning the held product by about that many degrees; returns the turn per pixel it made.</summary>
-		static float Drag(TestGame game, Product p, float degreesX, float degreesY, float degreesPerPixel)
-		{
-			float pixels = (degreesX + degreesY) / degreesPerPixel;
-			if (Mathf.Abs(pixels) < 2f || GameLogicManager.Instance.SpinnerRef.SpinProduct != p)
-				return degreesPerPixel;
-			Quaternion before = p.transform.rotation;
-			game.Run(FormattableString.Invariant($"drag Spinner {(degreesX != 0f ? pixels : 0f):0.#} {(degreesY != 0f ? pixels : 0f):0.#}"), "wait 2");
-			float turned = Quaternion.Angle(before, p.transform.rotation);
-			return turned > 5f && turned < 175f ? turned / Mathf.Abs(pixels) : degreesPerPixel;
 		}
 
 		[Fact]
@@ -105,11 +26,8 @@ namespace Tests
 			{
 				Assert.Contains("Fabric: PlaySound VO/Ready", game.Log.ToString());
 				Assert.Contains("Fabric: PlaySound VO/Scan", game.Log.ToString());
-				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TUTORIAL_GRAB}"), Text("TutorialText"));
-				string name = ProductOnBelt();
-				Product p = GameObject.Find(name).GetComponent<Product>();
-				game.Run("drag " + name + " 0 0", "wait 1.2");
-				Assert.Same(p, GameLogicManager.Instance.SpinnerRef.SpinProduct);
+				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TUTORIAL_GRAB}"), TextOf("TutorialText"));
+				Product p = Grab(game);
 				ScanHeld(game);
 				game.Run("wait 2");
 
@@ -117,7 +35,7 @@ namespace Tests
 				Assert.Single(GameLogicManager.Instance.ReceiptItems);
 				Assert.Equal(1, ProfileManager.Instance.ProductsScanned);
 				Assert.Equal(p.PriceInCents, GameLogicManager.Instance.ReceiptItems[0].PriceInCents);
-				Assert.Equal(string.Format("${0}.{1:00}", p.PriceInCents / 100, p.PriceInCents % 100), Text("Score"));
+				Assert.Equal(string.Format("${0}.{1:00}", p.PriceInCents / 100, p.PriceInCents % 100), TextOf("Score"));
 				// The tutorial is over and play goes on.
 				Assert.Equal(1, PlayerPrefs.GetInt(GameLogicManager.PREF_HAS_SHOWN_TUTORIAL));
 				Assert.Null(GameObject.Find("TutorialText"));
@@ -133,12 +51,12 @@ namespace Tests
 				game.Run("wait 8");
 				Assert.Contains("OOPS!", game.Log.ToString());
 				// The first goal, a round played, is met as the round ends: its toast shows with the check.
-				Assert.Equal("Play 1 rounds", Text("GoalToastText"));
+				Assert.Equal("Play 1 rounds", TextOf("GoalToastText"));
 				Assert.NotNull(GameObject.Find("GoalToastCheck"));
 				Assert.Equal(1, ProfileManager.Instance.RoundsPlayed);
 				// The goals panel waits for the player before the round ends.
 				game.Run("wait 5");
-				Assert.Equal("InGame", Screen());
+				Assert.Equal("InGame", CurrentScreen());
 				game.Run("tap GoalsOK", "wait 1");
 				Assert.Contains("State InGame -> Sign", game.Log.ToString());
 				Assert.Equal(0, ProfileManager.Instance.PlayerLevel);
@@ -152,18 +70,18 @@ namespace Tests
 			{
 				Transform product = GameObject.Find(ProductOnBelt()).transform;
 				game.Run("tap PauseButton", "wait 0.5");
-				Assert.Equal("Pause", Screen());
+				Assert.Equal("Pause", CurrentScreen());
 				Vector3 at = product.position;
 				game.Run("wait 1");
 				Assert.Equal(at, product.position);
-				Assert.Equal("Sound on", Text("SoundLabel"));
+				Assert.Equal("Sound on", TextOf("SoundLabel"));
 
 				game.Run("tap Resume", "wait 0.5");
-				Assert.Equal("InGame", Screen());
+				Assert.Equal("InGame", CurrentScreen());
 				Assert.True(product.position.z < at.z - 0.5f);
 
 				game.Run("tap PauseButton", "wait 0.5", "tap Menu", "wait 1");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 				Assert.Null(GameObject.Find("Score"));
 			}
 		}
@@ -216,11 +134,6 @@ namespace Tests
 				Assert.Equal(logic.ConveyorSpeed_Easy, logic.Conveyors[0].Speed);
 				Assert.Equal(1f, ProductSpawner.Instance.SpawnSpeedFactor);
 			}
-		}
-
-		static Product Prefab(string name)
-		{
-			return ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == name).GetComponent<Product>();
 		}
 
 		/// <summary>Sets the player's level and lets the goals be picked again, as the main menu does.</summary>
@@ -313,7 +226,7 @@ namespace Tests
 				goals.OnProductScanned(Prefab("Bread"));
 				goals.OnProductScanned(Prefab("Milk"));
 				game.Run("wait 0.5");
-				Assert.Equal("Scan Milk 2 times: 1 to go", Text("GoalToastText"));
+				Assert.Equal("Scan Milk 2 times: 1 to go", TextOf("GoalToastText"));
 				Assert.Null(GameObject.Find("GoalToastCheck"));
 				goals.OnGameReset();
 				goals.OnProductScanned(Prefab("Milk"));
@@ -321,7 +234,7 @@ namespace Tests
 				goals.OnProductScanned(Prefab("Milk"));
 				Assert.True(Goal(2).Completed);
 				game.Run("wait 0.5");
-				Assert.Equal("Scan Milk 2 times in one round", Text("GoalToastText"));
+				Assert.Equal("Scan Milk 2 times in one round", TextOf("GoalToastText"));
 				Assert.NotNull(GameObject.Find("GoalToastCheck"));
 			}
 		}
@@ -355,12 +268,12 @@ namespace Tests
 				game.Run("wait 12");
 				Assert.Equal(1, ProfileManager.Instance.PlayerLevel);
 				Assert.Equal(1, PlayerPrefs.GetInt("Achievement_LV_0_Unlocked"));
-				Assert.Equal("Bag Packer", Text("OldRank"));
+				Assert.Equal("Bag Packer", TextOf("OldRank"));
 				game.Run("wait 4");
 				// The next tier's goals, then the products unlocked at the new level.
-				Assert.Equal("Play 4 rounds", Text("Goal1Text"));
+				Assert.Equal("Play 4 rounds", TextOf("Goal1Text"));
 				game.Run("tap GoalsOK", "wait 1");
-				Assert.Equal("ProductUnlock", Screen());
+				Assert.Equal("ProductUnlock", CurrentScreen());
 				Assert.Equal(new[] { "Steak", "Ketchup", "Apple" }, GameLogicManager.Instance.ProductUnlockList);
 			}
 		}

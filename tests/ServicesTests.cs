@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Cytera.ELVOFENAnalytics;
 using GooglePlayGames;
-using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -33,36 +33,6 @@ namespace Tests
 			ELVOFENAnalytics.Events.Clear();
 		}
 
-		/// <summary>A new player through the age gate to the revealed main menu.</summary>
-		static TestGame AtMenu(string age)
-		{
-			TestGame game = new TestGame();
-			game.Run("wait 1");
-			foreach (char digit in age)
-				game.Run("tap Key" + digit);
-			game.Run("tap Enter", "wait 6");
-			Assert.Equal("MainMenu", Screen());
-			return game;
-		}
-
-		static string Screen()
-		{
-			return StateMachine.Instance.CurrentState.name;
-		}
-
-		static string Text(string name)
-		{
-			return GameObject.Find(name).GetComponent<UITextRect>().Text;
-		}
-
-		/// <summary>Runs the game half a second at a time until the condition holds (at most that long).</summary>
-		static void Until(TestGame game, Func<bool> condition, float seconds)
-		{
-			for (float t = 0f; t < seconds && !condition(); t += 0.5f)
-				game.Run("wait 0.5");
-			Assert.True(condition(), "timed out on " + Screen());
-		}
-
 		/// <summary>Each line appears in the log after the one before it.</summary>
 		static void InOrder(TestGame game, params string[] lines)
 		{
@@ -76,32 +46,22 @@ namespace Tests
 			}
 		}
 
-		/// <summary>From the main menu to a round at Normal, past the pre-game ad and the count-in.</summary>
-		static void StartRound(TestGame game)
-		{
-			game.Run("tap Play", "wait 1", "tap Normal");
-			Until(game, () => Screen() == "InGame", 5f);
-			game.Run("wait 7.5");
-		}
-
 		/// <summary>The round runs until a product falls; the goals panel is dismissed; on to the results.</summary>
 		static void EndRound(TestGame game)
 		{
-			Until(game, () => GameObject.Find("GoalsOK") != null, 30f);
-			game.Run("tap GoalsOK");
-			Until(game, () => Screen() != "InGame", 5f);
-			if (Screen() == "ProductUnlock")
+			LetAProductFall(game);
+			if (CurrentScreen() == "ProductUnlock")
 				game.Run("tap OK", "wait 1");
-			if (Screen() == "Sign")
+			if (CurrentScreen() == "Sign")
 				game.Run("tap OK", "wait 1");
-			Until(game, () => Screen() == "Results" && BurstlyAds.GetPlacement(POSTGAME).IsShown == false, 5f);
+			Until(game, () => CurrentScreen() == "Results" && BurstlyAds.GetPlacement(POSTGAME).IsShown == false, 5f);
 		}
 
 		[Fact]
 		public void MainMenuBannerIsShownAndHidden()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				BurstlyAds.Placement banner = BurstlyAds.GetPlacement("Xpromo Tile");
 				Assert.True(banner.IsInView && banner.IsShown);
@@ -117,13 +77,13 @@ namespace Tests
 		public void InterstitialsComeBeforeTheRoundAndBeforeTheResults()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
-				Assert.Equal("BurstlyAd", Screen());
+				Assert.Equal("BurstlyAd", CurrentScreen());
 				Assert.True(BurstlyAds.GetPlacement(PREGAME).IsShown);
 				game.Run("wait 1");
-				Assert.Equal("InGame", Screen());
+				Assert.Equal("InGame", CurrentScreen());
 				EndRound(game);
 				InOrder(game, "State InGame -> BurstlyAd", "BurstlyAds: interstitial Pregame Interstitial full screen",
 					"OnBurstlyInterstitialShown called", "BurstlyAds: interstitial Pregame Interstitial dismissed",
@@ -139,10 +99,10 @@ namespace Tests
 		{
 			ResetStandIns();
 			BurstlyAds.SetNoFill(PREGAME, true);
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.2");
-				Assert.Equal("InGame", Screen());
+				Assert.Equal("InGame", CurrentScreen());
 				InOrder(game, "State InGame -> BurstlyAd", "BurstlyAds: interstitial Pregame Interstitial failed, no ad cached",
 					"OnBurstlyInterstitialFailed called", "State BurstlyAd -> InGame");
 			}
@@ -152,14 +112,14 @@ namespace Tests
 		public void InterstitialThatNeverEntersFullScreenLetsTheRoundBeginAfterTwoSeconds()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				// The SDK's messages go astray: it takes the ad but the game never hears it enter full screen.
 				BurstlyAds.setCallbackGameObjectName("Elsewhere");
 				game.Run("tap Play", "wait 1", "tap Normal", "wait 1.5");
-				Assert.Equal("BurstlyAd", Screen());
+				Assert.Equal("BurstlyAd", CurrentScreen());
 				game.Run("wait 1");
-				Assert.Equal("InGame", Screen());
+				Assert.Equal("InGame", CurrentScreen());
 				Assert.DoesNotContain("OnBurstlyInterstitialShown called", game.Log.ToString());
 				InOrder(game, "BurstlyAds: interstitial Pregame Interstitial full screen", "UnitySendMessage: no GameObject named Elsewhere",
 					"State BurstlyAd -> InGame");
@@ -170,7 +130,7 @@ namespace Tests
 		public void TargetingIsAgeGated()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("12"))
+			using (TestGame game = NewPlayer("12"))
 			{
 				Assert.Equal("gate=0", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
 				// The round count is the game's own, kept for the process's session.
@@ -180,7 +140,7 @@ namespace Tests
 				Assert.Contains("BurstlyAds: targeting Pregame Interstitial = gate=0,roundnumber=" + round, game.Log.ToString());
 			}
 			ResetStandIns();
-			using (TestGame game = AtMenu("13"))
+			using (TestGame game = NewPlayer("13"))
 			{
 				Assert.Equal("gate=1", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
 				int round = GameLogicManager.NumRoundsThisSession + 1;
@@ -193,17 +153,17 @@ namespace Tests
 		public void OptionsToggleSignsInAndOut()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				GooglePlayGameServicesBridge bridge = GooglePlayGameServicesBridge.instance();
 				game.Run("tap OptionsButton", "wait 1");
-				Assert.Equal("Off", Text("GooglePlayLabel"));
+				Assert.Equal("Off", TextOf("GooglePlayLabel"));
 				game.Run("tap GooglePlay", "wait 1");
 				Assert.True(bridge.isSignedIn());
-				Assert.Equal("On", Text("GooglePlayLabel"));
+				Assert.Equal("On", TextOf("GooglePlayLabel"));
 				game.Run("tap GooglePlay", "wait 1");
 				Assert.False(bridge.isSignedIn());
-				Assert.Equal("Off", Text("GooglePlayLabel"));
+				Assert.Equal("Off", TextOf("GooglePlayLabel"));
 				InOrder(game, "GooglePlayGameServices: signed in as Local Player", "GooglePlayGameServicesAndroidManager: OnSignInSucceeded",
 					"GooglePlayGameServices: signed out");
 			}
@@ -214,12 +174,12 @@ namespace Tests
 		{
 			ResetStandIns();
 			GooglePlayGameServicesBridge.SignInUnavailable = true;
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				game.Run("tap OptionsButton", "wait 1", "tap GooglePlay", "wait 1");
 				Assert.False(GooglePlayGameServicesBridge.instance().isSignedIn());
 				Assert.False(GameObject.Find("GooglePlay").GetComponent<UIToggle>().IsOn);
-				Assert.Equal("Off", Text("GooglePlayLabel"));
+				Assert.Equal("Off", TextOf("GooglePlayLabel"));
 				Assert.NotNull(EngineHost.PendingAlert);
 				InOrder(game, "GooglePlayGameServices: sign-in failed", "GooglePlayGameServicesAndroidManager: OnSignInFailed", "Alert: ");
 			}
@@ -237,7 +197,7 @@ namespace Tests
 		{
 			ResetStandIns();
 			string data;
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				SignIn(game);
 				data = game.DataPath;
@@ -245,13 +205,13 @@ namespace Tests
 			using (TestGame game = new TestGame(data))
 			{
 				game.Run("wait 5");
-				Assert.Equal("MainMenu", Screen());
+				Assert.Equal("MainMenu", CurrentScreen());
 				Assert.True(GooglePlayGameServicesBridge.instance().isSignedIn());
 				Assert.DoesNotContain("auto sign-in ignored", game.Log.ToString());
 				InOrder(game, "GooglePlayGameServices: signed in as Local Player", "GooglePlayGameServicesAndroidManager: OnSignInSucceeded");
 			}
 			// Another device (data folder) holds no account: nothing signs in by itself there.
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 				InOrder(game, "GooglePlayGameServices: auto sign-in ignored", "GooglePlayGameServicesAndroidManager: OnAutoSignInIgnored");
 		}
 
@@ -259,14 +219,14 @@ namespace Tests
 		public void LevelGainedUnlocksItsAchievementOnTheBridge()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				SignIn(game);
-				StartRound(game);
+				IntoRound(game, "Normal");
 				// The first goals met in play as the game logic reports them; the third, a round played, as it ends.
 				ProfileManager.Instance.FrenzyStart();
 				ChallengeManager.Instance.OnFrenzyStart();
-				Product milk = ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == "Milk").GetComponent<Product>();
+				Product milk = Prefab("Milk");
 				ChallengeManager.Instance.OnProductScanned(milk);
 				ChallengeManager.Instance.OnProductScanned(milk);
 				Until(game, () => ProfileManager.Instance.PlayerLevel == 1, 30f);
@@ -282,7 +242,7 @@ namespace Tests
 		{
 			ProductSpawner.Instance.ForceSpawnPrefab = ProductSpawner.Instance.ProductPrefabs.Find(go => go.name == "Banana");
 			ProductSpawner.Instance.ForceSpawning = true;
-			StartRound(game);
+			IntoRound(game, "Normal");
 			Until(game, () => GameObject.Find("Banana(Clone)") != null, 15f);
 			game.Run("drag Banana(Clone) 0 0", "wait 1.2", "tap Code4", "tap Code0", "tap Code1", "wait 2");
 			Assert.Equal(79, GameLogicManager.Instance.Score);
@@ -292,15 +252,12 @@ namespace Tests
 		public void HighScoreIsPostedToTheLeaderboard()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				SignIn(game);
 				ScanABanana(game);
-				Until(game, () => GameObject.Find("GoalsOK") != null, 30f);
-				game.Run("tap GoalsOK");
-				Until(game, () => Screen() != "InGame", 5f);
-				game.Run("wait 0.5");
-				Assert.Equal("Sign", Screen());
+				LetAProductFall(game);
+				Assert.Equal("Sign", CurrentScreen());
 				long best;
 				Assert.True(GooglePlayGameServicesBridge.instance().TryGetBest("Leaderboard_Normal", out best));
 				Assert.Equal(79, best);
@@ -313,7 +270,7 @@ namespace Tests
 		public void ShareSendsTheBragTextWithTheScore()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
 				ScanABanana(game);
 				EndRound(game);
@@ -331,9 +288,9 @@ namespace Tests
 		public void RoundAnalyticsAreKeptInOrder()
 		{
 			ResetStandIns();
-			using (TestGame game = AtMenu("25"))
+			using (TestGame game = NewPlayer("25"))
 			{
-				StartRound(game);
+				IntoRound(game, "Normal");
 				EndRound(game);
 				List<string> seen = new List<string>();
 				foreach (ELVOFENAnalytics.AnalyticsEvent e in ELVOFENAnalytics.Events)

@@ -78,7 +78,14 @@ namespace LoopbackServerStandIn
 				}
 				catch (Exception e)
 				{
-					Fail(context, e);
+					try
+					{
+						Fail(context, e);
+					}
+					catch (Exception)
+					{
+						// the client is gone
+					}
 				}
 			}
 		}
