@@ -104,6 +104,7 @@ namespace Tests
 				m_Session.Execute(c);
 
 			Assert.Equal("About", StateMachine.Instance.CurrentState.name);
+			Assert.Equal("Version 1.0.0", GameObject.Find("Version").GetComponent<UITextRect>().Text);
 			string[] opened = m_Log.ToString().Split('\n').Where(l => l.StartsWith("Application.OpenURL: ")).Select(l => l.Substring(21).Trim()).ToArray();
 			Assert.Equal(new[] { "https://tests.example/v1/terms", "https://tests.example/v1/privacy", "https://tests.example/v1/support" }, opened);
 		}

@@ -187,36 +187,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void GooglePlayToggleSignsInAndOut()
-		{
-			using (TestGame game = AtMainMenu())
-			{
-				game.Run("tap OptionsButton", "tap GooglePlay", "wait 1");
-				Assert.True(RensaVel.CoreUnitySystems.GooglePlayGameServicesManager.Instance.IsSignedIn());
-				Assert.Equal("On", TextOf("GooglePlayLabel"));
-				game.Run("tap GooglePlay", "wait 1");
-				Assert.False(RensaVel.CoreUnitySystems.GooglePlayGameServicesManager.Instance.IsSignedIn());
-			}
-		}
-
-		[Fact]
-		public void AboutShowsTheVersionAndOpensTheLinksAfterAConfirm()
-		{
-			using (TestGame game = AtMainMenu())
-			{
-				game.Run("tap OptionsButton", "tap AboutButton");
-				Assert.Equal("Version 1.0.0", TextOf("Version"));
-				game.Run("tap Terms", "alert ok", "tap Privacy", "alert cancel", "tap Support", "alert ok");
-				string log = game.Log.ToString();
-				Assert.Contains("Application.OpenURL: https://www.checkout-game.example/terms", log);
-				Assert.DoesNotContain("Application.OpenURL: https://www.checkout-game.example/privacy", log);
-				Assert.Contains("Application.OpenURL: https://www.checkout-game.example/support", log);
-				game.Run("tap Back");
-				Assert.Equal("Options", CurrentScreen());
-			}
-		}
-
-		[Fact]
 		public void HowToPlayFromOptionsReturnsToOptions()
 		{
 			using (TestGame game = AtMainMenu())

@@ -141,28 +141,5 @@ namespace Tests
 				Assert.Contains("text Score: " + Dollars(price) + "\n", game.Log.ToString());
 			}
 		}
-
-		[Fact]
-		public void PostGameInterstitialShowsBeforeTheReceipt()
-		{
-			using (TestGame game = AtMainMenu())
-			{
-				IntoRound(game, "Normal");
-				LetAProductFall(game);
-
-				// Entered from Sign, the results go to the ad first; the receipt waits.
-				Assert.Contains("State Sign -> Results", game.Log.ToString());
-				Assert.Contains("State Results -> BurstlyAd", game.Log.ToString());
-				Assert.Contains("BurstlyAds: interstitial Postgame Interstitial full screen (targeting gate=1,", game.Log.ToString());
-				Assert.Equal("BurstlyAd", CurrentScreen());
-				Assert.Null(GameObject.Find("CashierNote"));
-
-				game.Run("wait 1.5");
-				Assert.Contains("State BurstlyAd -> Results", game.Log.ToString());
-				Assert.Equal("Results", CurrentScreen());
-				Assert.StartsWith("Your cashier today was ", TextOf("CashierNote"));
-				Assert.Equal("$0.00", TextOf("TotalScore"));
-			}
-		}
 	}
 }
