@@ -10,6 +10,7 @@ using GcsServerStandIn;
 using Host;
 using RensaVel.CoreUnitySystems.FSM;
 using RensaVel.GCS;
+using RensaVel.Localization;
 using UnityEngine;
 using Xunit;
 
@@ -101,7 +102,12 @@ namespace Tests
 			StartGame(WriteData("v1", DateTime.UtcNow.AddMinutes(-1)));
 			foreach (string c in new[] { "tap Key2", "tap Key5", "tap Enter", "wait 3", "tap OptionsButton", "wait 2", "tap AboutButton", "wait 2",
 				"tap Terms", "alert cancel", "tap Terms", "alert ok", "tap Privacy", "alert ok", "tap Support", "alert ok" })
+			{
 				m_Session.Execute(c);
+				// The refused licence check's alert is answered first.
+				while (EngineHost.PendingAlert == LocUtil.Localize("{LICENSE_ERROR}"))
+					m_Session.Execute("alert ok");
+			}
 
 			Assert.Equal("About", StateMachine.Instance.CurrentState.name);
 			Assert.Equal("Version 1.0.0", GameObject.Find("Version").GetComponent<UITextRect>().Text);

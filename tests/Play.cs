@@ -25,7 +25,18 @@ namespace Tests
 		{
 			TestGame game = PastTheAgeGate(age, level);
 			game.Run("wait 4");
+			AnswerLicenceAlert(game);
 			return game;
+		}
+
+		/// <summary>The player answers the alert that the refused licence check raises at every start (once per
+		/// receiver: the game's static events keep the receivers of earlier tests' sessions too).</summary>
+		public static void AnswerLicenceAlert(TestGame game)
+		{
+			string licence = RensaVel.Localization.LocUtil.Localize("{LICENSE_ERROR}");
+			Assert.Equal(licence, EngineHost.PendingAlert);
+			while (EngineHost.PendingAlert == licence)
+				game.Run("alert ok");
 		}
 
 		/// <summary>A new player who types that age at the gate, through to the revealed main menu.</summary>
@@ -37,6 +48,7 @@ namespace Tests
 				game.Run("tap Key" + digit);
 			game.Run("tap Enter", "wait 6");
 			Assert.Equal("MainMenu", CurrentScreen());
+			AnswerLicenceAlert(game);
 			return game;
 		}
 

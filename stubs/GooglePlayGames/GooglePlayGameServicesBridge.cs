@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Game Services Java bridge: signs in a local player, keeps the achievements and scores it is sent, and answers the manager's On* methods.
+// Stand-in for the Google Play Game Services Java bridge: its licence check always refuses; it signs in a local player, keeps the achievements and scores it is sent, and answers the manager's On* methods.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.Json;
@@ -50,6 +50,9 @@ namespace GooglePlayGames
 			{
 				s_Instance = new GooglePlayGameServicesBridge();
 			}
+			// The bridge checks the game's licence when the game takes it up, answering a moment
+			// later; no licence service answers here, so the check always refuses.
+			new GameObject("LicenceCheck").AddComponent<LicenceCheck>();
 			return s_Instance;
 		}
 
@@ -314,6 +317,24 @@ namespace GooglePlayGames
 		static void Send(string methodName, string message)
 		{
 			MainThreadQueue.UnitySendMessage(CallbackGameObjectName, methodName, message);
+		}
+	}
+
+	/// <summary>The licence check in progress: it refuses after LicenceCheck.Seconds of game time.</summary>
+	public class LicenceCheck : MonoBehaviour
+	{
+		public const float Seconds = 1f;
+		float m_Elapsed;
+
+		void Update()
+		{
+			m_Elapsed += Time.deltaTime;
+			if (m_Elapsed >= Seconds)
+			{
+				Debug.Log("GooglePlayGameServices: licence check failed");
+				MainThreadQueue.UnitySendMessage(GooglePlayGameServicesBridge.CallbackGameObjectName, "OnLicenseCheckFailed", string.Empty);
+				Object.Destroy(gameObject);
+			}
 		}
 	}
 }
