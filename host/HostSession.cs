@@ -109,7 +109,7 @@ namespace Host
 		}
 
 		/// <summary>The plain stand-in for the screen: the current screen, the texts and active buttons in
-		/// its cameras' view, the products on the checkout and those shown spinning.</summary>
+		/// its cameras' view, the products on the checkout, the one held (how its barcode is seen) and those shown spinning.</summary>
 		public void Look()
 		{
 			StateMachine machine = StateMachine.Instance;
@@ -128,6 +128,22 @@ namespace Host
 			{
 				if (InView(product.gameObject))
 					m_Out.WriteLine("  product " + product.name);
+			}
+			foreach (UIProductSpinner spinner in UnityEngine.Object.FindObjectsOfType(typeof(UIProductSpinner)))
+			{
+				Product held = spinner.SpinProduct;
+				if (held == null)
+					continue;
+				if (held.Barcode == null)
+				{
+					m_Out.WriteLine("  held " + held.name + ": no barcode");
+					continue;
+				}
+				// How the barcode is seen: its turn away from facing the screen, and its tilt from level.
+				Quaternion seen = Quaternion.Inverse(spinner.MainCameraRef.transform.rotation) * held.Barcode.transform.rotation;
+				Vector3 right = seen * Vector3.right;
+				m_Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "  held {0}: barcode turned {1:0} degrees from facing the screen, tilted {2:0} degrees from level",
+					held.name, Vector3.Angle(seen * Vector3.forward, Vector3.forward), Mathf.Atan2(right.y, right.x) * Mathf.Rad2Deg));
 			}
 			foreach (ProductView view in UnityEngine.Object.FindObjectsOfType(typeof(ProductView)))
 			{
