@@ -199,7 +199,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 		{
 			if( m_Product != null )
 			{
-				m_Product.transform.Rotate( SpinAxis, SpinInertia * Time.deltaTime );
+				m_Product.transform.Rotate( SpinAxis, SpinInertia * Time.deltaTime, Space.World );
 			}
 
 			// Damping is applied per frame, not per second. At 0.95 the inertia halves in about 14
@@ -303,7 +303,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 					newAngle *= Mathf.Lerp( 1.0f, 3.0f, ( inches - 5.0f ) / 5.0f );
 				}
 
-				m_Product.transform.Rotate( newAxis, newAngle );
+				m_Product.transform.Rotate( newAxis, newAngle, Space.World );
 
 				// We only want to update the inertia axis if the angle is big enough
 				// to be considered deliberate
@@ -651,7 +651,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 				s *= BringProductScaleCurve.Evaluate( time / duration );
 			}
 			prevProduct.transform.localScale = s;
-			prevProduct.transform.Rotate( MainCameraRef.transform.right, Time.deltaTime * 240.0f );
+			prevProduct.transform.Rotate( MainCameraRef.transform.right, Time.deltaTime * 240.0f, Space.World );
 
 			float prevTime = time;
 			time += Time.deltaTime;

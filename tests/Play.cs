@@ -129,38 +129,46 @@ namespace Tests
 					game.Run("tap Code" + digit);
 				return;
 			}
-			float degreesPerPixel = 1.4f;
+			// Degrees turned per pixel dragged, signed about the screen's x (up-down drags) and y (left-right ones).
+			float perPixelX = 1.4f, perPixelY = -1.4f;
 			for (int attempt = 0; attempt < 6 && spinner.SpinProduct == p; attempt++)
 			{
 				Quaternion seen = Quaternion.Inverse(Camera.main.transform.rotation) * p.Barcode.transform.rotation;
-				Quaternion onProduct = p.Barcode.transform.localRotation;
 				Quaternion level = (seen * Vector3.right).x >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
-				// The spinner turns the product about its own axes given by the screen's; in the screen's
-				// basis the turn needed is x(a) y(b) x(c).
-				Quaternion m = onProduct * Quaternion.Inverse(seen) * level * Quaternion.Inverse(onProduct);
+				// The spinner turns the product about the screen's axes (in the world), each drag after the
+				// turns before it; in the screen's basis the turn needed is y(a) x(b) y(c), c dragged first.
+				Quaternion m = level * Quaternion.Inverse(seen);
 				Vector3 col0 = m * Vector3.right, col1 = m * Vector3.up, col2 = m * Vector3.forward;
-				float b = Mathf.Acos(Mathf.Clamp(col0.x, -1f, 1f)) * Mathf.Rad2Deg;
+				float b = Mathf.Acos(Mathf.Clamp(col1.y, -1f, 1f)) * Mathf.Rad2Deg;
 				bool gimbal = Mathf.Abs(Mathf.Sin(b * Mathf.Deg2Rad)) < 1e-3f;
-				float a = gimbal ? Mathf.Atan2(col1.z, col1.y) * Mathf.Rad2Deg : Mathf.Atan2(col0.y, -col0.z) * Mathf.Rad2Deg;
-				float c = gimbal ? 0f : Mathf.Atan2(col1.x, col2.x) * Mathf.Rad2Deg;
-				degreesPerPixel = Spin(game, p, 0f, a, degreesPerPixel);
-				degreesPerPixel = Spin(game, p, -b, 0f, degreesPerPixel);
-				degreesPerPixel = Spin(game, p, 0f, c, degreesPerPixel);
+				float a = gimbal ? Mathf.Atan2(-col0.z, col0.x) * Mathf.Rad2Deg : Mathf.Atan2(col1.x, col1.z) * Mathf.Rad2Deg;
+				float c = gimbal ? 0f : Mathf.Atan2(col0.y, -col2.y) * Mathf.Rad2Deg;
+				perPixelY = Spin(game, p, Vector3.up, c, perPixelY);
+				perPixelX = Spin(game, p, Vector3.right, b, perPixelX);
+				perPixelY = Spin(game, p, Vector3.up, a, perPixelY);
 				game.Run("wait 2");
 			}
 			Assert.Null(spinner.SpinProduct);
 		}
 
-		/// <summary>One drag turning the held product by about that many degrees; returns the turn per pixel it made.</summary>
-		static float Spin(TestGame game, Product p, float degreesX, float degreesY, float degreesPerPixel)
+		/// <summary>One drag turning the held product by about that many degrees about that axis of the screen
+		/// (up-down for its x, left-right for its y); returns the signed turn per pixel it made.</summary>
+		static float Spin(TestGame game, Product p, Vector3 axis, float degrees, float degreesPerPixel)
 		{
-			float pixels = (degreesX + degreesY) / degreesPerPixel;
+			float pixels = degrees / degreesPerPixel;
 			if (Mathf.Abs(pixels) < 2f || GameLogicManager.Instance.SpinnerRef.SpinProduct != p)
 				return degreesPerPixel;
+			Quaternion camera = Camera.main.transform.rotation;
 			Quaternion before = p.transform.rotation;
-			game.Run(FormattableString.Invariant($"drag Spinner {(degreesX != 0f ? pixels : 0f):0.#} {(degreesY != 0f ? pixels : 0f):0.#}"), "wait 2");
-			float turned = Quaternion.Angle(before, p.transform.rotation);
-			return turned > 5f && turned < 175f ? turned / Mathf.Abs(pixels) : degreesPerPixel;
+			game.Run(FormattableString.Invariant($"drag Spinner {(axis.y != 0f ? pixels : 0f):0.#} {(axis.x != 0f ? pixels : 0f):0.#}"), "wait 2");
+			float turned;
+			Vector3 turnAxis;
+			(Quaternion.Inverse(camera) * p.transform.rotation * Quaternion.Inverse(before) * camera).ToAngleAxis(out turned, out turnAxis);
+			if (turned > 180f)
+				turned -= 360f;
+			turned *= Vector3.Dot(turnAxis, axis);
+			bool held = GameLogicManager.Instance.SpinnerRef.SpinProduct == p;
+			return held && Mathf.Abs(turned) > 5f && Mathf.Abs(turned) < 175f ? turned / pixels : degreesPerPixel;
 		}
 	}
 }

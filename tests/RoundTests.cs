@@ -28,6 +28,8 @@ namespace Tests
 				Assert.Contains("Fabric: PlaySound VO/Scan", game.Log.ToString());
 				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TUTORIAL_GRAB}"), TextOf("TutorialText"));
 				Product p = Grab(game);
+				// A product with a barcode, spun by drags until it is read.
+				Assert.Equal(Product.Category.Scannable, p.ProductCategory);
 				ScanHeld(game);
 				game.Run("wait 2");
 

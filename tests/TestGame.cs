@@ -11,7 +11,7 @@ namespace Tests
 	/// <summary>Starts the game as host/ does, on a data folder of its own, and keeps what it logs.</summary>
 	public sealed class TestGame : IDisposable
 	{
-		const int SEED = 1;
+		const int SEED = 3;
 
 		public readonly HostSession Session;
 		public readonly StringWriter Log = new StringWriter();
