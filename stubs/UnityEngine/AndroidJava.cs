@@ -21,12 +21,6 @@ namespace UnityEngine
 
 		protected AndroidJavaObject() { }
 
-		public AndroidJavaObject(string className, params object[] args)
-		{
-			m_Type = FindStandIn(className);
-			m_Target = Activator.CreateInstance(m_Type, args);
-		}
-
 		internal static AndroidJavaObject Wrap(object target)
 		{
 			if (target == null) return null;

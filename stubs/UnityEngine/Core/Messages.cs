@@ -177,29 +177,24 @@ namespace UnityEngine
 
 		static readonly Dictionary<Type, MethodInfo[]> s_Lifecycle = new Dictionary<Type, MethodInfo[]>();
 
+		/// <summary>The method of that name without parameters, or null.</summary>
+		static MethodInfo WithoutParameters(Type type, string name)
+		{
+			foreach (MethodInfo m in Methods(type, name))
+			{
+				if (m.GetParameters().Length == 0) return m;
+			}
+			return null;
+		}
+
 		static MethodInfo[] Lifecycle(Type type)
 		{
 			MethodInfo[] found;
 			if (s_Lifecycle.TryGetValue(type, out found)) return found;
 			found = new MethodInfo[(int)Event.Count];
-			for (int i = 0; i < found.Length; i++)
-			{
-				foreach (MethodInfo m in Methods(type, ((Event)i).ToString()))
-				{
-					if (m.GetParameters().Length == 0)
-					{
-						found[i] = m;
-						break;
-					}
-				}
-			}
+			for (int i = 0; i < found.Length; i++) found[i] = WithoutParameters(type, ((Event)i).ToString());
 			s_Lifecycle[type] = found;
 			return found;
-		}
-
-		internal static bool Has(MonoBehaviour target, Event e)
-		{
-			return Lifecycle(target.GetType())[(int)e] != null;
 		}
 
 		/// <summary>Runs a lifecycle method if the behaviour has it; Start may be a coroutine.</summary>
@@ -215,13 +210,11 @@ namespace UnityEngine
 		/// <summary>Invoke(name, time): a method without parameters.</summary>
 		internal static void CallByName(MonoBehaviour target, string methodName)
 		{
-			foreach (MethodInfo m in Methods(target.GetType(), methodName))
+			MethodInfo m = WithoutParameters(target.GetType(), methodName);
+			if (m != null)
 			{
-				if (m.GetParameters().Length == 0)
-				{
-					Invoke(target, m, null);
-					return;
-				}
+				Invoke(target, m, null);
+				return;
 			}
 			Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + methodName + " couldn't be called.");
 		}

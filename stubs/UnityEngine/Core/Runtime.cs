@@ -93,12 +93,24 @@ namespace UnityEngine
 		{
 			MonoBehaviour mb = b as MonoBehaviour;
 			if (mb == null || mb.m_Destroyed || !mb.m_Awoken || !mb.gameObject.activeInHierarchy) return;
+			if (mb.m_Enabled) CallOnEnable(mb);
+			else CallOnDisable(mb);
+		}
+
+		/// <summary>OnEnable, unless it has been called since the last OnDisable; only while enabled.</summary>
+		static void CallOnEnable(MonoBehaviour mb)
+		{
 			if (mb.m_Enabled && !mb.m_OnEnableCalled)
 			{
 				mb.m_OnEnableCalled = true;
 				Messages.Run(mb, Messages.Event.OnEnable);
 			}
-			else if (!mb.m_Enabled && mb.m_OnEnableCalled)
+		}
+
+		/// <summary>OnDisable, if OnEnable was called since the last one.</summary>
+		static void CallOnDisable(MonoBehaviour mb)
+		{
+			if (mb.m_OnEnableCalled)
 			{
 				mb.m_OnEnableCalled = false;
 				Messages.Run(mb, Messages.Event.OnDisable);
@@ -114,11 +126,7 @@ namespace UnityEngine
 				Messages.Run(mb, Messages.Event.Awake);
 			}
 			if (mb.m_Destroyed || !mb.gameObject.activeInHierarchy) return;
-			if (mb.m_Enabled && !mb.m_OnEnableCalled)
-			{
-				mb.m_OnEnableCalled = true;
-				Messages.Run(mb, Messages.Event.OnEnable);
-			}
+			CallOnEnable(mb);
 		}
 
 		/// <summary>The object became active in the hierarchy: its behaviours, then its active children's.</summary>
@@ -145,11 +153,7 @@ namespace UnityEngine
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb == null) continue;
 				Coroutines.StopAll(mb);
-				if (mb.m_OnEnableCalled)
-				{
-					mb.m_OnEnableCalled = false;
-					Messages.Run(mb, Messages.Event.OnDisable);
-				}
+				CallOnDisable(mb);
 			}
 			foreach (Transform child in go.transform.ChildrenSnapshot())
 			{
@@ -189,11 +193,7 @@ namespace UnityEngine
 				if (mb != null)
 				{
 					Coroutines.StopAll(mb);
-					if (mb.m_OnEnableCalled)
-					{
-						mb.m_OnEnableCalled = false;
-						Messages.Run(mb, Messages.Event.OnDisable);
-					}
+					CallOnDisable(mb);
 					if (mb.m_Awoken) Messages.Run(mb, Messages.Event.OnDestroy);
 					CancelInvoke(mb, null);
 				}
@@ -290,7 +290,7 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 			{
-				if (mb.m_Started && Runs(mb) && Messages.Has(mb, e)) Messages.Run(mb, e);
+				if (mb.m_Started && Runs(mb)) Messages.Run(mb, e);
 			}
 		}
 
