@@ -12,14 +12,6 @@ namespace UnityEngine
 		private float m_InTangent;
 		private float m_OutTangent;
 
-		public Keyframe(float time, float value)
-		{
-			m_Time = time;
-			m_Value = value;
-			m_InTangent = 0f;
-			m_OutTangent = 0f;
-		}
-
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			m_Time = time;
@@ -60,43 +52,6 @@ namespace UnityEngine
 				m_Keys = new List<Keyframe>(value ?? new Keyframe[0]);
 				m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
 			}
-		}
-
-		public int length { get { return m_Keys.Count; } }
-
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-		// The index of the new key, or -1 when a key already sits at that time.
-		public int AddKey(Keyframe key)
-		{
-			int i = 0;
-			while (i < m_Keys.Count && m_Keys[i].time < key.time)
-			{
-				i++;
-			}
-			if (i < m_Keys.Count && m_Keys[i].time == key.time)
-			{
-				return -1;
-			}
-			m_Keys.Insert(i, key);
-			return i;
-		}
-
-		public int AddKey(float time, float value)
-		{
-			return AddKey(new Keyframe(time, value));
-		}
-
-		public int MoveKey(int index, Keyframe key)
-		{
-			m_Keys.RemoveAt(index);
-			int i = AddKey(key);
-			return i;
-		}
-
-		public void RemoveKey(int index)
-		{
-			m_Keys.RemoveAt(index);
 		}
 
 		public float Evaluate(float time)

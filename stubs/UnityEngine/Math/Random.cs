@@ -81,20 +81,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				Vector2 v;
-				do
-				{
-					v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-				}
-				while (v.sqrMagnitude > 1f);
-				return v;
-			}
-		}
-
 		public static Vector3 onUnitSphere
 		{
 			get
@@ -106,23 +92,6 @@ namespace UnityEngine
 				}
 				while (v.sqrMagnitude < 1E-06f);
 				return v.normalized;
-			}
-		}
-
-		public static Quaternion rotation
-		{
-			get
-			{
-				Quaternion q;
-				float n;
-				do
-				{
-					q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-					n = Quaternion.Dot(q, q);
-				}
-				while (n > 1f || n < 1E-06f);
-				n = (float)Math.Sqrt(n);
-				return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
 			}
 		}
 	}

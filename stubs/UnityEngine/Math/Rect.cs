@@ -20,27 +20,6 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
-		public Rect(Rect source)
-		{
-			m_XMin = source.m_XMin;
-			m_YMin = source.m_YMin;
-			m_Width = source.m_Width;
-			m_Height = source.m_Height;
-		}
-
-		public static Rect MinMaxRect(float left, float top, float right, float bottom)
-		{
-			return new Rect(left, top, right - left, bottom - top);
-		}
-
-		public void Set(float left, float top, float width, float height)
-		{
-			m_XMin = left;
-			m_YMin = top;
-			m_Width = width;
-			m_Height = height;
-		}
-
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
 		public float width { get { return m_Width; } set { m_Width = value; } }
@@ -89,11 +68,6 @@ namespace UnityEngine
 		{
 			get { return m_Height + m_YMin; }
 			set { m_Height = value - m_YMin; }
-		}
-
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 		}
 
 		public bool Contains(Vector3 point)

@@ -54,7 +54,6 @@ namespace UnityEngine
 
 			float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
 			int nearAxis = -1;
-			float nearSign = 0f;
 			for (int axis = 0; axis < 3; axis++)
 			{
 				float o = origin[axis], d = dir[axis];
@@ -65,31 +64,23 @@ namespace UnityEngine
 				}
 				float t1 = (min[axis] - o) / d;
 				float t2 = (max[axis] - o) / d;
-				float sign = -1f;
 				if (t1 > t2)
 				{
 					float swap = t1;
 					t1 = t2;
 					t2 = swap;
-					sign = 1f;
 				}
 				if (t1 > tNear)
 				{
 					tNear = t1;
 					nearAxis = axis;
-					nearSign = sign;
 				}
 				if (t2 < tFar) tFar = t2;
 				if (tNear > tFar) return false;
 			}
 			if (nearAxis < 0 || tNear < 0f || tNear > maxDistance) return false;
 
-			Vector3 localNormal = Vector3.zero;
-			localNormal[nearAxis] = nearSign;
 			hitInfo.m_Point = ray.GetPoint(tNear);
-			hitInfo.m_Normal = t.TransformDirection(localNormal).normalized;
-			hitInfo.m_Distance = tNear;
-			hitInfo.m_Collider = this;
 			return true;
 		}
 	}
@@ -97,25 +88,7 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		internal Vector3 m_Point;
-		internal Vector3 m_Normal;
-		internal float m_Distance;
-		internal Collider m_Collider;
 
 		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-		public Collider collider { get { return m_Collider; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
-
-		/// <summary>The hit rigidbody's transform, else the collider's.</summary>
-		public Transform transform
-		{
-			get
-			{
-				if (m_Collider == null) return null;
-				Rigidbody body = m_Collider.attachedRigidbody;
-				return body != null ? body.transform : m_Collider.transform;
-			}
-		}
 	}
 }

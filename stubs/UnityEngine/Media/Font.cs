@@ -30,10 +30,6 @@ namespace UnityEngine
 		readonly Dictionary<long, int> m_GlyphIndex = new Dictionary<long, int>();
 		Texture2D m_Texture;
 
-		public Font() : this("")
-		{
-		}
-
 		public Font(string name)
 		{
 			this.name = name;
@@ -45,20 +41,11 @@ namespace UnityEngine
 
 		public Material material { get; set; }
 
-		public bool dynamic { get { return true; } }
-
 		public FontTextureRebuildCallback textureRebuildCallback { get; set; }
-
-		public CharacterInfo[] characterInfo { get { return m_Glyphs.ToArray(); } }
 
 		public void RequestCharactersInTexture(string characters)
 		{
 			RequestCharactersInTexture(characters, 0, FontStyle.Normal);
-		}
-
-		public void RequestCharactersInTexture(string characters, int size)
-		{
-			RequestCharactersInTexture(characters, size, FontStyle.Normal);
 		}
 
 		public void RequestCharactersInTexture(string characters, int size, FontStyle style)
@@ -91,11 +78,6 @@ namespace UnityEngine
 		public bool GetCharacterInfo(char ch, out CharacterInfo info)
 		{
 			return GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
-		}
-
-		public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
-		{
-			return GetCharacterInfo(ch, out info, size, FontStyle.Normal);
 		}
 
 		/// <summary>False (and an empty info) for a glyph that was not requested into the texture.</summary>

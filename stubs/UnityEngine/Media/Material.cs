@@ -6,7 +6,6 @@ namespace UnityEngine
 	public sealed class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-		static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
 
 		Shader(string shaderName)
 		{
@@ -29,14 +28,13 @@ namespace UnityEngine
 			return shader;
 		}
 
+		/// <summary>Shader globals only matter to drawing, which nothing does here.</summary>
 		public static void SetGlobalFloat(string propertyName, float value)
 		{
-			s_Globals[propertyName] = value;
 		}
 
 		public static void SetGlobalColor(string propertyName, Color color)
 		{
-			s_Globals[propertyName] = color;
 		}
 	}
 
@@ -66,19 +64,11 @@ namespace UnityEngine
 
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-		public bool HasProperty(string propertyName)
-		{
-			return m_Properties.ContainsKey(propertyName);
-		}
-
 		public void SetColor(string propertyName, Color color) { m_Properties[propertyName] = color; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
 
 		public void SetTexture(string propertyName, Texture texture) { m_Properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
-
-		public void SetFloat(string propertyName, float value) { m_Properties[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
 
 		T Get<T>(string propertyName, T fallback)
 		{

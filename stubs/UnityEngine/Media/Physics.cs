@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics: plain box physics (gravity, resting on static boxes, trigger and collision enter) and raycasts.
+// Stand-in for UnityEngine.Physics: plain box physics (gravity, resting on static boxes, trigger and collision enter).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,34 +12,9 @@ namespace UnityEngine
 		// Pairs of colliders overlapping after the last step, the lower instance id first.
 		static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
 
-		public static Vector3 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
-
-		/// <summary>The nearest hit of the ray on any enabled collider of an active object.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-		{
-			return Raycast(ray, out hitInfo, Mathf.Infinity);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-		{
-			hitInfo = new RaycastHit();
-			bool found = false;
-			foreach (Collider c in Object.AllLive<Collider>())
-			{
-				if (!c.IsLive) continue;
-				RaycastHit hit;
-				if (c.Raycast(ray, out hit, distance) && (!found || hit.distance < hitInfo.distance))
-				{
-					hitInfo = hit;
-					found = true;
-				}
-			}
-			return found;
-		}
-
 		/// <summary>
-		/// One physics step, run by the frame loop before Update: bodies that are not kinematic move by their forces,
-		/// gravity and velocities; a body's box overlapping a static (no body, or a kinematic one) non-trigger box is
+		/// One physics step, run by the frame loop before Update: bodies that are not kinematic move by
+		/// gravity and their velocities; a body's box overlapping a static (no body, or a kinematic one) non-trigger box is
 		/// pushed out along the axis of least overlap and loses its velocity into it; then each pair of colliders that
 		/// began to overlap in this step gets OnTriggerEnter(Collider) when either is a trigger, else
 		/// OnCollisionEnter(Collision) when at least one side moves under physics.
@@ -97,11 +72,10 @@ namespace UnityEngine
 					}
 					else
 					{
-						Vector3 point = OverlapCenter(box[i], box[j]);
 						Vector3 va = Moves(ra) ? ra.velocity : Vector3.zero;
 						Vector3 vb = Moves(rb) ? rb.velocity : Vector3.zero;
-						messages.Add(new PendingMessage(a, "OnCollisionEnter", MakeCollision(a, b, point, normal, vb - va)));
-						messages.Add(new PendingMessage(b, "OnCollisionEnter", MakeCollision(b, a, point, -normal, va - vb)));
+						messages.Add(new PendingMessage(a, "OnCollisionEnter", MakeCollision(normal, vb - va)));
+						messages.Add(new PendingMessage(b, "OnCollisionEnter", MakeCollision(-normal, va - vb)));
 					}
 				}
 			}
@@ -177,21 +151,12 @@ namespace UnityEngine
 			return true;
 		}
 
-		static Vector3 OverlapCenter(Bounds a, Bounds b)
-		{
-			return (Vector3.Max(a.min, b.min) + Vector3.Min(a.max, b.max)) * 0.5f;
-		}
-
-		static Collision MakeCollision(Collider self, Collider other, Vector3 point, Vector3 normal, Vector3 relativeVelocity)
+		static Collision MakeCollision(Vector3 normal, Vector3 relativeVelocity)
 		{
 			Collision collision = new Collision();
-			collision.m_Collider = other;
 			collision.m_RelativeVelocity = relativeVelocity;
 			ContactPoint contact = new ContactPoint();
-			contact.m_Point = point;
 			contact.m_Normal = normal;
-			contact.m_ThisCollider = self;
-			contact.m_OtherCollider = other;
 			collision.m_Contacts = new ContactPoint[] { contact };
 			return collision;
 		}

@@ -53,39 +53,9 @@ namespace UnityEngine
 		public override int height { get { return m_Height; } }
 		public TextureFormat format { get; private set; }
 
-		/// <summary>Outside the texture the coordinates repeat or clamp by wrapMode, as Unity samples them.</summary>
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Width == 0 || m_Height == 0) return Color.clear;
-			if (wrapMode == TextureWrapMode.Repeat)
-			{
-				x = ((x % m_Width) + m_Width) % m_Width;
-				y = ((y % m_Height) + m_Height) % m_Height;
-			}
-			else
-			{
-				x = Math.Clamp(x, 0, m_Width - 1);
-				y = Math.Clamp(y, 0, m_Height - 1);
-			}
-			return m_Pixels[y * m_Width + x];
-		}
-
 		public Color[] GetPixels()
 		{
 			return (Color[])m_Pixels.Clone();
-		}
-
-		public Color32[] GetPixels32()
-		{
-			Color32[] result = new Color32[m_Pixels.Length];
-			for (int i = 0; i < result.Length; i++) result[i] = m_Pixels[i];
-			return result;
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-			m_Pixels[y * m_Width + x] = color;
 		}
 
 		public void SetPixels(Color[] colors)
@@ -96,16 +66,6 @@ namespace UnityEngine
 				return;
 			}
 			Array.Copy(colors, m_Pixels, colors.Length);
-		}
-
-		public void SetPixels32(Color32[] colors)
-		{
-			if (colors == null || colors.Length != m_Pixels.Length)
-			{
-				Debug.LogError("SetPixels32 failed: the array does not match the texture size");
-				return;
-			}
-			for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
 		}
 
 		/// <summary>Uploads to the graphics card in Unity; here the pixels already are where they are read from.</summary>
@@ -120,12 +80,6 @@ namespace UnityEngine
 			m_Height = height;
 			m_Pixels = new Color[width * height];
 			return true;
-		}
-
-		/// <summary>Copies the rect (from the bottom left) of the active render texture, or of the screen when none is active, to (destX, destY).</summary>
-		public void ReadPixels(Rect source, int destX, int destY)
-		{
-			ReadPixels(source, destX, destY, true);
 		}
 
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
@@ -209,11 +163,6 @@ namespace UnityEngine
 		internal Color[] m_Pixels;
 		int m_Width;
 		int m_Height;
-		bool m_Created;
-
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
-		{
-		}
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
@@ -230,21 +179,5 @@ namespace UnityEngine
 		public override int height { get { return m_Height; } }
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
-
-		public bool Create()
-		{
-			m_Created = true;
-			return true;
-		}
-
-		public void Release()
-		{
-			m_Created = false;
-		}
-
-		public bool IsCreated()
-		{
-			return m_Created;
-		}
 	}
 }

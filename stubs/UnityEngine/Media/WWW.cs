@@ -85,18 +85,6 @@ namespace UnityEngine
 		string m_Error;
 		Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 
-		public WWW(string url) : this(url, null, (Hashtable)null)
-		{
-		}
-
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
-		{
-		}
-
-		public WWW(string url, byte[] postData) : this(url, postData, (Hashtable)null)
-		{
-		}
-
 		public WWW(string url, byte[] postData, Hashtable headers)
 		{
 			m_Url = url;
@@ -142,7 +130,6 @@ namespace UnityEngine
 		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_Done; } }
 		public string text { get { return m_Text; } }
-		public byte[] bytes { get { return m_Bytes; } }
 		public string error { get { return m_Error; } }
 
 		/// <summary>Header names upper-cased as Unity 4 gave them, with "STATUS" holding the status line.</summary>
@@ -253,21 +240,6 @@ namespace UnityEngine
 			m_Data.Append(System.Net.WebUtility.UrlEncode(fieldName)).Append('=').Append(System.Net.WebUtility.UrlEncode(value ?? ""));
 		}
 
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
-		}
-
 		public byte[] data { get { return Encoding.UTF8.GetBytes(m_Data.ToString()); } }
-
-		public Hashtable headers
-		{
-			get
-			{
-				Hashtable result = new Hashtable();
-				result["Content-Type"] = "application/x-www-form-urlencoded";
-				return result;
-			}
-		}
 	}
 }
