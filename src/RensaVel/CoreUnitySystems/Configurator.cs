@@ -51,10 +51,6 @@ namespace RensaVel.CoreUnitySystems
 
 		private List<ConfigurableSystem> mSystems;
 
-		public Configurator() : this(DefaultConfigurationFile)
-		{
-		}
-
 		public Configurator(string configurationFile)
 		{
 			mSystems = DiscoverConfigurableSystem(configurationFile);

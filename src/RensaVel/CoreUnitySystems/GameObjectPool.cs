@@ -24,11 +24,6 @@ namespace RensaVel.CoreUnitySystems
 			mFullStrategy = fullStrategy;
 		}
 
-		public string PrefabName
-		{
-			get { return mPrefab.name; }
-		}
-
 		public GameObject Spawn(Vector3 position, Quaternion rotation)
 		{
 			GameObject instance = null;

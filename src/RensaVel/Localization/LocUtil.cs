@@ -14,7 +14,6 @@ namespace RensaVel.Localization
 		private const string STRINGS_RESOURCE = "Strings_";
 
 		private static Dictionary<string, string> s_Strings;
-		private static string s_Language;
 
 		public static string Localize(string key, params object[] args)
 		{
@@ -46,18 +45,17 @@ namespace RensaVel.Localization
 		}
 
 		/// <summary>
-		/// Loads the strings of the current language the first time they are asked for, and again
-		/// after the language changed.
+		/// Loads the strings of the current language (it does not change) the first time they are
+		/// asked for.
 		/// </summary>
 		private static Dictionary<string, string> getStrings()
 		{
-			string language = LanguageController.GetInstance().GetCurrentLanguage();
-			if (s_Strings != null && s_Language == language)
+			if (s_Strings != null)
 			{
 				return s_Strings;
 			}
 
-			s_Language = language;
+			string language = LanguageController.GetInstance().GetCurrentLanguage();
 			s_Strings = new Dictionary<string, string>();
 
 			TextAsset asset = Resources.Load(STRINGS_RESOURCE + language) as TextAsset;
