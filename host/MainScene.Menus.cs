@@ -233,23 +233,20 @@ namespace Host
 			flow.ScoreColorHilight = Color.yellow;
 
 			// The list scrolls up and down; its rows and footer are laid out from its upper left corner.
-			UIRect scrollRect = SceneKit.Rect<UIRect>(root.transform, "ScoresList", 560f, 560f, new Vector3(-280f, 240f, 0f));
-			scrollRect.PivotAnchor = TextAnchor.UpperLeft;
+			UIRect scrollRect = SceneKit.UpperLeftRect<UIRect>(root.transform, "ScoresList", 560f, 560f, new Vector3(-280f, 240f, 0f));
 			UIScrollView scroll = scrollRect.gameObject.AddComponent<UIScrollView>();
 			scroll.AllowedMovement = (int)UIScrollView.MovementDirection.UpDown;
 			scroll.Target = screen;
 			flow.ScoresScrollRoot = scroll;
 
 			// One row; the code copies it for places 2 to 10.
-			UIRect row = SceneKit.Rect<UIRect>(scrollRect.transform, "ScoreItem", 560f, 70f, Vector3.zero);
-			row.PivotAnchor = TextAnchor.UpperLeft;
+			UIRect row = SceneKit.UpperLeftRect<UIRect>(scrollRect.transform, "ScoreItem", 560f, 70f, Vector3.zero);
 			ScoreItemUI item = row.gameObject.AddComponent<ScoreItemUI>();
 			item.PlaceRef = SceneKit.Text(row.transform, "Place", string.Empty, 100f, 60f, new Vector3(60f, -35f, 0f));
 			item.SignImageRef = SceneKit.Image(row.transform, "Signature", 240f, 60f, new Vector3(250f, -35f, 0f));
 			item.ScoreRef = SceneKit.Text(row.transform, "Score", string.Empty, 180f, 60f, new Vector3(470f, -35f, 0f));
 			flow.ScoreItemRootRef = row.gameObject;
-			UIRect footer = SceneKit.Rect<UIRect>(scrollRect.transform, "ScoreFooter", 560f, 40f, Vector3.zero);
-			footer.PivotAnchor = TextAnchor.UpperLeft;
+			UIRect footer = SceneKit.UpperLeftRect<UIRect>(scrollRect.transform, "ScoreFooter", 560f, 40f, Vector3.zero);
 			flow.ScoreFooterRef = footer;
 			flow.ScrollArrow = SceneKit.Image(root.transform, "ScrollArrow", 60f, 40f, new Vector3(0f, -340f, 0f)).gameObject;
 			flow.DefaultSignTexture = new Texture2D(4, 4);
@@ -320,7 +317,7 @@ namespace Host
 				UIImageRect burst = SceneKit.Image(slot.transform, "Burst" + i, 220f, 220f, Vector3.zero);
 				burst.gameObject.SetActive(false);
 				slot.BurstRef = burst.transform;
-				slot.ProductViewRef = ProductViewAt(views.transform, "CatalogView" + i, new Vector3(i * 10f, 0f, 0f));
+				slot.ProductViewRef = ProductViewAt(views.transform, "CatalogView" + i, new Vector3(i * 10f, 0f, 0f), 0f);
 				flow.CatalogItems[i] = slot;
 			}
 
@@ -333,13 +330,14 @@ namespace Host
 			flow.BackSignal = SceneKit.Signal(screen, null);
 		}
 
-		/// <summary>A ProductView: its first child is the root the product is shown under, with the view's camera.</summary>
-		static ProductView ProductViewAt(Transform parent, string name, Vector3 localPosition)
+		/// <summary>A ProductView: its first child is the root the product is shown under, with the view's camera (drawn at that depth).</summary>
+		static ProductView ProductViewAt(Transform parent, string name, Vector3 localPosition, float cameraDepth)
 		{
 			GameObject go = SceneKit.Child(parent, name, localPosition);
 			GameObject viewRoot = SceneKit.Child(go.transform, name + "Root");
 			Camera cam = SceneKit.Child(viewRoot.transform, name + "Camera", new Vector3(0f, 0f, -3f)).AddComponent<Camera>();
 			cam.cullingMask = 1 << LayerMask.NameToLayer("ProductView");
+			cam.depth = cameraDepth;
 			return go.AddComponent<ProductView>();
 		}
 
@@ -381,8 +379,7 @@ namespace Host
 				HiddenTarget hiddenTarget = target.AddComponent<HiddenTarget>();
 				hiddenTarget.Target = screen;
 				GameObject visual = SceneKit.Child(target.transform, productName + "Visual");
-				visual.AddComponent<MeshFilter>();
-				visual.AddComponent<MeshRenderer>().sharedMaterial = SceneKit.BlankMaterial(productName + "Visual");
+				SceneKit.Blank(visual, productName + "Visual");
 				hiddenTarget.VisualRef = visual.transform;
 				flow.TargetList[i] = hiddenTarget;
 			}
@@ -401,13 +398,7 @@ namespace Host
 			flow.InterstitialScene_SW = scan;
 			flow.LightSaberRef = PromoProduct(ctx, scan.transform, "GlowSword", "PromoSword");
 			flow.OlafRef = PromoProduct(ctx, scan.transform, "Snowman", "PromoSnowman");
-			GameObject scanlineObject = SceneKit.Child(scan.transform, "PromoScanline");
-			Scanline scanline = scanlineObject.AddComponent<Scanline>();
-			scanline.MaxScanDistance = 1.5f;
-			GameObject bgLine = SceneKit.Child(scanlineObject.transform, "PromoScanlineBackground", new Vector3(0f, 0f, 10f));
-			bgLine.AddComponent<MeshFilter>();
-			bgLine.AddComponent<MeshRenderer>().sharedMaterial = SceneKit.BlankMaterial("PromoScanlineBackground");
-			scanline.BGLineRef = bgLine.transform;
+			Scanline scanline = ScanlineUnder(scan.transform, "PromoScanline");
 
 			GameObject scanUI = SceneKit.Child(root.transform, "ScanPromoUI");
 			flow.InterstitialUI_SW = scanUI;
@@ -417,8 +408,7 @@ namespace Host
 			flow.FrozenInterstitialMat = SceneKit.BlankMaterial("SnowmanPromo");
 			SceneKit.Button(scanUI.transform, "PlayNow", GameButton.ButtonFunction.InterstitialPlayNow, screen, 240f, BUTTON_H, new Vector3(150f, -420f, 0f), "Play Now");
 			// A drag between the texts and the buttons turns the product; a scan tells this screen (OnBeep), nothing drops.
-			UIRect spinnerRect = SceneKit.Rect<UIRect>(scanUI.transform, "PromoSpinner", Screen.width, 560f, new Vector3(-Screen.width / 2f, 160f, 0f));
-			spinnerRect.PivotAnchor = TextAnchor.UpperLeft;
+			UIRect spinnerRect = SceneKit.UpperLeftRect<UIRect>(scanUI.transform, "PromoSpinner", Screen.width, 560f, new Vector3(-Screen.width / 2f, 160f, 0f));
 			UIProductSpinner spinner = spinnerRect.gameObject.AddComponent<UIProductSpinner>();
 			spinner.Target = screen;
 			spinner.DropEnabled = false;

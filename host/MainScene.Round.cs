@@ -74,20 +74,13 @@ namespace Host
 			ctx.MainCamera.cullingMask &= ~(1 << productViewLayer);
 			SimpleBlur blur = cam.gameObject.AddComponent<SimpleBlur>();
 			blur.enabled = false;
-			Material shadeMaterial = SceneKit.BlankMaterial("Shade");
 			GameObject shade = SceneKit.Child(cam, "Shade", new Vector3(0f, 0f, 0.5f));
-			shade.AddComponent<MeshFilter>();
-			shade.AddComponent<MeshRenderer>().sharedMaterial = shadeMaterial;
+			Material shadeMaterial = SceneKit.Blank(shade, "Shade").sharedMaterial;
 			shade.SetActive(false);
 
 			// The scan plane: the camera's horizontal midline, swept up and down; a barcode within
 			// MaxScanDistance of the camera, facing it and level, beeps when the line crosses it.
-			GameObject scanlineObject = SceneKit.Child(cam, "Scanline");
-			Scanline scanline = scanlineObject.AddComponent<Scanline>();
-			scanline.MaxScanDistance = 1.5f;
-			GameObject bgLine = SceneKit.Child(scanlineObject.transform, "ScanlineBackground", new Vector3(0f, 0f, 10f));
-			Blank(bgLine, "ScanlineBackground");
-			scanline.BGLineRef = bgLine.transform;
+			Scanline scanline = ScanlineUnder(cam, "Scanline");
 
 			// ---- the checkout ----
 			GameObject checkout = SceneKit.Child(main, "Checkout");
@@ -110,13 +103,13 @@ namespace Host
 
 			// The floor seen in play (faded in by the first round's intro) and the store entrance seen before.
 			GameObject floor = SceneKit.Child(checkout.transform, "Floor", Vector3.zero);
-			MeshRenderer floorRenderer = Blank(floor, "Floor");
+			MeshRenderer floorRenderer = SceneKit.Blank(floor, "Floor");
 			floor.SetActive(false);
 			GameObject entranceFloor = SceneKit.Child(checkout.transform, "EntranceFloor", new Vector3(0f, 0f, -6f));
-			Blank(entranceFloor, "EntranceFloor");
+			SceneKit.Blank(entranceFloor, "EntranceFloor");
 
 			GameObject bag = SceneKit.Child(checkout.transform, "Bag", new Vector3(1.8f, 0.8f, 0.5f));
-			Blank(bag, "Bag");
+			SceneKit.Blank(bag, "Bag");
 			Animator bagFlash = bag.AddComponent<Animator>();
 			GameObject bagTarget = SceneKit.Child(bag.transform, "BagTarget", new Vector3(0f, 0.6f, 0f));
 			ParticleSystem moneyParticles = SceneKit.Child(bag.transform, "MoneyParticles", new Vector3(0f, 0.8f, 0f)).AddComponent<ParticleSystem>();
@@ -130,7 +123,7 @@ namespace Host
 			GameObject disco = SceneKit.Child(checkout.transform, "DiscoParty", new Vector3(0f, 4f, 3f));
 			DiscoParty discoParty = disco.AddComponent<DiscoParty>();
 			GameObject discoBall = SceneKit.Child(disco.transform, "DiscoBall");
-			Blank(discoBall, "DiscoBall");
+			SceneKit.Blank(discoBall, "DiscoBall");
 			discoBall.SetActive(false);
 			discoParty.DiscoRootRef = discoBall;
 			discoParty.Lights = new Light[]
@@ -177,7 +170,7 @@ namespace Host
 			GameObject prefabs = SceneKit.Child(main, "ProductPrefabs", new Vector3(0f, -50f, 0f));
 			prefabs.SetActive(false);
 			GameObject barcode = SceneKit.Child(prefabs.transform, "Barcode");
-			Blank(barcode, "Barcode");
+			SceneKit.Blank(barcode, "Barcode");
 			SceneKit.Child(barcode.transform, "Edge", new Vector3(0.12f, 0f, 0f));
 			Dictionary<string, Product> products = new Dictionary<string, Product>();
 			GameObject spawnerObject = SceneKit.Child(checkout.transform, "ProductSpawner", new Vector3(0f, 1.8f, 9.5f));
@@ -203,12 +196,7 @@ namespace Host
 			ctx.Spawner = spawner;
 
 			// The catalogue's and the unlock screen's view of one product, far below the checkout.
-			GameObject productViewObject = SceneKit.Child(main, "ProductView", new Vector3(0f, -100f, 0f));
-			GameObject productViewRoot = SceneKit.Child(productViewObject.transform, "ProductViewRoot");
-			Camera productViewCamera = SceneKit.Child(productViewRoot.transform, "ProductViewCamera", new Vector3(0f, 0f, -3f)).AddComponent<Camera>();
-			productViewCamera.cullingMask = 1 << productViewLayer;
-			productViewCamera.depth = 0.25f;
-			ctx.ProductView = productViewObject.AddComponent<ProductView>();
+			ctx.ProductView = ProductViewAt(main, "ProductView", new Vector3(0f, -100f, 0f), 0.25f);
 
 			// ---- profile, goals and achievements ----
 			ctx.Profile = SceneKit.Child(main, "ProfileManager").AddComponent<ProfileManager>();
@@ -418,7 +406,7 @@ namespace Host
 		{
 			GameObject go = SceneKit.Child(parent, name, new Vector3(0f, 0.9f, (zNear + zFar) / 2f));
 			go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-			Blank(go, name);
+			SceneKit.Blank(go, name);
 			go.AddComponent<BoxCollider>().size = new Vector3(1.6f, 0.2f, zFar - zNear);
 			ConveyorBelt belt = go.AddComponent<ConveyorBelt>();
 			belt.Speed = BELT_SPEED_NORMAL;
@@ -428,8 +416,7 @@ namespace Host
 		static LightMeter Meter(Transform parent, string name, Vector3 position)
 		{
 			GameObject go = SceneKit.Child(parent, name, position);
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>().sharedMaterial = SceneKit.BlankMaterial(name);
+			SceneKit.Blank(go, name);
 			LightMeter meter = go.AddComponent<LightMeter>();
 			meter.LightSize = new Vector2(0.1f, 0.1f);
 			meter.ValueGradient = new Gradient();
@@ -441,12 +428,16 @@ namespace Host
 			return meter;
 		}
 
-		static MeshRenderer Blank(GameObject go, string name)
+		/// <summary>A Scanline under the parent (a camera), with its background line behind it.</summary>
+		static Scanline ScanlineUnder(Transform parent, string name)
 		{
-			go.AddComponent<MeshFilter>();
-			MeshRenderer renderer = go.AddComponent<MeshRenderer>();
-			renderer.sharedMaterial = SceneKit.BlankMaterial(name);
-			return renderer;
+			GameObject go = SceneKit.Child(parent, name);
+			Scanline scanline = go.AddComponent<Scanline>();
+			scanline.MaxScanDistance = 1.5f;
+			GameObject bgLine = SceneKit.Child(go.transform, name + "Background", new Vector3(0f, 0f, 10f));
+			SceneKit.Blank(bgLine, name + "Background");
+			scanline.BGLineRef = bgLine.transform;
+			return scanline;
 		}
 
 		static SimpleUISlide Slide(GameObject go, Vector3 outOffset)
@@ -460,9 +451,7 @@ namespace Host
 		/// (the spinner measures finger positions from there).</summary>
 		static UIRect TouchArea(Transform parent, string name, float height)
 		{
-			UIRect rect = SceneKit.Rect<UIRect>(parent, name, Screen.width, height, new Vector3(-Screen.width / 2f, height / 2f, 0f));
-			rect.PivotAnchor = TextAnchor.UpperLeft;
-			return rect;
+			return SceneKit.UpperLeftRect<UIRect>(parent, name, Screen.width, height, new Vector3(-Screen.width / 2f, height / 2f, 0f));
 		}
 
 		/// <summary>A toggle whose label shows its state.</summary>
@@ -583,9 +572,7 @@ namespace Host
 		static Product ProductPrefab(Transform holder, ProductDef def, GameObject barcode)
 		{
 			GameObject go = SceneKit.Child(holder, def.Name);
-			Material material = SceneKit.BlankMaterial(def.Name);
-			go.AddComponent<MeshFilter>();
-			go.AddComponent<MeshRenderer>().sharedMaterial = material;
+			Material material = SceneKit.Blank(go, def.Name).sharedMaterial;
 			go.AddComponent<BoxCollider>().size = def.Size;
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<PausableRigidBody>();

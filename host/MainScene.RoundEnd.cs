@@ -28,14 +28,6 @@ namespace Host
 			BuildResults(ctx);
 		}
 
-		/// <summary>A menu root of a round-end screen; inactive, since each screen switches it on at enter.</summary>
-		static GameObject RoundEndRoot(MainContext ctx, string name)
-		{
-			GameObject root = SceneKit.Child(ctx.UIRoot, name);
-			root.SetActive(false);
-			return root;
-		}
-
 		/// <summary>A blank texture of a few pixels, all of one colour.</summary>
 		static Texture2D BlankTexture(int size, Color color)
 		{
@@ -48,20 +40,12 @@ namespace Host
 			return tex;
 		}
 
-		/// <summary>A rect laid out from its upper-left corner (as the pad and the scrolled receipt expect).</summary>
-		static T UpperLeftRect<T>(Transform parent, string name, float width, float height, Vector3 localPosition) where T : UIRect
-		{
-			T rect = SceneKit.Rect<T>(parent, name, width, height, localPosition);
-			rect.PivotAnchor = TextAnchor.UpperLeft;
-			return rect;
-		}
-
 		// ---------------------------------------------------------------- Sign
 
 		static void BuildSign(MainContext ctx)
 		{
-			GameObject screen = ctx.States["Sign"].gameObject;
-			GameObject root = RoundEndRoot(ctx, "SignMenuRoot");
+			GameObject screen = ScreenObject(ctx, "Sign");
+			GameObject root = MenuRoot(ctx, "SignMenuRoot", false);
 			FlowSignState flow = screen.AddComponent<FlowSignState>();
 			flow.SignMenuRootRef = root;
 			flow.ContinueSignal = SceneKit.Signal(screen, ctx.States["Results"]);
@@ -78,7 +62,7 @@ namespace Host
 				flow.PlayerLevelColors[i] = Color.Lerp(Color.white, new Color(1f, 0.8f, 0.2f, 1f), (float)i / (RANK_COUNT - 1));
 
 			// The pad draws from its upper-left corner: a touch's local x right, y down.
-			UIImageRect padImage = UpperLeftRect<UIImageRect>(root.transform, "Pad", RECEIPT_W, 240f, new Vector3(-RECEIPT_W * 0.5f, 140f, 0f));
+			UIImageRect padImage = SceneKit.UpperLeftRect<UIImageRect>(root.transform, "Pad", RECEIPT_W, 240f, new Vector3(-RECEIPT_W * 0.5f, 140f, 0f));
 			UIScribblePad pad = padImage.gameObject.AddComponent<UIScribblePad>();
 			pad.Target = screen;
 			pad.UI_Camera = ctx.UICamera;
@@ -97,8 +81,8 @@ namespace Host
 
 		static void BuildProductUnlock(MainContext ctx)
 		{
-			GameObject screen = ctx.States["ProductUnlock"].gameObject;
-			GameObject root = RoundEndRoot(ctx, "UnlockMenuRoot");
+			GameObject screen = ScreenObject(ctx, "ProductUnlock");
+			GameObject root = MenuRoot(ctx, "UnlockMenuRoot", false);
 			// Plays "Present" and "Dismiss".
 			root.AddComponent<Animator>();
 			FlowProductUnlockState flow = screen.AddComponent<FlowProductUnlockState>();
@@ -119,8 +103,8 @@ namespace Host
 
 		static void BuildResults(MainContext ctx)
 		{
-			GameObject screen = ctx.States["Results"].gameObject;
-			GameObject root = RoundEndRoot(ctx, "ResultsMenuRoot");
+			GameObject screen = ScreenObject(ctx, "Results");
+			GameObject root = MenuRoot(ctx, "ResultsMenuRoot", false);
 			FlowResultsState flow = screen.AddComponent<FlowResultsState>();
 			flow.ResultsMenuRootRef = root;
 			flow.BackToMenuSignal = SceneKit.Signal(screen, ctx.States["MainMenu"]);
@@ -133,7 +117,7 @@ namespace Host
 			flow.DefaultSignTexture = BlankTexture(4, new Color(1f, 1f, 1f, 0f));
 
 			// The receipt scrolls up and down; its rows are laid out from their upper-left corners.
-			UIRect scrollRect = UpperLeftRect<UIRect>(root.transform, "Receipt", RECEIPT_W, 640f, new Vector3(-RECEIPT_W * 0.5f, 420f, 0f));
+			UIRect scrollRect = SceneKit.UpperLeftRect<UIRect>(root.transform, "Receipt", RECEIPT_W, 640f, new Vector3(-RECEIPT_W * 0.5f, 420f, 0f));
 			UIScrollView scroll = scrollRect.gameObject.AddComponent<UIScrollView>();
 			scroll.AllowedMovement = (int)UIScrollView.MovementDirection.UpDown;
 			scroll.Target = screen;
@@ -142,7 +126,7 @@ namespace Host
 			flow.ReceiptScrollRoot = scroll;
 
 			// Header: the store's heading, the cashier's note, the total (with Share beside it).
-			UIRect header = UpperLeftRect<UIRect>(scroll.transform, "ReceiptHeader", RECEIPT_W, 260f, new Vector3(0f, 10f, 0.1f));
+			UIRect header = SceneKit.UpperLeftRect<UIRect>(scroll.transform, "ReceiptHeader", RECEIPT_W, 260f, new Vector3(0f, 10f, 0.1f));
 			flow.HeaderRef = header;
 			flow.ReceiptHeaderRef = SceneKit.Text(header.transform, "ReceiptHeading", "SUPERMARKET CHECKOUT", RECEIPT_W, 50f, new Vector3(RECEIPT_W * 0.5f, -35f, 0f));
 			flow.CashierNoteRef = SceneKit.Text(header.transform, "CashierNote", string.Empty, RECEIPT_W, 80f, new Vector3(RECEIPT_W * 0.5f, -100f, 0f));
@@ -155,7 +139,7 @@ namespace Host
 			flow.ShareButtonRef = SceneKit.Button(container.transform, "Share", GameButton.ButtonFunction.Share, screen, 160f, 70f, new Vector3(180f, 0f, 0f), "Share");
 
 			// One high-score row: place, signature and score; the first row is this one, the others are copies.
-			UIRect row = UpperLeftRect<UIRect>(scroll.transform, "ScoreItem", RECEIPT_W, SCORE_ROW_H, new Vector3(0f, -250f, 0f));
+			UIRect row = SceneKit.UpperLeftRect<UIRect>(scroll.transform, "ScoreItem", RECEIPT_W, SCORE_ROW_H, new Vector3(0f, -250f, 0f));
 			ScoreItemUI item = row.gameObject.AddComponent<ScoreItemUI>();
 			item.PlaceRef = SceneKit.Text(row.transform, "Place", string.Empty, 60f, SCORE_ROW_H, new Vector3(40f, -SCORE_ROW_H * 0.5f, 0f));
 			item.SignImageRef = SceneKit.Image(row.transform, "Signature", 240f, SCORE_ROW_H, new Vector3(220f, -SCORE_ROW_H * 0.5f, 0f));
@@ -163,13 +147,13 @@ namespace Host
 			flow.ScoreItemRootRef = row.gameObject;
 
 			// Footer, placed under the last row: the total again and the thanks.
-			UIRect extraFooter = UpperLeftRect<UIRect>(scroll.transform, "ReceiptFooter", RECEIPT_W, 160f, new Vector3(0f, -750f, 0f));
+			UIRect extraFooter = SceneKit.UpperLeftRect<UIRect>(scroll.transform, "ReceiptFooter", RECEIPT_W, 160f, new Vector3(0f, -750f, 0f));
 			flow.ExtraFooterRef = extraFooter;
 			flow.FooterScoreRef = SceneKit.Text(extraFooter.transform, "FooterTotal", string.Empty, RECEIPT_W, 50f, new Vector3(RECEIPT_W * 0.5f, -40f, 0f));
 			SceneKit.Text(extraFooter.transform, "FooterThanks", "PLEASE COME AGAIN", RECEIPT_W, 50f, new Vector3(RECEIPT_W * 0.5f, -100f, 0f));
 
 			// A line of the bought items, as the receipt's rows are drawn; kept aside.
-			GameObject line = UpperLeftRect<UIRect>(root.transform, "ReceiptItem", RECEIPT_W, 40f, Vector3.zero).gameObject;
+			GameObject line = SceneKit.UpperLeftRect<UIRect>(root.transform, "ReceiptItem", RECEIPT_W, 40f, Vector3.zero).gameObject;
 			line.SetActive(false);
 			ReceiptItemUI lineUI = line.AddComponent<ReceiptItemUI>();
 			lineUI.NameRef = SceneKit.Text(line.transform, "ItemName", string.Empty, 260f, 40f, new Vector3(130f, -20f, 0f));

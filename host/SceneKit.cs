@@ -39,6 +39,15 @@ namespace Host
 			return m;
 		}
 
+		/// <summary>A mesh drawn with a blank material of that name.</summary>
+		public static MeshRenderer Blank(GameObject go, string name)
+		{
+			go.AddComponent<MeshFilter>();
+			MeshRenderer renderer = go.AddComponent<MeshRenderer>();
+			renderer.sharedMaterial = BlankMaterial(name);
+			return renderer;
+		}
+
 		/// <summary>The scene's UIFont over one blank dynamic font.</summary>
 		public static UIFont Font(Transform parent)
 		{
@@ -59,13 +68,19 @@ namespace Host
 		{
 			GameObject go = Child(parent, name, localPosition);
 			if (typeof(UIQuadBuilder).IsAssignableFrom(typeof(T)))
-			{
-				go.AddComponent<MeshFilter>();
-				go.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial(name);
-			}
+				Blank(go, name);
 			T rect = go.AddComponent<T>();
 			rect.PivotAnchor = TextAnchor.MiddleCenter;
 			rect.setSize(new Vector2(width, height), false);
+			return rect;
+		}
+
+		/// <summary>A rect laid out from its upper-left corner (as the pad, the scrolled lists and the
+		/// spinners measure from there).</summary>
+		public static T UpperLeftRect<T>(Transform parent, string name, float width, float height, Vector3 localPosition) where T : UIRect
+		{
+			T rect = Rect<T>(parent, name, width, height, localPosition);
+			rect.PivotAnchor = TextAnchor.UpperLeft;
 			return rect;
 		}
 
@@ -88,24 +103,24 @@ namespace Host
 		/// its function, a blank image and (when label is given) a text child.</summary>
 		public static UIButton Button(Transform parent, string name, GameButton.ButtonFunction function, GameObject target, float width, float height, Vector3 localPosition, string label = null)
 		{
-			UIButton button = Rect<UIRect>(parent, name, width, height, localPosition).gameObject.AddComponent<UIButton>();
-			button.Target = target;
-			button.gameObject.AddComponent<GameButton>().ButtonType = function;
-			Image(button.transform, name + "Image", width, height, Vector3.zero);
-			if (label != null)
-				Text(button.transform, name + "Label", label, width, height, Vector3.zero);
-			return button;
+			return Widget<UIButton>(parent, name, function, target, width, height, localPosition, label);
 		}
 
+		/// <summary>A toggle, held as a button is.</summary>
 		public static UIToggle Toggle(Transform parent, string name, GameButton.ButtonFunction function, GameObject target, float width, float height, Vector3 localPosition, string label = null)
 		{
-			UIToggle toggle = Rect<UIRect>(parent, name, width, height, localPosition).gameObject.AddComponent<UIToggle>();
-			toggle.Target = target;
-			toggle.gameObject.AddComponent<GameButton>().ButtonType = function;
-			Image(toggle.transform, name + "Image", width, height, Vector3.zero);
+			return Widget<UIToggle>(parent, name, function, target, width, height, localPosition, label);
+		}
+
+		static T Widget<T>(Transform parent, string name, GameButton.ButtonFunction function, GameObject target, float width, float height, Vector3 localPosition, string label) where T : UIWidgetBase
+		{
+			T widget = Rect<UIRect>(parent, name, width, height, localPosition).gameObject.AddComponent<T>();
+			widget.Target = target;
+			widget.gameObject.AddComponent<GameButton>().ButtonType = function;
+			Image(widget.transform, name + "Image", width, height, Vector3.zero);
 			if (label != null)
-				Text(toggle.transform, name + "Label", label, width, height, Vector3.zero);
-			return toggle;
+				Text(widget.transform, name + "Label", label, width, height, Vector3.zero);
+			return widget;
 		}
 
 		/// <summary>A Signal on the screen's object leading to endState (null: the code sets it at run time).</summary>

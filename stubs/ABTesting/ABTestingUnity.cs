@@ -1,4 +1,4 @@
-// Stand-in for the A/B testing Java plug-in (com.ct.abtestingunity.ABTestingUnity): keeps and logs what it is asked, answers the named init callback, and returns each value's default unless a test set one.
+// Stand-in for the A/B testing Java plug-in (com.ct.abtestingunity.ABTestingUnity): logs what it is asked, answers the named init callback, and returns each value's default unless a test set one.
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -8,13 +8,8 @@ namespace ABTesting
 	[AndroidJavaStandIn("com.ct.abtestingunity.ABTestingUnity")]
 	public class ABTestingUnity
 	{
-		/// <summary>Every call it was asked, in order ("Initialize ...", "GetIntResult ...").</summary>
-		public static readonly List<string> Calls = new List<string>();
-
 		static ABTestingUnity s_Instance;
 		static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
-
-		public static int DebugLog { get; private set; }
 
 		/// <summary>Test-only: the value the plug-in holds for a content and key.</summary>
 		public static void SetValue(string content, string key, object value)
@@ -41,7 +36,6 @@ namespace ABTesting
 
 		public void SetDebugLog(int on)
 		{
-			DebugLog = on;
 			Record("SetDebugLog " + on);
 		}
 
@@ -78,7 +72,6 @@ namespace ABTesting
 
 		static void Record(string call)
 		{
-			Calls.Add(call);
 			Debug.Log("ABTestingUnity: " + call);
 		}
 	}

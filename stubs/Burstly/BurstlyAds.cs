@@ -29,8 +29,6 @@ public static class BurstlyAds
 	static readonly Dictionary<string, Placement> s_Placements = new Dictionary<string, Placement>();
 	static readonly HashSet<string> s_NoFill = new HashSet<string>();
 
-	public static string CallbackGameObjectName { get { return s_CallbackGameObjectName; } }
-
 	public static Placement GetPlacement(string placementName)
 	{
 		Placement p;

@@ -5,13 +5,7 @@ using UnityEngine;
 public static class BurstlyCurrency
 {
 	static string s_CallbackGameObjectName = string.Empty;
-	static string s_PublisherId;
-	static string s_UserId;
 	static readonly Dictionary<string, int> s_Balances = new Dictionary<string, int>();
-
-	public static string CallbackGameObjectName { get { return s_CallbackGameObjectName; } }
-	public static string PublisherId { get { return s_PublisherId; } }
-	public static string UserId { get { return s_UserId; } }
 
 	public static void setCallbackGameObjectName(string callbackGameObjectName)
 	{
@@ -21,8 +15,6 @@ public static class BurstlyCurrency
 
 	public static void initialize(string publisherId, string userId)
 	{
-		s_PublisherId = publisherId;
-		s_UserId = userId;
 		Debug.Log("BurstlyCurrency: initialize publisher " + publisherId + " user " + userId);
 	}
 
@@ -30,11 +22,6 @@ public static class BurstlyCurrency
 	{
 		int balance;
 		return s_Balances.TryGetValue(currency, out balance) ? balance : 0;
-	}
-
-	public static void increaseBalance(string currency, int amount)
-	{
-		SetBalance(currency, getBalance(currency) + amount);
 	}
 
 	public static void decreaseBalance(string currency, int amount)

@@ -23,8 +23,6 @@ namespace Email
 		static EmailManager s_Instance;
 		static string s_CallbackGameObjectName = string.Empty;
 
-		public static string CallbackGameObjectName { get { return s_CallbackGameObjectName; } }
-
 		public static EmailManager GetInstance()
 		{
 			if (s_Instance == null)

@@ -1,4 +1,4 @@
-// Stand-in for the Fabric audio middleware's EventManager: no sound, it keeps which events play, the switches, pitches, volumes, parameters and mixer presets set, and logs each call.
+// Stand-in for the Fabric audio middleware's EventManager: no sound, it keeps which events play and the switches set, and logs each call.
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
@@ -26,12 +26,8 @@ namespace Fabric
 	{
 		static EventManager s_Instance;
 
-		readonly Dictionary<string, bool> m_Active = new Dictionary<string, bool>();	// event name -> paused
+		readonly HashSet<string> m_Active = new HashSet<string>();
 		readonly Dictionary<string, string> m_Switches = new Dictionary<string, string>();
-		readonly Dictionary<string, float> m_Pitches = new Dictionary<string, float>();
-		readonly Dictionary<string, float> m_Volumes = new Dictionary<string, float>();
-		readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
-		readonly List<string> m_Presets = new List<string>();
 
 		public static EventManager Instance
 		{
@@ -90,50 +86,12 @@ namespace Fabric
 
 		public bool IsEventActive(string eventName, GameObject parentGameObject)
 		{
-			return m_Active.ContainsKey(eventName);
+			return m_Active.Contains(eventName);
 		}
 
 		public void SetParameter(string eventName, string parameterName, float value, GameObject parentGameObject)
 		{
-			m_Parameters[eventName + "/" + parameterName] = value;
 			Debug.Log("Fabric: SetParameter " + eventName + " " + parameterName + "=" + value.ToString(CultureInfo.InvariantCulture) + On(parentGameObject));
-		}
-
-		// What the stand-in keeps, for tests and the log.
-
-		public bool IsEventPaused(string eventName)
-		{
-			bool paused;
-			return m_Active.TryGetValue(eventName, out paused) && paused;
-		}
-
-		public string GetSwitch(string eventName)
-		{
-			string value;
-			return m_Switches.TryGetValue(eventName, out value) ? value : null;
-		}
-
-		public float GetPitch(string eventName)
-		{
-			float value;
-			return m_Pitches.TryGetValue(eventName, out value) ? value : 1.0f;
-		}
-
-		public float GetVolume(string eventName)
-		{
-			float value;
-			return m_Volumes.TryGetValue(eventName, out value) ? value : 1.0f;
-		}
-
-		public float GetParameter(string eventName, string parameterName)
-		{
-			float value;
-			return m_Parameters.TryGetValue(eventName + "/" + parameterName, out value) ? value : 0.0f;
-		}
-
-		public bool IsPresetActive(string presetName)
-		{
-			return m_Presets.Contains(presetName);
 		}
 
 		void Post(string eventName, EventAction eventAction, object parameter, GameObject parentGameObject)
@@ -141,40 +99,13 @@ namespace Fabric
 			switch (eventAction)
 			{
 			case EventAction.PlaySound:
-				m_Active[eventName] = false;
+				m_Active.Add(eventName);
 				break;
 			case EventAction.StopSound:
 				m_Active.Remove(eventName);
 				break;
-			case EventAction.PauseSound:
-				if (m_Active.ContainsKey(eventName))
-				{
-					m_Active[eventName] = true;
-				}
-				break;
-			case EventAction.UnpauseSound:
-				if (m_Active.ContainsKey(eventName))
-				{
-					m_Active[eventName] = false;
-				}
-				break;
-			case EventAction.SetVolume:
-				m_Volumes[eventName] = System.Convert.ToSingle(parameter, CultureInfo.InvariantCulture);
-				break;
-			case EventAction.SetPitch:
-				m_Pitches[eventName] = System.Convert.ToSingle(parameter, CultureInfo.InvariantCulture);
-				break;
 			case EventAction.SetSwitch:
 				m_Switches[eventName] = (string)parameter;
-				break;
-			case EventAction.AddPreset:
-				if (!m_Presets.Contains((string)parameter))
-				{
-					m_Presets.Add((string)parameter);
-				}
-				break;
-			case EventAction.RemovePreset:
-				m_Presets.Remove((string)parameter);
 				break;
 			}
 			string shown = parameter == null ? "" : " " + System.Convert.ToString(parameter, CultureInfo.InvariantCulture);

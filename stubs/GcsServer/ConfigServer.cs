@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -32,17 +30,14 @@ namespace GcsServerStandIn
 	/// V1 answers HTTP 200 with a "response" block carrying status, message and timestamp;
 	/// V2 answers errors with an HTTP error status.
 	/// </summary>
-	public class ConfigServer : LoopbackServer
+	public class ConfigServer : LoopbackServer<ConfigRequest>
 	{
 		public static string DefaultDataFilePath
 		{
 			get { return System.IO.Path.Combine(AppContext.BaseDirectory, "GcsServer", "GcsData.json"); }
 		}
 
-		private const string TimeFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
-
 		private string m_dataFilePath;
-		private List<ConfigRequest> m_requests = new List<ConfigRequest>();
 
 		public ConfigServer(string dataFilePath)
 		{
@@ -55,17 +50,6 @@ namespace GcsServerStandIn
 			{
 				DateTime t = File.GetLastWriteTimeUtc(m_dataFilePath);
 				return new DateTime(t.Ticks - t.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
-			}
-		}
-
-		public List<ConfigRequest> Requests
-		{
-			get
-			{
-				lock (m_requests)
-				{
-					return new List<ConfigRequest>(m_requests);
-				}
 			}
 		}
 
@@ -85,15 +69,8 @@ namespace GcsServerStandIn
 			ConfigRequest seen = new ConfigRequest();
 			seen.Path = path;
 			seen.Query = query;
-			seen.Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			foreach (string name in request.Headers.AllKeys)
-			{
-				seen.Headers[name] = request.Headers[name];
-			}
-			lock (m_requests)
-			{
-				m_requests.Add(seen);
-			}
+			seen.Headers = HeadersOf(request);
+			Record(seen);
 
 			JsonObject data = (JsonObject)JsonNode.Parse(File.ReadAllText(m_dataFilePath));
 			DateTime lastModified = LastModified;
@@ -216,26 +193,10 @@ namespace GcsServerStandIn
 			}
 		}
 
-		private static string Now()
-		{
-			return DateTime.UtcNow.ToString(TimeFormat, CultureInfo.InvariantCulture);
-		}
-
-		private static string Sha1(string input)
-		{
-			byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(input));
-			return Convert.ToHexString(hash).ToLowerInvariant();
-		}
-
 		private static void Write(HttpListenerResponse response, int httpStatus, JsonObject body)
 		{
 			JsonSerializerOptions options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-			byte[] bytes = Encoding.UTF8.GetBytes(body.ToJsonString(options));
-			response.StatusCode = httpStatus;
-			response.ContentType = "application/json; charset=utf-8";
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
-			response.Close();
+			WriteJson(response, httpStatus, body.ToJsonString(options));
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using LoopbackServerStandIn;
@@ -35,21 +34,19 @@ namespace MigsServerStandIn
 	/// are read from it at construction and written to it by Stop. No receipt is valid unless
 	/// SetReceiptValid named it.
 	/// </summary>
-	public class MigsServer : LoopbackServer
+	public class MigsServer : LoopbackServer<MigsRequest>
 	{
 		public static string DefaultDataFilePath
 		{
 			get { return Path.Combine(AppContext.BaseDirectory, "MigsServer", "MigsData.json"); }
 		}
 
-		private const string TimeFormat = "yyyy-MM-dd'T'HH:mm:ss'Z'";
 		private static readonly string[] ETagCalls = { "store", "game/get-news", "gift/get-gifts", "user/get-friends" };
 
 		private readonly JsonObject m_data;
 		private readonly JsonObject m_state;
 		private readonly string m_stateFilePath;
 		private readonly HashSet<string> m_validReceipts = new HashSet<string>();
-		private readonly List<MigsRequest> m_requests = new List<MigsRequest>();
 
 		public MigsServer(string dataFilePath, string stateFilePath = null)
 		{
@@ -82,17 +79,6 @@ namespace MigsServerStandIn
 					}
 				}
 				return hosts;
-			}
-		}
-
-		public List<MigsRequest> Requests
-		{
-			get
-			{
-				lock (m_requests)
-				{
-					return new List<MigsRequest>(m_requests);
-				}
 			}
 		}
 
@@ -212,11 +198,7 @@ namespace MigsServerStandIn
 		private void AnswerCall(HttpListenerContext context)
 		{
 			HttpListenerRequest request = context.Request;
-			Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			foreach (string name in request.Headers.AllKeys)
-			{
-				headers[name] = request.Headers[name];
-			}
+			Dictionary<string, string> headers = HeadersOf(request);
 			string body;
 			using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
 			{
@@ -249,10 +231,7 @@ namespace MigsServerStandIn
 			seen.Call = deployment == null ? where : where.Substring(deployment.Length);
 			seen.Headers = headers;
 			seen.Data = dataText;
-			lock (m_requests)
-			{
-				m_requests.Add(seen);
-			}
+			Record(seen);
 			if (deployment == null)
 			{
 				Reply(seen, context.Response, 404, Result(false, 404, "Not found: " + where), null);
@@ -666,16 +645,6 @@ namespace MigsServerStandIn
 			return result;
 		}
 
-		private static string Now()
-		{
-			return DateTime.UtcNow.ToString(TimeFormat, CultureInfo.InvariantCulture);
-		}
-
-		private static string Sha1(string input)
-		{
-			return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
-		}
-
 		private static void Reply(MigsRequest seen, HttpListenerResponse response, int httpStatus, JsonObject body, string etag)
 		{
 			seen.Answer = body.ToJsonString();
@@ -684,16 +653,11 @@ namespace MigsServerStandIn
 
 		private static void Write(HttpListenerResponse response, int httpStatus, JsonObject body, string etag)
 		{
-			byte[] bytes = Encoding.UTF8.GetBytes(body.ToJsonString());
-			response.StatusCode = httpStatus;
-			response.ContentType = "application/json; charset=utf-8";
 			if (etag != null)
 			{
 				response.AddHeader("ETag", etag);
 			}
-			response.ContentLength64 = bytes.Length;
-			response.OutputStream.Write(bytes, 0, bytes.Length);
-			response.Close();
+			WriteJson(response, httpStatus, body.ToJsonString());
 		}
 	}
 }
