@@ -122,6 +122,8 @@ namespace Tests
 			from.EventDispatcher.AddListener<StateExitEvent>(e => { calls.Add("exit From"); exitArgs = e.mArgs; return false; });
 			to.EventDispatcher.AddListener<StateEnterEvent>(e => { calls.Add("enter To"); enterArgs = e.mArgs; return false; });
 			signal.ActivateSignal();
+			Assert.Empty(calls);
+			EngineHost.Step();
 
 			Assert.Equal(new[] { "exit From", "enter To" }, calls);
 			Assert.Same(exitArgs, enterArgs);

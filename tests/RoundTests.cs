@@ -89,6 +89,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LeavingARoundLogsItsItemsAndScore()
+		{
+			using (TestGame game = StartRound())
+			{
+				Product p = Grab(game);
+				ScanHeld(game);
+				game.Run("tap PauseButton", "wait 0.5", "tap Menu", "wait 1");
+				Assert.Contains("action=quit message=1, " + p.PriceInCents + ", ", game.Log.ToString());
+			}
+		}
+
+		[Fact]
 		public void BeltsRunAtTheDifficultysSpeed()
 		{
 			using (TestGame game = StartRound("Hard"))

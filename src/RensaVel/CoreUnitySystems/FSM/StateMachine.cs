@@ -6,7 +6,8 @@ namespace RensaVel.CoreUnitySystems.FSM
 	/// <summary>
 	/// Keeps the current state of the screens: Begin enters StartState, every frame the current
 	/// state gets a StateUpdateEvent, and a change (from a Signal) raises the exit event on the
-	/// old state and the enter event on the new one, with the same StateChangeArgs.
+	/// old state and the enter event on the new one, with the same StateChangeArgs. A change is
+	/// taken at the machine's next update, so the code that asked for it runs on in the old state.
 	/// </summary>
 	public class StateMachine : MonoBehaviour
 	{
@@ -17,7 +18,6 @@ namespace RensaVel.CoreUnitySystems.FSM
 		private State mCurrentState = null;
 		private Transition mTransition = new Transition();
 		private Queue<State> mPendingStates = new Queue<State>();
-		private bool mBusy = false;
 
 		public static StateMachine Instance
 		{
@@ -49,24 +49,20 @@ namespace RensaVel.CoreUnitySystems.FSM
 		{
 			Logger.LogInfo(this, "Starting in state " + (StartState != null ? StartState.name : "(none)"), Logger.TagFlags.CORE);
 			ChangeState(StartState);
+			PerformPendingChanges();
 		}
 
 		/// <summary>
-		/// Leaves the current state for endState. Asked for during another change or during the
-		/// current state's update, it follows right after that.
+		/// Leaves the current state for endState at the machine's next update. Asked for during
+		/// another change, it follows right after that one; two in one frame follow in turn.
 		/// </summary>
 		public void ChangeState(State endState)
 		{
 			mPendingStates.Enqueue(endState);
-			if (!mBusy)
-			{
-				PerformPendingChanges();
-			}
 		}
 
 		private void PerformPendingChanges()
 		{
-			mBusy = true;
 			try
 			{
 				while (mPendingStates.Count > 0)
@@ -83,29 +79,15 @@ namespace RensaVel.CoreUnitySystems.FSM
 			{
 				// A handler that throws drops the changes still queued behind it.
 				mPendingStates.Clear();
-				mBusy = false;
 			}
 		}
 
 		void Update()
 		{
-			if (mCurrentState == null)
-			{
-				return;
-			}
-
-			mBusy = true;
-			try
+			PerformPendingChanges();
+			if (mCurrentState != null)
 			{
 				mCurrentState.EventDispatcher.DispatchEvent(new StateUpdateEvent());
-			}
-			finally
-			{
-				mBusy = false;
-			}
-			if (mPendingStates.Count > 0)
-			{
-				PerformPendingChanges();
 			}
 		}
 	}
