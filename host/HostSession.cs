@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using GcsServerStandIn;
+using RensaVel.CoreUnitySystems;
 using RensaVel.CoreUnitySystems.FSM;
 using UnityEngine;
 
@@ -17,6 +18,8 @@ namespace Host
 		const int TAP_FRAMES = 1;
 		/// <summary>A drag moves the finger over this many frames.</summary>
 		const int DRAG_FRAMES = 10;
+		/// <summary>A twist's fingers are this many pixels from the object's centre.</summary>
+		const float TWIST_RADIUS = 80f;
 
 		/// <summary>The hosts the GCS client names; the setting points them at the stand-in.</summary>
 		static readonly string[] CONFIG_SERVER_HOSTS = { "int.configservice.example", "stage.configservice.example", "api.configservice.example" };
@@ -85,12 +88,35 @@ namespace Host
 					EngineHost.Step();
 					break;
 				case "tap":
-					if (parts.Length < 2) { m_Out.WriteLine("usage: tap <GameObject name>"); break; }
-					Tap(string.Join(" ", parts, 1, parts.Length - 1));
+					if (parts.Length < 2) { m_Out.WriteLine("usage: tap <GameObject name> | tap <x> <y>"); break; }
+					float x, y;
+					if (parts.Length == 3 && TryParseFloat(parts[1], out x) && TryParseFloat(parts[2], out y))
+						Tap(new Vector2(x, y));
+					else
+						Tap(string.Join(" ", parts, 1, parts.Length - 1));
 					break;
 				case "drag":
-					if (parts.Length < 4) { m_Out.WriteLine("usage: drag <name> <dx> <dy>"); break; }
-					Drag(string.Join(" ", parts, 1, parts.Length - 3), ParseFloat(parts[parts.Length - 2]), ParseFloat(parts[parts.Length - 1]));
+					if (parts.Length < 4) { m_Out.WriteLine("usage: drag <name> <dx> <dy> [<fromX> <fromY>]"); break; }
+					// With a start offset from the centre, the last four words are numbers.
+					int numbers = parts.Length >= 6 && TryParseFloat(parts[parts.Length - 4], out x) && TryParseFloat(parts[parts.Length - 3], out y) ? 4 : 2;
+					Vector2 from = numbers == 4 ? new Vector2(ParseFloat(parts[parts.Length - 2]), ParseFloat(parts[parts.Length - 1])) : Vector2.zero;
+					Drag(string.Join(" ", parts, 1, parts.Length - 1 - numbers), ParseFloat(parts[parts.Length - numbers]), ParseFloat(parts[parts.Length - numbers + 1]), from);
+					break;
+				case "twist":
+					if (parts.Length < 3) { m_Out.WriteLine("usage: twist <name> <degrees>"); break; }
+					Twist(string.Join(" ", parts, 1, parts.Length - 2), ParseFloat(parts[parts.Length - 1]));
+					break;
+				case "background":
+					EngineHost.Background();
+					break;
+				case "foreground":
+					EngineHost.Foreground();
+					EngineHost.Step();
+					break;
+				case "headphones":
+					// The native side's message, as its plug-in sends it: to the EnvironmentManager's object, next frame.
+					MainThreadQueue.UnitySendMessage(EnvironmentManager.Instance.name, "OnHeadphonesConnected", parts.Length > 1 && parts[1].ToLowerInvariant() == "in" ? "1" : "0");
+					EngineHost.Step();
 					break;
 				case "look":
 					Look();
@@ -101,7 +127,7 @@ namespace Host
 					EngineHost.Step();
 					break;
 				default:
-					m_Out.WriteLine("unknown command: " + parts[0] + " (tap, drag, key, wait, look, alert, quit)");
+					m_Out.WriteLine("unknown command: " + parts[0] + " (tap, drag, twist, key, wait, look, alert, background, foreground, headphones, quit)");
 					break;
 			}
 			m_Out.Flush();
@@ -175,11 +201,21 @@ namespace Host
 			return float.Parse(s, CultureInfo.InvariantCulture);
 		}
 
+		static bool TryParseFloat(string s, out float value)
+		{
+			return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+		}
+
 		public void Tap(string name)
 		{
 			Vector2 pos;
-			if (!ScreenPointOf(name, out pos))
-				return;
+			if (ScreenPointOf(name, out pos))
+				Tap(pos);
+		}
+
+		/// <summary>A tap at a screen point (pixels, origin bottom left).</summary>
+		public void Tap(Vector2 pos)
+		{
 			EngineHost.QueueTouch(0, TouchPhase.Began, pos);
 			for (int i = 0; i < TAP_FRAMES; i++)
 				EngineHost.Step();
@@ -188,11 +224,13 @@ namespace Host
 			EngineHost.Step();
 		}
 
-		public void Drag(string name, float dx, float dy)
+		/// <summary>A finger put down at that offset from the object's centre, moved by dx, dy in a line, lifted.</summary>
+		public void Drag(string name, float dx, float dy, Vector2 from)
 		{
 			Vector2 start;
 			if (!ScreenPointOf(name, out start))
 				return;
+			start += from;
 			EngineHost.QueueTouch(0, TouchPhase.Began, start);
 			EngineHost.Step();
 			for (int i = 1; i <= DRAG_FRAMES; i++)
@@ -201,6 +239,29 @@ namespace Host
 				EngineHost.Step();
 			}
 			EngineHost.QueueTouch(0, TouchPhase.Ended, start + new Vector2(dx, dy));
+			EngineHost.Step();
+			EngineHost.Step();
+		}
+
+		/// <summary>Two fingers put down either side of the object's centre, turned about it by that many
+		/// degrees (counter-clockwise on the screen) over a few frames, then lifted.</summary>
+		public void Twist(string name, float degrees)
+		{
+			Vector2 centre;
+			if (!ScreenPointOf(name, out centre))
+				return;
+			Vector2 arm = Vector2.zero;
+			for (int i = 0; i <= DRAG_FRAMES; i++)
+			{
+				float a = degrees * Mathf.Deg2Rad * i / DRAG_FRAMES;
+				arm = new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * TWIST_RADIUS;
+				TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+				EngineHost.QueueTouch(0, phase, centre + arm);
+				EngineHost.QueueTouch(1, phase, centre - arm);
+				EngineHost.Step();
+			}
+			EngineHost.QueueTouch(0, TouchPhase.Ended, centre + arm);
+			EngineHost.QueueTouch(1, TouchPhase.Ended, centre - arm);
 			EngineHost.Step();
 			EngineHost.Step();
 		}

@@ -101,6 +101,46 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GoingToTheBackgroundPausesTheRound()
+		{
+			using (TestGame game = StartRound())
+			{
+				// No frames run in the background; the pause is taken once the app is back.
+				game.Run("background", "wait 1");
+				Assert.Equal("InGame", CurrentScreen());
+				game.Run("foreground", "wait 0.5");
+				Assert.Equal("Pause", CurrentScreen());
+			}
+		}
+
+		[Fact]
+		public void HeadphonesOutPausesTheRoundAndTurnsMusicOff()
+		{
+			using (TestGame game = StartRound())
+			{
+				Assert.True(GameLogicManager.Instance.MUSIC_Enabled);
+				game.Run("headphones out", "wait 0.5");
+				Assert.Equal("Pause", CurrentScreen());
+				Assert.False(GameLogicManager.Instance.MUSIC_Enabled);
+			}
+		}
+
+		[Fact]
+		public void TwistTurnsTheHeldProductAboutTheViewAxis()
+		{
+			using (TestGame game = StartRound())
+			{
+				Product p = Grab(game);
+				Quaternion before = Quaternion.Inverse(Camera.main.transform.rotation) * p.Barcode.transform.rotation;
+				game.Run("twist Spinner 20");
+				Quaternion after = Quaternion.Inverse(Camera.main.transform.rotation) * p.Barcode.transform.rotation;
+				// Its facing (how far it is turned from the screen) stays; its tilt in the screen's plane changes.
+				Assert.Equal((before * Vector3.forward).z, (after * Vector3.forward).z, 2);
+				Assert.True(Vector3.Angle(before * Vector3.right, after * Vector3.right) > 10f);
+			}
+		}
+
+		[Fact]
 		public void BeltsRunAtTheDifficultysSpeed()
 		{
 			using (TestGame game = StartRound("Hard"))

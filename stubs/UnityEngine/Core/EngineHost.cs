@@ -25,6 +25,7 @@ namespace UnityEngine
 		static readonly List<Alert> s_Alerts = new List<Alert>();
 		static string s_PersistentDataPath;
 		internal static bool s_QuitRequested;
+		static bool s_InBackground;
 
 		/// <summary>
 		/// Application.persistentDataPath: set here, else the environment variable PERSISTENT_DATA_PATH, else
@@ -71,9 +72,10 @@ namespace UnityEngine
 			return index >= 0 && index < s_SceneBuilders.Count ? s_SceneBuilders[index] : null;
 		}
 
-		/// <summary>Runs one frame.</summary>
+		/// <summary>Runs one frame (none while the app is in the background).</summary>
 		public static void Step()
 		{
+			if (s_InBackground) return;
 			WWW.AwaitInFlight();
 			Runtime.Frame();
 		}
@@ -82,7 +84,24 @@ namespace UnityEngine
 		public static void RunFor(float seconds)
 		{
 			double end = Time.s_Unscaled + seconds;
-			while (Time.s_Unscaled < end - 1e-6) Step();
+			while (!s_InBackground && Time.s_Unscaled < end - 1e-6) Step();
+		}
+
+		/// <summary>The app goes to the background, as on Android: OnApplicationFocus(false), then
+		/// OnApplicationPause(true); no frames run until Foreground.</summary>
+		public static void Background()
+		{
+			Runtime.Broadcast("OnApplicationFocus", false);
+			Runtime.Broadcast("OnApplicationPause", true);
+			s_InBackground = true;
+		}
+
+		/// <summary>The app comes back: OnApplicationPause(false), then OnApplicationFocus(true).</summary>
+		public static void Foreground()
+		{
+			s_InBackground = false;
+			Runtime.Broadcast("OnApplicationPause", false);
+			Runtime.Broadcast("OnApplicationFocus", true);
 		}
 
 		/// <summary>Destroys every object, forgets the loaded scene, time, input, alerts and the PlayerPrefs in memory.</summary>
@@ -96,6 +115,7 @@ namespace UnityEngine
 			MainThreadQueue.Clear();
 			s_Alerts.Clear();
 			s_QuitRequested = false;
+			s_InBackground = false;
 		}
 
 		public static void QueueTouch(int fingerId, TouchPhase phase, Vector2 position)

@@ -294,6 +294,16 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>A message from the device (OnApplicationFocus, OnApplicationPause) to every running behaviour that has the method.</summary>
+		internal static void Broadcast(string methodName, object value)
+		{
+			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			{
+				object result;
+				if (mb.m_Awoken && Runs(mb)) Messages.Call(mb, methodName, value, out result);
+			}
+		}
+
 		static void DrainMainThreadQueue()
 		{
 			while (true)
