@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using GcsServerStandIn;
@@ -135,7 +136,8 @@ namespace Host
 		}
 
 		/// <summary>The plain stand-in for the screen: the current screen, the texts and active buttons in
-		/// its cameras' view, the products on the checkout, the one held (how its barcode is seen) and those shown spinning.</summary>
+		/// its cameras' view, the products on the checkout, the one held (how its barcode is seen) and those shown spinning,
+		/// the named images, hidden objects and lights in view, and the debug overlay's buttons.</summary>
 		public void Look()
 		{
 			StateMachine machine = StateMachine.Instance;
@@ -176,6 +178,24 @@ namespace Host
 				if (view.Product != null && view.Product.activeInHierarchy)
 					m_Out.WriteLine("  product " + view.Product.name + " (shown spinning)");
 			}
+			foreach (UIImageRect image in UnityEngine.Object.FindObjectsOfType(typeof(UIImageRect)))
+			{
+				if (!string.IsNullOrEmpty(image.AtlasRectName) && (image.renderer == null || image.renderer.enabled) && InView(image.gameObject))
+					m_Out.WriteLine("  image " + image.name + ": " + image.AtlasRectName);
+			}
+			foreach (HiddenTarget hidden in UnityEngine.Object.FindObjectsOfType(typeof(HiddenTarget)))
+			{
+				if (InView(hidden.gameObject))
+					m_Out.WriteLine("  hidden " + hidden.name);
+			}
+			foreach (Light light in UnityEngine.Object.FindObjectsOfType(typeof(Light)))
+			{
+				if (light.enabled && InView(light.gameObject))
+					m_Out.WriteLine("  light " + light.name + " on");
+			}
+			// The debug overlay's buttons, where `tap <x> <y>` presses them (origin bottom left).
+			foreach (KeyValuePair<string, Rect> button in EngineHost.GuiButtons)
+				m_Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "  gui {0} at {1:0},{2:0}", button.Key, button.Value.center.x, Screen.height - button.Value.center.y));
 			if (EngineHost.PendingAlert != null)
 				m_Out.WriteLine("  alert: " + EngineHost.PendingAlert);
 		}

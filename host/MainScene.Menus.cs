@@ -397,6 +397,14 @@ namespace Host
 			scan.SetActive(false);
 			flow.InterstitialScene_SW = scan;
 			flow.LightSaberRef = PromoProduct(ctx, scan.transform, "GlowSword", "PromoSword");
+			// The sword's blade grows along its x and its light comes on at a press of the Saber button.
+			LightSaberButton saber = flow.LightSaberRef.gameObject.AddComponent<LightSaberButton>();
+			GameObject blade = SceneKit.Child(flow.LightSaberRef.transform, "SaberBlade", new Vector3(0f, 0.8f, 0f));
+			SceneKit.Blank(blade, "SaberBlade");
+			blade.transform.localScale = Vector3.zero;
+			saber.LightRef = blade.transform;
+			saber.SaberLightRef = SceneKit.Child(flow.LightSaberRef.transform, "SaberLight").AddComponent<Light>();
+			saber.SaberLightRef.enabled = false;
 			flow.OlafRef = PromoProduct(ctx, scan.transform, "Snowman", "PromoSnowman");
 			Scanline scanline = ScanlineUnder(scan.transform, "PromoScanline");
 
@@ -407,6 +415,7 @@ namespace Host
 			flow.StarWarsInterstitialMat = SceneKit.BlankMaterial("SwordPromo");
 			flow.FrozenInterstitialMat = SceneKit.BlankMaterial("SnowmanPromo");
 			SceneKit.Button(scanUI.transform, "PlayNow", GameButton.ButtonFunction.InterstitialPlayNow, screen, 240f, BUTTON_H, new Vector3(150f, -420f, 0f), "Play Now");
+			SceneKit.Button(scanUI.transform, "Saber", GameButton.ButtonFunction.None, saber.gameObject, 160f, BUTTON_H, new Vector3(-200f, -320f, 0f), "Saber");
 			// A drag between the texts and the buttons turns the product; a scan tells this screen (OnBeep), nothing drops.
 			UIRect spinnerRect = SceneKit.UpperLeftRect<UIRect>(scanUI.transform, "PromoSpinner", Screen.width, 560f, new Vector3(-Screen.width / 2f, 160f, 0f));
 			UIProductSpinner spinner = spinnerRect.gameObject.AddComponent<UIProductSpinner>();

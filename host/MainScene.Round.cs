@@ -22,9 +22,13 @@ namespace Host
 			public int AvailableAfter;
 			public int Weight;
 			public Vector3 Size;
+			/// <summary>The sound it makes when it hits something.</summary>
+			public ImpactSound.MaterialType Impact;
 
-			public ProductDef(string name, Product.CatalogPage page, Product.Category category, int price, string code, int availableAfter, int weight, Vector3 size)
+			public ProductDef(string name, Product.CatalogPage page, Product.Category category, int price, string code, int availableAfter, int weight, Vector3 size,
+				ImpactSound.MaterialType impact = ImpactSound.MaterialType.Generic)
 			{
+				Impact = impact;
 				Name = name;
 				Page = page;
 				Category = category;
@@ -39,15 +43,15 @@ namespace Host
 		/// <summary>Names are keys of Strings_en.txt; every catalogue page is met; some unlock at levels 1..3.</summary>
 		static readonly ProductDef[] PRODUCTS =
 		{
-			new ProductDef("Milk", Product.CatalogPage.Dairy, Product.Category.Scannable, 249, "12001", 0, 3, new Vector3(0.5f, 0.8f, 0.5f)),
-			new ProductDef("Bread", Product.CatalogPage.Grains, Product.Category.Scannable, 299, "12002", 0, 3, new Vector3(0.8f, 0.45f, 0.45f)),
-			new ProductDef("OrangeJuice", Product.CatalogPage.Beverages, Product.Category.Scannable, 349, "12003", 0, 2, new Vector3(0.45f, 0.8f, 0.45f)),
+			new ProductDef("Milk", Product.CatalogPage.Dairy, Product.Category.Scannable, 249, "12001", 0, 3, new Vector3(0.5f, 0.8f, 0.5f), ImpactSound.MaterialType.MilkJug),
+			new ProductDef("Bread", Product.CatalogPage.Grains, Product.Category.Scannable, 299, "12002", 0, 3, new Vector3(0.8f, 0.45f, 0.45f), ImpactSound.MaterialType.Bread),
+			new ProductDef("OrangeJuice", Product.CatalogPage.Beverages, Product.Category.Scannable, 349, "12003", 0, 2, new Vector3(0.45f, 0.8f, 0.45f), ImpactSound.MaterialType.Bottle),
 			new ProductDef("Chips", Product.CatalogPage.Snacks, Product.Category.Scannable, 199, "12004", 0, 2, new Vector3(0.6f, 0.7f, 0.3f)),
-			new ProductDef("Banana", Product.CatalogPage.Produce, Product.Category.Produce, 79, "401", 0, 2, new Vector3(0.7f, 0.3f, 0.35f)),
+			new ProductDef("Banana", Product.CatalogPage.Produce, Product.Category.Produce, 79, "401", 0, 2, new Vector3(0.7f, 0.3f, 0.35f), ImpactSound.MaterialType.Bananas),
 			new ProductDef("Steak", Product.CatalogPage.Meat, Product.Category.Scannable, 899, "12005", 1, 2, new Vector3(0.7f, 0.25f, 0.5f)),
-			new ProductDef("Ketchup", Product.CatalogPage.Condiments, Product.Category.Scannable, 229, "12006", 1, 2, new Vector3(0.35f, 0.75f, 0.35f)),
+			new ProductDef("Ketchup", Product.CatalogPage.Condiments, Product.Category.Scannable, 229, "12006", 1, 2, new Vector3(0.35f, 0.75f, 0.35f), ImpactSound.MaterialType.BBQBottle),
 			new ProductDef("Apple", Product.CatalogPage.Produce, Product.Category.Produce, 59, "402", 1, 1, new Vector3(0.4f, 0.4f, 0.4f)),
-			new ProductDef("Soup", Product.CatalogPage.CannedGoods, Product.Category.Scannable, 149, "12007", 2, 2, new Vector3(0.45f, 0.55f, 0.45f)),
+			new ProductDef("Soup", Product.CatalogPage.CannedGoods, Product.Category.Scannable, 149, "12007", 2, 2, new Vector3(0.45f, 0.55f, 0.45f), ImpactSound.MaterialType.TunaCan),
 			new ProductDef("GlowSword", Product.CatalogPage.General, Product.Category.Scannable, 1999, "12008", 2, 1, new Vector3(0.25f, 0.9f, 0.25f)),
 			new ProductDef("Snowman", Product.CatalogPage.General, Product.Category.Scannable, 1499, "12009", 3, 1, new Vector3(0.6f, 0.85f, 0.5f)),
 		};
@@ -283,6 +287,11 @@ namespace Host
 			GameObject tutorialRoot = SceneKit.Child(tutorialObject.transform, "TutorialRoot");
 			tutorial.TutorialRootRef = tutorialRoot.transform;
 			tutorial.InstructionTextRef = SceneKit.Text(tutorialRoot.transform, "TutorialText", string.Empty, 560f, 80f, new Vector3(0f, -250f, 0f));
+			UITutorialFinger finger = SceneKit.Child(tutorialRoot.transform, "TutorialFinger").AddComponent<UITutorialFinger>();
+			finger.HandRect = SceneKit.Image(finger.transform, "TutorialHand", 120f, 120f, new Vector3(0f, -150f, 0f));
+			finger.HandRectNames = new string[] { "Hand_Up", "Hand_Down" };
+			finger.Blinking = true;
+			finger.BlinkRate = 0.5f;
 			tutorialObject.SetActive(false);
 
 			Transform calloutStart = SceneKit.Child(ui, "PriceCalloutStart", new Vector3(180f, -200f, 0f)).transform;
@@ -301,7 +310,8 @@ namespace Host
 
 			UIRect levelUpRect = SceneKit.Rect<UIRect>(ui, "LevelUp", 500f, 200f, new Vector3(0f, 100f, 0f));
 			LevelUpUI levelUp = levelUpRect.gameObject.AddComponent<LevelUpUI>();
-			levelUpRect.gameObject.AddComponent<Animator>();
+			// The level-up animation swaps to the new rank partway through.
+			levelUpRect.gameObject.AddComponent<Animator>().AddClipEvent("LevelUp", 1.5f, "ShowNew");
 			levelUp.OldRankRefs = new UITextRect[] { SceneKit.Text(levelUpRect.transform, "OldRank", string.Empty, 500f, 60f, new Vector3(0f, 40f, 0f)) };
 			levelUp.NewRankRefs = new UITextRect[] { SceneKit.Text(levelUpRect.transform, "NewRank", string.Empty, 500f, 60f, new Vector3(0f, -40f, 0f)) };
 			levelUp.Celebration = SceneKit.Child(levelUpRect.transform, "LevelUpCelebration").AddComponent<ParticleSystem>();
@@ -576,6 +586,7 @@ namespace Host
 			go.AddComponent<BoxCollider>().size = def.Size;
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<PausableRigidBody>();
+			go.AddComponent<ImpactSound>().ImpactMaterial = def.Impact;
 			Product p = go.AddComponent<Product>();
 			p.ProductName = def.Name;
 			p.PriceInCents = def.Price;

@@ -60,6 +60,13 @@ namespace Host
 
 			SceneKit.Child(main.transform, "EventManager").AddComponent<Fabric.EventManager>();
 			SceneKit.Child(main.transform, "AudioObject").AddComponent<AudioObject>();
+			// The debug capture overlay, the frame-rate watch and the global highlight colour.
+			SceneKit.Child(main.transform, "ScreenCaptureHelper").AddComponent<ScreenCaptureHelper>();
+			SceneKit.Child(main.transform, "PerformanceMonitor").AddComponent<PerformanceMonitor>();
+			ObjectHilighter hilighter = SceneKit.Child(main.transform, "ObjectHilighter").AddComponent<ObjectHilighter>();
+			hilighter.HilightInterpCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			hilighter.HilightInterpCurve.postWrapMode = WrapMode.Loop;
+			hilighter.HilightColorB = Color.yellow;
 
 			GameObject mainCamera = SceneKit.Child(main.transform, "Main Camera", new Vector3(0f, 5f, -10f));
 			mainCamera.tag = "MainCamera";

@@ -316,25 +316,14 @@ namespace Tests
 				Assert.Equal("Interstitial", CurrentScreen());
 				Assert.Equal("Play the space battle game now!", TextOf("PromoCallToAction"));
 				Assert.Contains("product PromoSword\n", Look(game));
-				// Turn it until the barcode shows (its frame appears), then tilt it onto the line, the other way
-				// when a tilt took it further off.
-				float lastY = float.NaN;
-				int tilt = 10;
-				for (int i = 0; i < 30 && CurrentScreen() == "Interstitial"; i++)
-				{
-					GameObject frame = GameObject.Find("PromoScanFrame");
-					if (frame == null)
-					{
-						lastY = float.NaN;
-						game.Run("drag PromoSpinner 15 0", "wait 1.5");
-						continue;
-					}
-					float y = frame.transform.localPosition.y;
-					if (!float.IsNaN(lastY) && Mathf.Abs(y) > Mathf.Abs(lastY))
-						tilt = -tilt;
-					lastY = y;
-					game.Run("drag PromoSpinner 0 " + tilt, "wait 1.5");
-				}
+				// The sword's Saber button lights its blade, and puts it out.
+				game.Run("tap Saber", "wait 0.5");
+				Assert.Contains("light SaberLight on", Look(game));
+				Assert.Equal(Vector3.one, GameObject.Find("SaberBlade").transform.localScale);
+				game.Run("tap Saber", "wait 0.5");
+				Assert.DoesNotContain("light SaberLight", Look(game));
+				Assert.Equal(Vector3.zero, GameObject.Find("SaberBlade").transform.localScale);
+				ScanHeld(game, GameObject.Find("PromoSpinner").GetComponent<UIProductSpinner>());
 				log = game.Log.ToString();
 				Assert.Contains("SFX/Beep/Success", log);
 				Assert.Contains("State Interstitial -> InGame", log.Substring(log.LastIndexOf("State DifficultySelect -> Interstitial")));

@@ -119,9 +119,9 @@ namespace Tests
 		/// faces the camera, and drags (up-down turns it about the screen's x, left-right about its y) to bring
 		/// it face-on and level, then waits for the sweeping scan line, until the product has left the hand.
 		/// </summary>
-		public static void ScanHeld(TestGame game)
+		public static void ScanHeld(TestGame game, UIProductSpinner spinner = null)
 		{
-			UIProductSpinner spinner = GameLogicManager.Instance.SpinnerRef;
+			spinner = spinner ?? GameLogicManager.Instance.SpinnerRef;
 			Product p = spinner.SpinProduct;
 			if (p.ProductCategory == Product.Category.Produce)
 			{
@@ -131,7 +131,7 @@ namespace Tests
 			}
 			// Degrees turned per pixel dragged, signed about the screen's x (up-down drags) and y (left-right ones).
 			float perPixelX = 1.4f, perPixelY = -1.4f;
-			for (int attempt = 0; attempt < 6 && spinner.SpinProduct == p; attempt++)
+			for (int attempt = 0; attempt < 6 && Holds(spinner, p); attempt++)
 			{
 				Quaternion seen = Quaternion.Inverse(Camera.main.transform.rotation) * p.Barcode.transform.rotation;
 				Quaternion level = (seen * Vector3.right).x >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
@@ -143,32 +143,37 @@ namespace Tests
 				bool gimbal = Mathf.Abs(Mathf.Sin(b * Mathf.Deg2Rad)) < 1e-3f;
 				float a = gimbal ? Mathf.Atan2(-col0.z, col0.x) * Mathf.Rad2Deg : Mathf.Atan2(col1.x, col1.z) * Mathf.Rad2Deg;
 				float c = gimbal ? 0f : Mathf.Atan2(col0.y, -col2.y) * Mathf.Rad2Deg;
-				perPixelY = Spin(game, p, Vector3.up, c, perPixelY);
-				perPixelX = Spin(game, p, Vector3.right, b, perPixelX);
-				perPixelY = Spin(game, p, Vector3.up, a, perPixelY);
+				perPixelY = Spin(game, spinner, p, Vector3.up, c, perPixelY);
+				perPixelX = Spin(game, spinner, p, Vector3.right, b, perPixelX);
+				perPixelY = Spin(game, spinner, p, Vector3.up, a, perPixelY);
 				game.Run("wait 2");
 			}
-			Assert.Null(spinner.SpinProduct);
+			Assert.False(Holds(spinner, p));
+		}
+
+		/// <summary>The spinner is on screen and holds the product.</summary>
+		static bool Holds(UIProductSpinner spinner, Product p)
+		{
+			return spinner.SpinProduct == p && spinner.gameObject.activeInHierarchy;
 		}
 
 		/// <summary>One drag turning the held product by about that many degrees about that axis of the screen
 		/// (up-down for its x, left-right for its y); returns the signed turn per pixel it made.</summary>
-		static float Spin(TestGame game, Product p, Vector3 axis, float degrees, float degreesPerPixel)
+		static float Spin(TestGame game, UIProductSpinner spinner, Product p, Vector3 axis, float degrees, float degreesPerPixel)
 		{
 			float pixels = degrees / degreesPerPixel;
-			if (Mathf.Abs(pixels) < 2f || GameLogicManager.Instance.SpinnerRef.SpinProduct != p)
+			if (Mathf.Abs(pixels) < 2f || !Holds(spinner, p))
 				return degreesPerPixel;
 			Quaternion camera = Camera.main.transform.rotation;
 			Quaternion before = p.transform.rotation;
-			game.Run(FormattableString.Invariant($"drag Spinner {(axis.y != 0f ? pixels : 0f):0.#} {(axis.x != 0f ? pixels : 0f):0.#}"), "wait 2");
+			game.Run(FormattableString.Invariant($"drag {spinner.name} {(axis.y != 0f ? pixels : 0f):0.#} {(axis.x != 0f ? pixels : 0f):0.#}"), "wait 2");
 			float turned;
 			Vector3 turnAxis;
 			(Quaternion.Inverse(camera) * p.transform.rotation * Quaternion.Inverse(before) * camera).ToAngleAxis(out turned, out turnAxis);
 			if (turned > 180f)
 				turned -= 360f;
 			turned *= Vector3.Dot(turnAxis, axis);
-			bool held = GameLogicManager.Instance.SpinnerRef.SpinProduct == p;
-			return held && Mathf.Abs(turned) > 5f && Mathf.Abs(turned) < 175f ? turned / pixels : degreesPerPixel;
+			return Holds(spinner, p) && Mathf.Abs(turned) > 5f && Mathf.Abs(turned) < 175f ? turned / pixels : degreesPerPixel;
 		}
 	}
 }

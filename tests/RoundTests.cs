@@ -141,6 +141,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ProductLandingOnTheBeltPostsItsImpactSound()
+		{
+			using (TestGame game = StartRound())
+			{
+				string name = ProductOnBelt();
+				string impact = "SFX/Impact/" + GameObject.Find(name).GetComponent<ImpactSound>().ImpactMaterial;
+				Assert.Contains("Fabric: SetVolume " + impact + " ", game.Log.ToString());
+				Assert.Contains("Fabric: PlaySound " + impact + " on " + name, game.Log.ToString());
+			}
+		}
+
+		[Fact]
+		public void PerformanceMonitorKeepsBlurAndDiscoAtThePhonesRate()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				Assert.Equal(1, QualitySettings.GetQualityLevel());
+				Assert.True(GameLogicManager.Instance.UseBlur);
+				Assert.True(GameLogicManager.Instance.UseDisco);
+			}
+		}
+
+		[Fact]
 		public void BeltsRunAtTheDifficultysSpeed()
 		{
 			using (TestGame game = StartRound("Hard"))
@@ -323,6 +346,9 @@ namespace Tests
 				Assert.Equal(1, ProfileManager.Instance.PlayerLevel);
 				Assert.Equal(1, PlayerPrefs.GetInt("Achievement_LV_0_Unlocked"));
 				Assert.Equal("Bag Packer", TextOf("OldRank"));
+				// The level-up animation has swapped to the new rank.
+				Assert.False(GameObject.Find("OldRank").renderer.enabled);
+				Assert.True(GameObject.Find("NewRank").renderer.enabled);
 				game.Run("wait 4");
 				// The next tier's goals, then the products unlocked at the new level.
 				Assert.Equal("Play 4 rounds", TextOf("Goal1Text"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cytera.ELVOFENAnalytics;
 using GooglePlayGames;
 using UnityEngine;
@@ -281,6 +282,26 @@ namespace Tests
 				Assert.Equal(RensaVel.GCS.GCS.Instance.queryValue("parameters", "LINK_APP_GOOGLE", false, null) as string, shared.Url);
 				Assert.StartsWith("http", shared.Url);
 				InOrder(game, "State BurstlyAd -> Results", "ELVOFENAnalytics: LogGameAction context=social action=share", "ShareHelper plug-in: share from ");
+			}
+		}
+
+		[Fact]
+		public void DebugOverlayPausesAndCapturesTheScreen()
+		{
+			using (TestGame game = AtMainMenu())
+			{
+				game.Run("key P");
+				float paused = Time.time;
+				game.Run("wait 1", "key C", "wait 0.5");
+				Assert.Equal(paused, Time.time);
+				Texture2D shot = new Texture2D(1, 1);
+				Assert.True(shot.LoadImage(System.IO.File.ReadAllBytes(System.IO.Path.Combine(game.DataPath, "screen_1.png"))));
+				Assert.Equal(Screen.width, shot.width);
+				// The overlay's own P button starts time again.
+				game.Run("key G");
+				Rect p = EngineHost.GuiButtons.First(b => b.Key == "P").Value;
+				game.Run(FormattableString.Invariant($"tap {p.center.x} {Screen.height - p.center.y}"), "wait 1");
+				Assert.True(Time.time > paused);
 			}
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application: an Android player; scenes come from the builders registered
-// with EngineHost; OpenURL, CaptureScreenshot and Quit are written to the log.
+// with EngineHost; OpenURL and Quit are written to the log; CaptureScreenshot writes a blank PNG.
 namespace UnityEngine
 {
 	public static class Application
@@ -86,9 +86,12 @@ namespace UnityEngine
 			Debug.Log("Application.OpenURL: " + url);
 		}
 
+		/// <summary>Writes a PNG of the screen's size to persistentDataPath/filename: blank, as there is no renderer.</summary>
 		public static void CaptureScreenshot(string filename)
 		{
-			Debug.Log("Application.CaptureScreenshot: " + filename + " (nothing is rendered)");
+			string path = System.IO.Path.Combine(persistentDataPath, filename);
+			System.IO.File.WriteAllBytes(path, new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+			Debug.Log("Application.CaptureScreenshot: " + path + " (blank: nothing is rendered)");
 		}
 
 		public static void Quit()

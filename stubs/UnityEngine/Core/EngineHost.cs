@@ -14,8 +14,8 @@ namespace UnityEngine
 			public Action<bool> OnAnswer;
 		}
 
-		/// <summary>Seconds per frame.</summary>
-		public static float FixedStep = 1f / 30f;
+		/// <summary>Seconds per frame: a phone's rate.</summary>
+		public static float FixedStep = 1f / 60f;
 
 		public static int ScreenWidth { get; set; } = 640;
 		public static int ScreenHeight { get; set; } = 960;
@@ -131,6 +131,12 @@ namespace UnityEngine
 		public static void QueueMouse(int button, bool down, Vector2 position)
 		{
 			Input.QueueMouse(button, down, position);
+		}
+
+		/// <summary>The debug GUI's buttons of the last frame: label and Rect (origin top left, y down).</summary>
+		public static IList<KeyValuePair<string, Rect>> GuiButtons
+		{
+			get { return GUI.s_Buttons.AsReadOnly(); }
 		}
 
 		/// <summary>The text of the alert dialog now shown, or null.</summary>

@@ -172,6 +172,7 @@ namespace UnityEngine
 			FixedUpdate,
 			OnDisable,
 			OnDestroy,
+			OnGUI,
 			Count
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for the engine's player loop: the lifecycle (Awake, OnEnable, Start, FixedUpdate, Update,
-// LateUpdate, OnDisable, OnDestroy), Invoke, end-of-frame destroys and scene loading.
+// animator events, LateUpdate, OnGUI, OnDisable, OnDestroy), Invoke, end-of-frame destroys and scene loading.
 using System;
 using System.Collections.Generic;
 
@@ -356,7 +356,10 @@ namespace UnityEngine
 			RunUpdates(Messages.Event.Update);
 			RunInvokes();
 			Coroutines.RunPhase(Coroutine.Wait.Frame);
+			Animator.UpdateAll(Time.deltaTime);
 			RunUpdates(Messages.Event.LateUpdate);
+			GUI.s_Buttons.Clear();
+			RunUpdates(Messages.Event.OnGUI);
 			Coroutines.RunPhase(Coroutine.Wait.EndOfFrame);
 			RunDestroyQueue();
 			RunSceneLoads();
@@ -432,6 +435,8 @@ namespace UnityEngine
 			s_Invokes.Clear();
 			s_DestroyQueue.Clear();
 			s_FixedAccumulator = 0;
+			Animator.Reset();
+			GUI.s_Buttons.Clear();
 		}
 	}
 }
