@@ -182,15 +182,8 @@ namespace Example
 			receipt.Add("receiptData", "{\"orderId\":\"order-1\",\"productId\":\"checkout.coins_small\"}");
 			receipt.Add("transactionId", "order-1");
 			receipt.Add("price", "0.99");
+			// The billing check answers unpaid, so nothing is recorded: the client records only a paid purchase.
 			Call(() => client.verifyAppStoreReceipt("googleStoreId", receipt));
-			string transactionId = "order-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			// Record and acknowledge report only to the client's debug log.
-			MIGSClient.setShowDebugLog(true);
-			client.recordAppStorePurchase("coins_small", transactionId, "0.99");
-			Wait(0.5f);
-			client.acknowledgePurchase(transactionId);
-			Wait(0.5f);
-			MIGSClient.setShowDebugLog(false);
 
 			Console.WriteLine("== A/B values");
 			Console.WriteLine("> GetInt beltSpeed " + ABTestManager.GetInt("checkout", "beltSpeed", 3));

@@ -39,6 +39,7 @@ namespace Host
 		public void Start(string configDataFile)
 		{
 			EngineHost.Reset();
+			AlertDialog.AlertDialog.Clear();
 			WWWHosts.Clear();
 			if (configDataFile != null)
 			{
@@ -123,8 +124,8 @@ namespace Host
 					Look();
 					break;
 				case "alert":
-					if (EngineHost.PendingAlert == null) { m_Out.WriteLine("no alert is shown"); break; }
-					EngineHost.AnswerAlert(parts.Length > 1 && parts[1].ToLowerInvariant() == "ok");
+					if (AlertDialog.AlertDialog.Pending == null) { m_Out.WriteLine("no alert is shown"); break; }
+					AlertDialog.AlertDialog.Answer(parts.Length > 1 && parts[1].ToLowerInvariant() == "ok");
 					EngineHost.Step();
 					break;
 				default:
@@ -196,8 +197,8 @@ namespace Host
 			// The debug overlay's buttons, where `tap <x> <y>` presses them (origin bottom left).
 			foreach (KeyValuePair<string, Rect> button in EngineHost.GuiButtons)
 				m_Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "  gui {0} at {1:0},{2:0}", button.Key, button.Value.center.x, Screen.height - button.Value.center.y));
-			if (EngineHost.PendingAlert != null)
-				m_Out.WriteLine("  alert: " + EngineHost.PendingAlert);
+			if (AlertDialog.AlertDialog.Pending != null)
+				m_Out.WriteLine("  alert: " + AlertDialog.AlertDialog.Pending);
 		}
 
 		/// <summary>Active, and inside the view of a camera that draws its layer.</summary>

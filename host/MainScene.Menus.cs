@@ -159,11 +159,11 @@ namespace Host
 			flow.HowToPlaySignal = SceneKit.Signal(screen, ctx.States["HowToPlay"]);
 		}
 
-		/// <summary>A toggle with its caption to the left; its image and its text (On/Off) show its state.</summary>
+		/// <summary>A toggle with its caption to the left (its child, so hidden with it); its image and its text (On/Off) show its state.</summary>
 		static UIToggle OnOffToggle(GameObject root, string name, GameButton.ButtonFunction function, GameObject target, float y, string caption)
 		{
-			SceneKit.Text(root.transform, name + "Caption", caption, 260f, 80f, new Vector3(-140f, y, 0f));
 			UIToggle toggle = SceneKit.Toggle(root.transform, name, function, target, 200f, 80f, new Vector3(140f, y, 0f), "Off");
+			SceneKit.Text(toggle.transform, name + "Caption", caption, 260f, 80f, new Vector3(-280f, 0f, 0f));
 			toggle.ImageRect = toggle.transform.Find(name + "Image").GetComponent<UIImageRect>();
 			toggle.TextRect = toggle.transform.Find(name + "Label").GetComponent<UITextRect>();
 			toggle.OnMaterial = SceneKit.BlankMaterial(name + "On");

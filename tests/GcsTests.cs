@@ -105,7 +105,7 @@ namespace Tests
 			{
 				m_Session.Execute(c);
 				// The refused licence check's alert is answered first.
-				while (EngineHost.PendingAlert == LocUtil.Localize("{LICENSE_ERROR}"))
+				while (AlertDialog.AlertDialog.Pending == LocUtil.Localize("{LICENSE_ERROR}"))
 					m_Session.Execute("alert ok");
 			}
 

@@ -79,6 +79,7 @@ namespace Tests
 				Assert.Equal(age >= 13, log.Contains("GooglePlayGameServices: auto sign-in"));
 				game.Run("tap OptionsButton");
 				Assert.Equal(age >= 13, GameObject.Find("GooglePlay") != null);
+				Assert.Equal(age >= 13, Look(game).Contains("text GooglePlayCaption: Google Play"));
 				game.Run("tap Back", "tap ScoresButton");
 				Assert.Equal(age >= 13, GameObject.Find("Leaderboard") != null);
 			}

@@ -397,16 +397,15 @@ namespace Tests
 				ABTestManager.SetUserID("5200a1c0e4b0f1a2b3c4d0aa");
 				Assert.Empty(AddOnManager.Instance.GetAllAddOnsWithInterface(typeof(IConfigurable)));
 			}
-			ABTesting.ABTestingUnity.SetValue("checkout", "beltSpeed", 5);
-			ABTesting.ABTestingUnity.SetValue("checkout", "cashierNote", "Have a nice day");
+			// With a user, the values the service holds for the app (its data file); a key it does not hold gives the default.
 			using (TestGame game = new TestGame(dataPath))
 			{
 				Assert.True(MigsSession.RunUntil(() => BaseGameController.Instance.InitManager.IsComplete));
 				Assert.True(MigsSession.RunUntil(() => ABTestManager.IsDataReady));
-				Assert.True(ABTestManager.IsDataReady);
-				Assert.Equal(5, ABTestManager.GetInt("checkout", "beltSpeed", 3));
-				Assert.Equal(1.5f, ABTestManager.GetFloat("checkout", "frenzyRate", 1.5f));
-				Assert.Equal("Have a nice day", ABTestManager.GetString("checkout", "cashierNote", "Thank you!"));
+				Assert.Equal(4, ABTestManager.GetInt("checkout", "beltSpeed", 3));
+				Assert.Equal(1.25f, ABTestManager.GetFloat("checkout", "frenzyRate", 1.5f));
+				Assert.Equal("Thanks for shopping with us!", ABTestManager.GetString("checkout", "cashierNote", "Thank you!"));
+				Assert.Equal("Thank you!", ABTestManager.GetString("checkout", "receiptFooter", "Thank you!"));
 			}
 		}
 	}

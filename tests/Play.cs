@@ -34,8 +34,8 @@ namespace Tests
 		public static void AnswerLicenceAlert(TestGame game)
 		{
 			string licence = RensaVel.Localization.LocUtil.Localize("{LICENSE_ERROR}");
-			Assert.Equal(licence, EngineHost.PendingAlert);
-			while (EngineHost.PendingAlert == licence)
+			Assert.Equal(licence, AlertDialog.AlertDialog.Pending);
+			while (AlertDialog.AlertDialog.Pending == licence)
 				game.Run("alert ok");
 		}
 

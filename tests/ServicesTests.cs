@@ -181,7 +181,7 @@ namespace Tests
 				Assert.False(GooglePlayGameServicesBridge.instance().isSignedIn());
 				Assert.False(GameObject.Find("GooglePlay").GetComponent<UIToggle>().IsOn);
 				Assert.Equal("Off", TextOf("GooglePlayLabel"));
-				Assert.NotNull(EngineHost.PendingAlert);
+				Assert.NotNull(AlertDialog.AlertDialog.Pending);
 				InOrder(game, "GooglePlayGameServices: sign-in failed", "GooglePlayGameServicesAndroidManager: OnSignInFailed", "Alert: ");
 			}
 		}
@@ -253,6 +253,7 @@ namespace Tests
 		public void HighScoreIsPostedToTheLeaderboard()
 		{
 			ResetStandIns();
+			string data;
 			using (TestGame game = NewPlayer("25"))
 			{
 				SignIn(game);
@@ -264,6 +265,15 @@ namespace Tests
 				Assert.Equal(79, best);
 				InOrder(game, "State InGame -> Sign", "GooglePlayGameServices: score 79 submitted to Leaderboard_Normal (new best)",
 					"GooglePlayGameServicesAndroidManager: OnSubmitScoreSucceeded");
+				data = game.DataPath;
+			}
+			// The service keeps the player's best: after a restart the leaderboard still shows it.
+			using (TestGame game = new TestGame(data))
+			{
+				game.Run("wait 4");
+				AnswerLicenceAlert(game);
+				game.Run("tap ScoresButton", "wait 1", "tap Leaderboard");
+				Assert.Contains("GooglePlayGameServices: leaderboard Leaderboard_Normal: Local Player 79", game.Log.ToString());
 			}
 		}
 

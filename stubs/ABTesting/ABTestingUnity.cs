@@ -1,6 +1,11 @@
-// Stand-in for the A/B testing Java plug-in (com.ct.abtestingunity.ABTestingUnity): logs what it is asked, answers the named init callback, and returns each value's default unless a test set one.
+// Stand-in for the A/B testing Java plug-in (com.ct.abtestingunity.ABTestingUnity): logs what it is asked; at
+// Initialize it takes the values the A/B service holds for this app from its data file (content -> key -> value),
+// answers the named init callback, and then answers each Get*Result from them (the caller's default for a key it
+// does not hold).
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
 namespace ABTesting
@@ -11,11 +16,8 @@ namespace ABTesting
 		static ABTestingUnity s_Instance;
 		static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
 
-		/// <summary>Test-only: the value the plug-in holds for a content and key.</summary>
-		public static void SetValue(string content, string key, object value)
-		{
-			s_Values[content + "/" + key] = value;
-		}
+		/// <summary>The file of the service's values that Initialize reads.</summary>
+		public static string DataFilePath = Path.Combine(System.AppContext.BaseDirectory, "ABTesting", "ABTestData.json");
 
 		public static ABTestingUnity getInstance()
 		{
@@ -31,6 +33,20 @@ namespace ABTesting
 		{
 			Record("Initialize user " + userId + " app id " + appId + " integration " + useIntegration + " app " + app);
 			string result = string.IsNullOrEmpty(userId) || string.IsNullOrEmpty(appId) ? "1" : "0";
+			s_Values.Clear();
+			if (result == "0")
+			{
+				using (JsonDocument data = JsonDocument.Parse(File.ReadAllText(DataFilePath)))
+				{
+					foreach (JsonProperty content in data.RootElement.EnumerateObject())
+					{
+						foreach (JsonProperty key in content.Value.EnumerateObject())
+						{
+							s_Values[content.Name + "/" + key.Name] = key.Value.ValueKind == JsonValueKind.Number ? (object)key.Value.GetDouble() : key.Value.GetString();
+						}
+					}
+				}
+			}
 			MainThreadQueue.UnitySendMessage(callbackGameObjectName, callbackMethodName, result);
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Game Services Java bridge: its licence check always refuses; it signs in a local player, keeps the achievements and scores it is sent, and answers the manager's On* methods.
+// Stand-in for the Google Play Game Services Java bridge: its licence check always refuses; it signs in a local player, keeps the achievements and scores it is sent (with the player's sign-in, in one file of the data folder, as the service keeps them for the player), and answers the manager's On* methods.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text.Json;
@@ -35,6 +35,16 @@ namespace GooglePlayGames
 			public long Value;
 		}
 
+		/// <summary>What the service keeps for the player, across launches.</summary>
+		class PlayerRecord
+		{
+			public bool SignedIn;
+			public Dictionary<string, Achievement> Achievements;
+			public List<Score> Scores;
+		}
+
+		static readonly JsonSerializerOptions s_RecordOptions = new JsonSerializerOptions { IncludeFields = true };
+
 		/// <summary>Test-only: while set, sign-in attempts fail (as with no network or account).</summary>
 		public static bool SignInUnavailable;
 
@@ -50,6 +60,7 @@ namespace GooglePlayGames
 			{
 				s_Instance = new GooglePlayGameServicesBridge();
 			}
+			s_Instance.Load();
 			// The bridge checks the game's licence when the game takes it up, answering a moment
 			// later; no licence service answers here, so the check always refuses.
 			new GameObject("LicenceCheck").AddComponent<LicenceCheck>();
@@ -67,13 +78,37 @@ namespace GooglePlayGames
 			SignIn();
 		}
 
-		/// <summary>The device keeps the account of a player who signed in and did not sign out, across launches.</summary>
-		static string SignedInFile { get { return System.IO.Path.Combine(Application.persistentDataPath, "google-play-games-account"); } }
+		/// <summary>The player's record: whether they signed in and did not sign out, their achievements and scores.</summary>
+		static string PlayerFile { get { return System.IO.Path.Combine(Application.persistentDataPath, "google-play-games.json"); } }
+
+		bool m_Account;
+
+		void Load()
+		{
+			PlayerRecord record = System.IO.File.Exists(PlayerFile) ? JsonSerializer.Deserialize<PlayerRecord>(System.IO.File.ReadAllText(PlayerFile), s_RecordOptions) : new PlayerRecord();
+			m_Account = record.SignedIn;
+			Achievements.Clear();
+			foreach (KeyValuePair<string, Achievement> a in record.Achievements ?? new Dictionary<string, Achievement>())
+			{
+				Achievements[a.Key] = a.Value;
+			}
+			Scores.Clear();
+			Scores.AddRange(record.Scores ?? new List<Score>());
+		}
+
+		void Save()
+		{
+			PlayerRecord record = new PlayerRecord();
+			record.SignedIn = m_Account;
+			record.Achievements = Achievements;
+			record.Scores = Scores;
+			System.IO.File.WriteAllText(PlayerFile, JsonSerializer.Serialize(record, s_RecordOptions));
+		}
 
 		/// <summary>Signs in again without asking only a player who signed in before and did not sign out.</summary>
 		public void attemptAutoSignIn()
 		{
-			if (!System.IO.File.Exists(SignedInFile) || SignInUnavailable)
+			if (!m_Account || SignInUnavailable)
 			{
 				Debug.Log("GooglePlayGameServices: auto sign-in ignored");
 				Send("OnAutoSignInIgnored", string.Empty);
@@ -90,7 +125,8 @@ namespace GooglePlayGames
 		public void signOut()
 		{
 			m_SignedIn = false;
-			System.IO.File.Delete(SignedInFile);
+			m_Account = false;
+			Save();
 			Debug.Log("GooglePlayGameServices: signed out");
 		}
 
@@ -104,6 +140,7 @@ namespace GooglePlayGames
 			}
 			Achievement a = Get(achievementId);
 			a.State = STATE_UNLOCKED;
+			Save();
 			Debug.Log("GooglePlayGameServices: achievement " + achievementId + " unlocked");
 			Send("OnAchievementUnlocked", achievementId);
 		}
@@ -119,6 +156,7 @@ namespace GooglePlayGames
 			{
 				a.State = STATE_REVEALED;
 			}
+			Save();
 			Debug.Log("GooglePlayGameServices: achievement " + achievementId + " revealed");
 			Send("OnAchievementRevealed", achievementId);
 		}
@@ -132,6 +170,7 @@ namespace GooglePlayGames
 			Achievement a = Get(achievementId);
 			a.Type = TYPE_INCREMENTAL;
 			a.CurrentSteps += numSteps;
+			Save();
 			Debug.Log("GooglePlayGameServices: achievement " + achievementId + " incremented by " + numSteps + " to " + a.CurrentSteps);
 			Send("OnAchievementIncremented", achievementId);
 		}
@@ -149,6 +188,7 @@ namespace GooglePlayGames
 			{
 				a.CurrentSteps = numSteps;
 			}
+			Save();
 			Debug.Log("GooglePlayGameServices: achievement " + achievementId + " steps " + a.CurrentSteps);
 			Dictionary<string, object> answer = new Dictionary<string, object>();
 			answer["achievementId"] = achievementId;
@@ -208,6 +248,7 @@ namespace GooglePlayGames
 			s.LeaderboardId = leaderboardId;
 			s.Value = score;
 			Scores.Add(s);
+			Save();
 			result["newBest"] = newBest;
 			result["rawScore"] = score.ToString(CultureInfo.InvariantCulture);
 			result["formattedScore"] = score.ToString(CultureInfo.InvariantCulture);
@@ -277,7 +318,8 @@ namespace GooglePlayGames
 		void SignIn()
 		{
 			m_SignedIn = true;
-			System.IO.File.WriteAllText(SignedInFile, LocalPlayerName);
+			m_Account = true;
+			Save();
 			Debug.Log("GooglePlayGameServices: signed in as " + LocalPlayerName);
 			Send("OnSignInSucceeded", string.Empty);
 		}

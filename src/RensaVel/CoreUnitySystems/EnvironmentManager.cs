@@ -34,6 +34,9 @@ namespace RensaVel.CoreUnitySystems
 
 		private static EnvironmentManager m_instance = null;
 
+		/// <summary>The answers awaited for the dialogs shown, in order.</summary>
+		private Queue<ShowAlertDelegate> mAlertDelegates = new Queue<ShowAlertDelegate>();
+
 		public static EnvironmentManager Instance
 		{
 			get { return m_instance; }
@@ -90,17 +93,28 @@ namespace RensaVel.CoreUnitySystems
 
 		/// <summary>
 		/// Shows the device's dialog with the message and its buttons (an empty cancelText shows
-		/// only OK); the player's answer comes later through onDismissed.
+		/// only OK) through the native plug-in; the player's answer comes later, through
+		/// OnAlertDismissed, to onDismissed. Dialogs are answered in the order they were shown.
 		/// </summary>
 		public void ShowAlert(ShowAlertDelegate onDismissed, string message, string okText, string cancelText)
 		{
-			EngineHost.ShowAlert(message, okText, cancelText, delegate(bool ok)
+			mAlertDelegates.Enqueue(onDismissed);
+			using (AndroidJavaClass alertDialog = new AndroidJavaClass("com.cytera.alertdialog.AlertDialog"))
 			{
-				if (onDismissed != null)
-				{
-					onDismissed(ok ? ALERT_OPTION.OK : ALERT_OPTION.CANCEL);
-				}
-			});
+				alertDialog.CallStatic("ShowAlert", name, "OnAlertDismissed", message, okText, cancelText);
+			}
+		}
+
+		/// <summary>
+		/// The native side's message when the player answers the dialog: "OK" or "CANCEL".
+		/// </summary>
+		public void OnAlertDismissed(string option)
+		{
+			ShowAlertDelegate onDismissed = mAlertDelegates.Dequeue();
+			if (onDismissed != null)
+			{
+				onDismissed(option == "OK" ? ALERT_OPTION.OK : ALERT_OPTION.CANCEL);
+			}
 		}
 
 		/// <summary>

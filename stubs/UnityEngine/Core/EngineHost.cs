@@ -1,5 +1,5 @@
 // Stand-in for the device and player around the engine (not Unity API): host/ and the tests register
-// scenes, step frames, feed input, answer alerts and set the screen and the data folder.
+// scenes, step frames, feed input and set the screen and the data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,12 +8,6 @@ namespace UnityEngine
 {
 	public static class EngineHost
 	{
-		class Alert
-		{
-			public string Message;
-			public Action<bool> OnAnswer;
-		}
-
 		/// <summary>Seconds per frame: a phone's rate.</summary>
 		public static float FixedStep = 1f / 60f;
 
@@ -22,7 +16,6 @@ namespace UnityEngine
 
 		static readonly List<string> s_SceneNames = new List<string>();
 		static readonly List<Action> s_SceneBuilders = new List<Action>();
-		static readonly List<Alert> s_Alerts = new List<Alert>();
 		static string s_PersistentDataPath;
 		internal static bool s_QuitRequested;
 		static bool s_InBackground;
@@ -104,7 +97,7 @@ namespace UnityEngine
 			Runtime.Broadcast("OnApplicationFocus", true);
 		}
 
-		/// <summary>Destroys every object, forgets the loaded scene, time, input, alerts and the PlayerPrefs in memory.</summary>
+		/// <summary>Destroys every object, forgets the loaded scene, time, input and the PlayerPrefs in memory.</summary>
 		public static void Reset()
 		{
 			Runtime.Reset();
@@ -113,7 +106,6 @@ namespace UnityEngine
 			Application.Reset();
 			PlayerPrefs.Drop();
 			MainThreadQueue.Clear();
-			s_Alerts.Clear();
 			s_QuitRequested = false;
 			s_InBackground = false;
 		}
@@ -137,44 +129,6 @@ namespace UnityEngine
 		public static IList<KeyValuePair<string, Rect>> GuiButtons
 		{
 			get { return GUI.s_Buttons.AsReadOnly(); }
-		}
-
-		/// <summary>The text of the alert dialog now shown, or null.</summary>
-		public static string PendingAlert
-		{
-			get { return s_Alerts.Count > 0 ? s_Alerts[0].Message : null; }
-		}
-
-		/// <summary>Shows the device's alert dialog (after any already shown); onAnswer gets true for OK.</summary>
-		public static void ShowAlert(string message, string okText, string cancelText, Action<bool> onAnswer)
-		{
-			Debug.Log("Alert: " + message + " [" + okText + (string.IsNullOrEmpty(cancelText) ? "" : " / " + cancelText) + "]");
-			Alert alert = new Alert();
-			alert.Message = message;
-			alert.OnAnswer = onAnswer;
-			s_Alerts.Add(alert);
-		}
-
-		/// <summary>Answers the alert now shown.</summary>
-		public static void AnswerAlert(bool ok)
-		{
-			if (s_Alerts.Count == 0)
-			{
-				Debug.LogWarning("AnswerAlert: no alert is shown");
-				return;
-			}
-			Alert alert = s_Alerts[0];
-			s_Alerts.RemoveAt(0);
-			Debug.Log("Alert answered: " + (ok ? "ok" : "cancel"));
-			if (alert.OnAnswer == null) return;
-			try
-			{
-				alert.OnAnswer(ok);
-			}
-			catch (Exception e)
-			{
-				Debug.LogException(e);
-			}
 		}
 
 		/// <summary>Application.Quit was called.</summary>

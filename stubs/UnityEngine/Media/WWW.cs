@@ -28,12 +28,13 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Forgets the mappings made in code; the environment variable's are read again.</summary>
 		public static void Clear()
 		{
 			lock (s_Map)
 			{
-				Load();
 				s_Map.Clear();
+				s_Loaded = false;
 			}
 		}
 

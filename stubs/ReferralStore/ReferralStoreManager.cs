@@ -1,9 +1,8 @@
+// Stand-in for the cross-promotion (referral) store, an outside service: Show opens nothing, it logs the
+// request and counts it.
 using UnityEngine;
 
-/// <summary>
-/// Plain stand-in for the cross-promotion store, an outside service: Show opens nothing, it logs
-/// the request and counts it.
-/// </summary>
+/// <summary>The cross-promotion store the main menu's More Games button opens.</summary>
 public class ReferralStoreManager : MonoBehaviour
 {
 	private static ReferralStoreManager m_Instance = null;
