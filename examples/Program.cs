@@ -82,6 +82,10 @@ namespace Example
 				dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".checkout-game-example");
 			}
 			EngineHost.PersistentDataPath = dataPath;
+			if (args.Length > 0 && args[0] == "toolkit")
+			{
+				return Toolkit.Run();
+			}
 			HostSession session = new HostSession(Console.Out);
 			session.Start();
 			if (BaseGameController.Instance == null)

@@ -107,7 +107,7 @@ public class UISpinner : UIWidgetBase, IInputHandler
             Vector3 prevPosWorld = PrevFingerPos - pivot;
             Vector3 curPosWorld = curPos - pivot;
             // asin of the cross product's z gives a signed angle in radians, limited to ±π/2 per
-            // frame. RotateAround below is given that radian value as its angle argument.
+            // frame; RotateAround below takes it in degrees.
             DeltaAngle = Mathf.Asin(Vector3.Cross(prevPosWorld.normalized, curPosWorld.normalized).z);
             if (Mathf.Abs(DeltaAngle) > 0.001f)
             {
@@ -118,7 +118,7 @@ public class UISpinner : UIWidgetBase, IInputHandler
                 gameObject.SendMessage("OnSpinnerSpin", this, SendMessageOptions.DontRequireReceiver);
             }
 
-            transform.GetChild(0).transform.RotateAround(transform.GetChild(0).transform.position, Vector3.forward, DeltaAngle);
+            transform.GetChild(0).transform.RotateAround(transform.GetChild(0).transform.position, Vector3.forward, DeltaAngle * Mathf.Rad2Deg);
 
             PrevFingerPos = curPos;
         }
