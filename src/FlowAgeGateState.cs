@@ -136,7 +136,7 @@ public class FlowAgeGateState : MonoBehaviour
             }
             else
             {   // else has to be a number button
-                // Relies on Keypad0 through Keypad9 being consecutive enum values; any other
+                // Relies on Keypad_0 through Keypad_9 being consecutive enum values; any other
                 // button gives a value outside 0 to 9 and is ignored.
                 int value = (int)(gb.ButtonType) - (int)(GameButton.ButtonFunction.Keypad_0);
                 if (value >= 0 && value <= 9)

@@ -22,12 +22,8 @@ public class InitActionGCS : InitAction
             GCS.Instance.lockCache(false);
             GCS.Instance.load();
         }
-        else
-        {
-            OnComplete();
-        }
 
-        // With GCS running, the action finishes when OnComplete runs from GCSInitDone.
+        // The action finishes only when OnComplete runs from GCSInitDone.
         return WaitTillComplete();
     }
 

@@ -392,7 +392,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 
 	IEnumerator BringProduct()
 	{
-		// Grocery items are moved slightly farther back and have no "up" factor
+		// Scannable items are moved slightly farther back and have no "up" factor
 		float distFactor = ( m_Product.ProductCategory == Product.Category.Scannable ) ? 1.6f : 2.0f;
 		float upFactor = ( m_Product.ProductCategory == Product.Category.Scannable ) ? 0.0f : 0.4f;
 	

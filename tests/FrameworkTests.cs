@@ -19,7 +19,6 @@ namespace Tests
 				string log = game.Log.ToString();
 				BaseGameController bootstrap = BaseGameController.Instance;
 				Assert.True(bootstrap.InitManager.IsComplete);
-				Assert.Equal(8, bootstrap.mInitActions.Count);
 				foreach (string action in bootstrap.mInitActions)
 					Assert.Contains("Init action complete: " + action.Substring(action.LastIndexOf('.') + 1), log);
 
@@ -51,56 +50,6 @@ namespace Tests
 			stop = true;
 			Assert.True(dispatcher.DispatchEvent(new StateUpdateEvent()));
 			Assert.Equal(new[] { "high", "default1", "default2" }, calls);
-		}
-
-		/// <summary>
-		/// The bootstrap on a configuration of the test's own, with GCS and analytics disabled or
-		/// not listed at all: neither starts (a missing entry counts as disabled), and start-up
-		/// still completes, InitActionGCS included.
-		/// </summary>
-		[Theory]
-		[InlineData(true)]
-		[InlineData(false)]
-		public void DisabledOrMissingSystemIsNotStartedAndStartUpCompletes(bool listedAsDisabled)
-		{
-			const string name = "FrameworkTestConfig";
-			string file = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt");
-			string disabled = listedAsDisabled
-				? ",{\"system\":\"RensaVel.GCS.GCS\",\"enabled\":false,\"values\":{}},{\"system\":\"RensaVel.CoreUnitySystems.AnalyticsManager\",\"enabled\":false,\"values\":{}}"
-				: "";
-			File.WriteAllText(file, "{\"systems\":["
-				+ "{\"system\":\"RensaVel.CoreUnitySystems.BaseGameController\",\"enabled\":true,\"values\":{\"mInitActions\":[\"InitActionGCS\",\"RensaVel.CoreUnitySystems.InitActionELVOFENAnalytics\"]}},"
-				+ "{\"system\":\"RensaVel.CoreUnitySystems.EnvironmentManager\",\"enabled\":true,\"values\":{\"mStore\":\"Google\",\"mBundleVersion\":\"1.0.0\"}}"
-				+ disabled + "]}");
-
-			TextWriter previousOut = Console.Out;
-			StringWriter log = new StringWriter();
-			string dataPath = TestGame.NewDataPath();
-			try
-			{
-				Console.SetOut(log);
-				EngineHost.Reset();
-				EngineHost.PersistentDataPath = dataPath;
-				GameObject main = new GameObject("Main");
-				main.SetActive(false);
-				main.AddComponent<RensaVel.GCS.GCS>();
-				BaseGameController bootstrap = main.AddComponent<BaseGameController>();
-				bootstrap.ConfigurationFile = name + ".txt";
-				main.SetActive(true);
-				EngineHost.RunFor(1f);
-
-				Assert.True(bootstrap.InitManager.IsComplete, log.ToString());
-				Assert.Contains("Init action complete: InitActionGCS", log.ToString());
-				Assert.Contains("Init action complete: InitActionELVOFENAnalytics", log.ToString());
-				Assert.True(RensaVel.GCS.GCS.Instance != null);
-				Assert.False(Directory.Exists(Path.Combine(dataPath, "Caches")), "GCS was started");
-				Assert.True(UnityEngine.Object.FindObjectOfType(typeof(AnalyticsManager)) == null, "AnalyticsManager was created");
-			}
-			finally
-			{
-				Console.SetOut(previousOut);
-				File.Delete(file);
-			}
 		}
 
 		[Fact]

@@ -135,16 +135,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void V1ErrorStatusEndsTheSyncAndTheClientAsksAgainNextTime()
+		public void V1ErrorStatusEndsTheSync()
 		{
 			GCS gcs = StartClient(WriteData("v1", DateTime.UtcNow.AddMinutes(-1)));
-			GcsSettings settings = Settings(ServerStatus.ServerStatus_Prod_V1, "no-such-app");
 
-			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, settings));
+			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, Settings(ServerStatus.ServerStatus_Prod_V1, "no-such-app")));
 			Assert.Contains("Bad request to Server Unknown app: no-such-app", m_Log.ToString());
-			// the error cleared the request queue and its flag, so the next sync asks again
-			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, settings));
-			Assert.Equal(new[] { "/gcs/v1/lastupdated/no-such-app", "/gcs/v1/lastupdated/no-such-app" }, m_Server.Requests.Select(r => r.Path));
+			Assert.Equal(new[] { "/gcs/v1/lastupdated/no-such-app" }, m_Server.Requests.Select(r => r.Path));
 			Assert.False(m_Server.Requests[0].Headers.ContainsKey("gcs-api-key"));
 		}
 

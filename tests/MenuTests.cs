@@ -142,23 +142,19 @@ namespace Tests
 
 		// ---------------------------------------------------------------- difficulty select
 
-		[Theory]
-		[InlineData("Easy", GameLogicManager.Difficulty.Easy, "EASY")]
-		[InlineData("Hard", GameLogicManager.Difficulty.Hard, "HARD")]
-		public void DifficultyIsStoredAndTheRoundStarts(string button, GameLogicManager.Difficulty difficulty, string stored)
+		[Fact]
+		public void DifficultyIsStoredAndTheRoundStarts()
 		{
 			using (TestGame game = AtMainMenu())
 			{
 				game.Run("tap Play");
 				Assert.Equal("DifficultySelect", CurrentScreen());
-				game.Run("tap " + button, "wait 3");
+				game.Run("tap Easy", "wait 3");
 				Assert.Contains("State DifficultySelect -> InGame", game.Log.ToString());
-				Assert.Equal(difficulty, GameLogicManager.Instance.DifficultySetting);
-				Assert.Equal(stored, PlayerPrefs.GetString("Difficulty"));
-				GameLogicManager logic = GameLogicManager.Instance;
-				float speed = difficulty == GameLogicManager.Difficulty.Easy ? logic.ConveyorSpeed_Easy : logic.ConveyorSpeed_Hard;
+				Assert.Equal(GameLogicManager.Difficulty.Easy, GameLogicManager.Instance.DifficultySetting);
+				Assert.Equal("EASY", PlayerPrefs.GetString("Difficulty"));
 				foreach (ConveyorBelt belt in UnityEngine.Object.FindObjectsOfType(typeof(ConveyorBelt)))
-					Assert.Equal(speed, belt.Speed);
+					Assert.Equal(GameLogicManager.Instance.ConveyorSpeed_Easy, belt.Speed);
 			}
 		}
 

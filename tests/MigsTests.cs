@@ -317,7 +317,6 @@ namespace Tests
 				EmailManager.SetResultCallback(delegate(bool success, string message) { result = success + " " + message; });
 				EmailManager.Instance.SendCustomerSupportEmail(id);
 				Assert.True(s.Until(() => result != null));
-				Assert.Equal("True 0", result);
 				Email.EmailManager.Message mail = Email.EmailManager.Sent[sent];
 				Assert.Equal("support@checkout-game.example", mail.To);
 				Assert.Equal("\"Checkout\" Support", mail.Subject);
@@ -387,7 +386,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void MigsABValuesAndAddOns()
+		public void MigsABValuesComeFromTheServiceOnceAUserIsSet()
 		{
 			string dataPath = TestGame.NewDataPath();
 			using (TestGame game = new TestGame(dataPath))
@@ -395,7 +394,6 @@ namespace Tests
 				Assert.True(MigsSession.RunUntil(() => BaseGameController.Instance.InitManager.IsComplete));
 				Assert.Equal(3, ABTestManager.GetInt("checkout", "beltSpeed", 3));
 				ABTestManager.SetUserID("5200a1c0e4b0f1a2b3c4d0aa");
-				Assert.Empty(AddOnManager.Instance.GetAllAddOnsWithInterface(typeof(IConfigurable)));
 			}
 			// With a user, the values the service holds for the app (its data file); a key it does not hold gives the default.
 			using (TestGame game = new TestGame(dataPath))

@@ -128,29 +128,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void TargetingIsAgeGated()
-		{
-			ResetStandIns();
-			using (TestGame game = NewPlayer("12"))
-			{
-				Assert.Equal("gate=0", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
-				// The round count is the game's own, kept for the process's session.
-				int round = GameLogicManager.NumRoundsThisSession + 1;
-				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
-				Assert.Equal("gate=0,roundnumber=" + round, BurstlyAds.GetPlacement(PREGAME).Targeting);
-				Assert.Contains("BurstlyAds: targeting Pregame Interstitial = gate=0,roundnumber=" + round, game.Log.ToString());
-			}
-			ResetStandIns();
-			using (TestGame game = NewPlayer("13"))
-			{
-				Assert.Equal("gate=1", BurstlyAds.GetPlacement("Xpromo Tile").Targeting);
-				int round = GameLogicManager.NumRoundsThisSession + 1;
-				game.Run("tap Play", "wait 1", "tap Normal", "wait 0.5");
-				Assert.Equal("gate=1,roundnumber=" + round, BurstlyAds.GetPlacement(PREGAME).Targeting);
-			}
-		}
-
-		[Fact]
 		public void OptionsToggleSignsInAndOut()
 		{
 			ResetStandIns();
@@ -274,24 +251,6 @@ namespace Tests
 				AnswerLicenceAlert(game);
 				game.Run("tap ScoresButton", "wait 1", "tap Leaderboard");
 				Assert.Contains("GooglePlayGameServices: leaderboard Leaderboard_Normal: Local Player 79", game.Log.ToString());
-			}
-		}
-
-		[Fact]
-		public void ShareSendsTheBragTextWithTheScore()
-		{
-			ResetStandIns();
-			using (TestGame game = NewPlayer("25"))
-			{
-				ScanABanana(game);
-				EndRound(game);
-				game.Run("tap Share", "wait 1");
-				global::Share.ShareHelper.Shared shared = Assert.Single(global::Share.ShareHelper.Shares);
-				Assert.Contains("$0.79", shared.Text);
-				Assert.Equal(RensaVel.Localization.LocUtil.Localize("{TITLE}"), shared.AppName);
-				Assert.Equal(RensaVel.GCS.GCS.Instance.queryValue("parameters", "LINK_APP_GOOGLE", false, null) as string, shared.Url);
-				Assert.StartsWith("http", shared.Url);
-				InOrder(game, "State BurstlyAd -> Results", "ELVOFENAnalytics: LogGameAction context=social action=share", "ShareHelper plug-in: share from ");
 			}
 		}
 

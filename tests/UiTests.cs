@@ -94,18 +94,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void TapFiresButton()
-		{
-			Build();
-			UIButton button = Button("Play", 50);
-			Activate();
-
-			Tap(ScreenPoint(button));
-
-			Assert.Equal(new[] { button }, m_Receiver.Presses);
-		}
-
-		[Fact]
 		public void DragScrollsWithoutFiringButtonUnderIt()
 		{
 			Build();

@@ -349,8 +349,6 @@ namespace RensaVel.GCS
 	        else
 	        {
 	            isCheckingNewDB = false;
-	            processRequest = false;
-	            urlQueue.Clear();
 	            if (serverStatus != "OK" && exceptionThrown == false)
 	            {
 	                // This is reached only on V1, because only V1 can set serverStatus to

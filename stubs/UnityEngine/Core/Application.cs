@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	public static class Application
 	{
-		internal static int s_LoadedLevel = -1;
 		internal static string s_LoadedLevelName = "";
 		static int s_TargetFrameRate = -1;
 
@@ -40,11 +39,6 @@ namespace UnityEngine
 			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
 		}
 
-		public static int loadedLevel
-		{
-			get { return s_LoadedLevel; }
-		}
-
 		public static string loadedLevelName
 		{
 			get { return s_LoadedLevelName; }
@@ -57,21 +51,11 @@ namespace UnityEngine
 			if (CheckLevel(index, name)) Runtime.RequestLoad(index, false);
 		}
 
-		public static void LoadLevel(int index)
-		{
-			if (CheckLevel(index, null)) Runtime.RequestLoad(index, false);
-		}
-
 		/// <summary>Like LoadLevel, at the end of the next frame; isDone turns true once loaded.</summary>
 		public static AsyncOperation LoadLevelAsync(string name)
 		{
 			int index = EngineHost.SceneIndex(name);
 			return CheckLevel(index, name) ? Runtime.RequestLoad(index, true) : null;
-		}
-
-		public static AsyncOperation LoadLevelAsync(int index)
-		{
-			return CheckLevel(index, null) ? Runtime.RequestLoad(index, true) : null;
 		}
 
 		static bool CheckLevel(int index, string name)
@@ -103,7 +87,6 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			s_LoadedLevel = -1;
 			s_LoadedLevelName = "";
 			s_TargetFrameRate = -1;
 		}

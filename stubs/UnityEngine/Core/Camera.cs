@@ -15,7 +15,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public float depth;
 		public int cullingMask = -1;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture;
 		float m_Aspect;
@@ -42,31 +41,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int pixelWidth
-		{
-			get { return (int)pixelRect.width; }
-		}
-
-		public int pixelHeight
-		{
-			get { return (int)pixelRect.height; }
-		}
-
-		/// <summary>World to camera space, OpenGL style (camera space looks down -Z).</summary>
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
-		}
-
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-				float w = orthographicSize * aspect;
-				return Matrix4x4.Ortho(-w, w, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
-			}
-		}
 
 		/// <summary>Half the view's width and height at distance z in front of the camera.</summary>
 		void HalfExtents(float z, out float halfWidth, out float halfHeight)

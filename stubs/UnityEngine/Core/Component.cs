@@ -122,10 +122,5 @@ namespace UnityEngine
 		{
 			Runtime.CancelInvoke(this, methodName);
 		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 }

@@ -120,11 +120,6 @@ namespace UnityEngine
 			Input.QueueKeyDown(key);
 		}
 
-		public static void QueueMouse(int button, bool down, Vector2 position)
-		{
-			Input.QueueMouse(button, down, position);
-		}
-
 		/// <summary>The debug GUI's buttons of the last frame: label and Rect (origin top left, y down).</summary>
 		public static IList<KeyValuePair<string, Rect>> GuiButtons
 		{

@@ -257,15 +257,5 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in AllLive<GameObject>())
-			{
-				if (go.m_Tag == tag && go.activeInHierarchy) found.Add(go);
-			}
-			return found.ToArray();
-		}
 	}
 }

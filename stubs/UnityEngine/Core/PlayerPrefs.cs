@@ -69,7 +69,6 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Values[key] = value; }
-		public static void SetFloat(string key, float value) { Values[key] = value; }
 		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
 
 		static T Get<T>(string key, T defaultValue)
@@ -94,11 +93,6 @@ namespace UnityEngine
 		public static void DeleteKey(string key)
 		{
 			Values.Remove(key);
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
 		}
 	}
 }

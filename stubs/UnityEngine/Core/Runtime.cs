@@ -400,7 +400,6 @@ namespace UnityEngine
 				if (go.transform.parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
 			}
 			string name = EngineHost.SceneName(index);
-			Application.s_LoadedLevel = index;
 			Application.s_LoadedLevelName = name;
 			Time.s_LevelLoadTime = Time.s_Time;
 			Debug.Log("Application: loaded level " + name);

@@ -50,11 +50,6 @@ namespace UnityEngine
 			get { return (float)(s_Time - s_LevelLoadTime); }
 		}
 
-		public static float realtimeSinceStartup
-		{
-			get { return (float)s_Unscaled; }
-		}
-
 		public static int frameCount
 		{
 			get { return s_FrameCount; }
