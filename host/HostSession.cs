@@ -100,7 +100,7 @@ namespace Host
 				case "drag":
 					if (parts.Length < 4) { m_Out.WriteLine("usage: drag <name> <dx> <dy> [<fromX> <fromY>]"); break; }
 					// With a start offset from the centre, the last four words are numbers.
-					int numbers = parts.Length >= 6 && TryParseFloat(parts[parts.Length - 4], out x) && TryParseFloat(parts[parts.Length - 3], out y) ? 4 : 2;
+					int numbers = parts.Length >= 6 && TryParseFloat(parts[parts.Length - 4], out _) && TryParseFloat(parts[parts.Length - 3], out _) ? 4 : 2;
 					Vector2 from = numbers == 4 ? new Vector2(ParseFloat(parts[parts.Length - 2]), ParseFloat(parts[parts.Length - 1])) : Vector2.zero;
 					Drag(string.Join(" ", parts, 1, parts.Length - 1 - numbers), ParseFloat(parts[parts.Length - numbers]), ParseFloat(parts[parts.Length - numbers + 1]), from);
 					break;

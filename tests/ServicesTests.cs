@@ -25,8 +25,6 @@ namespace Tests
 			GooglePlayGameServicesBridge bridge = GooglePlayGameServicesBridge.instance();
 			if (bridge.isSignedIn())
 				bridge.signOut();
-			bridge.Achievements.Clear();
-			bridge.Scores.Clear();
 			GooglePlayGameServicesBridge.SignInUnavailable = false;
 			BurstlyAds.SetNoFill(PREGAME, false);
 			BurstlyAds.SetNoFill(POSTGAME, false);
