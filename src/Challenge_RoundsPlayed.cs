@@ -24,7 +24,8 @@ public class Challenge_RoundsPlayed : Challenge
 	{
 		get
 		{
-			return string.Format(LocUtil.Localize("{CHALLENGE_ROUNDS_PLAYED_DESC}"), m_FinalRounds);
+			// Since activation the target counts the rounds played before it; the player is asked for Rounds more.
+			return string.Format(LocUtil.Localize("{CHALLENGE_ROUNDS_PLAYED_DESC}"), (Scope == ChallengeScope.CumulativeSinceActivated) ? Rounds : m_FinalRounds);
 		}
 	}
 	

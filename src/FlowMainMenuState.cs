@@ -78,7 +78,7 @@ public class FlowMainMenuState : MonoBehaviour
 			}
 			else
 			{				
-				string msg       = LocUtil.Localize("{EXTERNAL_LINK}");
+				string msg       = LocUtil.Localize("{QUIT}");
 				string txt_right = LocUtil.Localize("{OK}");
 				string txt_left  = LocUtil.Localize("{CANCEL}");
 				

@@ -155,7 +155,7 @@ public class FlowSignState : MonoBehaviour {
             Debug.Log("looking for:" + fullPath);
             if (File.Exists(fullPath)) {
                 byte[] pngData = File.ReadAllBytes(fullPath);
-                if (this.m_CachedSignature == null) {
+                if (this.m_CachedSignature == null || this.m_CachedSignature == this.DefaultSignatureTex) {
                     // Placeholder size; LoadImage resizes it to the PNG's own dimensions.
                     this.m_CachedSignature = new Texture2D(4, 4, TextureFormat.ARGB32, false);
                 }

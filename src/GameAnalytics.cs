@@ -20,8 +20,7 @@ public static class GameAnalytics
         string debugData = "GameAnalytics-Log: data=";
         foreach (KeyValuePair<string, object> entry in data)
         {
-            // Throws if any value is null.
-            debugData += entry.Key + ":" + entry.Value.ToString() + ",";
+            debugData += entry.Key + ":" + entry.Value + ",";
         }
 
         // Log to console for debugging

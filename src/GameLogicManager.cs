@@ -900,17 +900,17 @@ public class GameLogicManager : MonoBehaviour
 			yield return StartCoroutine(ChallengeUIRef.Hide(0.33f));
 		}
 		
+		if (didLevelUp)
+		{
+			GameAnalytics.Log(GameAnalytics.AnalyticsType.GAME_ACTION, "context", "goals", 
+			                    "action", "level_up", 
+			                    "level", ProfileManager.Instance.PlayerLevel);
+		}
+		
 		List<string> products = null;
 		if (RoundCompleteUnlockProducts(out products))
 		{
 			m_UnlockedProductList = products;
-			
-			if (didLevelUp)
-			{
-				GameAnalytics.Log(GameAnalytics.AnalyticsType.GAME_ACTION, "context", "goals", 
-				                    "action", "level_up", 
-				                    "level", ProfileManager.Instance.PlayerLevel);
-			}
 			
 			GameOverWithUnlockSignal.ActivateSignal();
 		}

@@ -206,12 +206,10 @@ public class LightMeter : MonoBehaviour
 			createMesh = true;
 		}
 		
-		bool even = (LightCount%2 == 0);
-
 		for (int i=0; i<LightCount; i++)
 		{
-			// Centres the row; e.g. 10 lights of width 1 puts centres at -4.5 to 4.5.
-			Vector3 center = new Vector3(-LightCount*0.5f*LightSize.x+(i*LightSize.x) + ((even) ? LightSize.x*0.5f : 0f),0f,0f);
+			// Centres the row; e.g. 10 lights of width 1 puts centres at -4.5 to 4.5, 3 lights at -1 to 1.
+			Vector3 center = new Vector3(-LightCount*0.5f*LightSize.x+(i*LightSize.x) + LightSize.x*0.5f,0f,0f);
 			
 			m_Positions[i*4] = center + new Vector3(-LightSize.x*0.5f, 0f, LightSize.y*0.5f);
 			m_Positions[i*4+1] = center + new Vector3(LightSize.x*0.5f, 0f, LightSize.y*0.5f);

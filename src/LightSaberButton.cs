@@ -15,11 +15,11 @@ public class LightSaberButton : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Each press toggles; a press mid-animation starts the other coroutine while the first still
-	/// runs.
+	/// Each press toggles; a press mid-animation stops the running coroutine before the other starts.
 	/// </summary>
 	public void OnButtonPress(UIButton b)
 	{
+		StopAllCoroutines();
 		if (!m_LightIsOn)
 		{
 			m_LightIsOn = true;

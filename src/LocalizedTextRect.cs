@@ -16,7 +16,7 @@ public class LocalizedTextRect : MonoBehaviour
 			tr = GetComponentInChildren<UITextRect>();
 		}
 		
-		if (tr != null) 
+		if (tr != null && SetOnStart) 
 		{
 			tr.SetText(RensaVel.Localization.LocUtil.Localize(TextToken, null));
 		}

@@ -193,7 +193,7 @@ public class ProductSpawner : MonoBehaviour
             _refreshSpawnList();
 
             // wait until the app says the time is correct and spawn an object of the appropriate type
-            GameObject product = m_SpawnList[Random.Range(0, m_SpawnList.Count)];
+            GameObject product = (m_SpawnList.Count > 0) ? m_SpawnList[Random.Range(0, m_SpawnList.Count)] : null;
 
             if ( ForceSpawning)
             {
@@ -211,6 +211,12 @@ public class ProductSpawner : MonoBehaviour
                         ForceIndex = 0;
                     }
                 }
+            }
+
+            if ( product == null )
+            {
+                // Nothing may spawn at this moment; the timer is reloaded and the next tick tries again.
+                return;
             }
 
             GameObject instance = ProductPool.Instance.Borrow(product.GetComponent<Product>().ProductName);
@@ -282,7 +288,10 @@ public class ProductSpawner : MonoBehaviour
 
                 // The challenge manager may replace the time window and weight for this product
                 // before the checks below.
-                ChallengeManager.Instance.ProductSpawnOverrideCheck(details.Name, ref startTime, ref endTime, ref weight);
+                if ( ChallengeManager.Instance )
+                {
+                    ChallengeManager.Instance.ProductSpawnOverrideCheck(details.Name, ref startTime, ref endTime, ref weight);
+                }
 
                 // if the type matches the one I want, add it to the spawn list appropriate number of times
                 if (p.ProductName == details.Name && m_Elapsed >= startTime && level >= details.AvailableAfter)

@@ -239,7 +239,7 @@ public class ScreenCaptureHelper : MonoBehaviour
 
 		long size = 0;
 		// Done once the length is unchanged between two frames.
-		while (true) // wait for the image to have finished writing
+		while (File.Exists(path)) // wait for the image to have finished writing
 		{
 			FileInfo fileInfo = new FileInfo(path);
 			if (fileInfo.Exists)

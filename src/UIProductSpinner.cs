@@ -481,6 +481,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 
 	public void OnBeep()
 	{
+		Product beeped = m_Product;
 		if( DropEnabled )
 		{
 			// The autoscan flag is passed in here because ScanSequence clears m_Product before it
@@ -490,7 +491,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 
 		if( Target != null )
 		{
-			Target.SendMessage( "OnBeep", m_Product, SendMessageOptions.DontRequireReceiver );
+			Target.SendMessage( "OnBeep", beeped, SendMessageOptions.DontRequireReceiver );
 		}
 	}
 

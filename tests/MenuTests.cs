@@ -106,7 +106,9 @@ namespace Tests
 		{
 			using (TestGame game = AtMainMenu())
 			{
-				game.Run("key Escape", "alert cancel");
+				game.Run("key Escape");
+				Assert.Equal("Quit the game?", AlertDialog.AlertDialog.Pending);
+				game.Run("alert cancel");
 				Assert.False(EngineHost.QuitRequested);
 				Assert.Equal("MainMenu", CurrentScreen());
 				game.Run("key Escape", "alert ok");
@@ -320,6 +322,9 @@ namespace Tests
 				game.Run("tap Saber", "wait 0.5");
 				Assert.DoesNotContain("light SaberLight", Look(game));
 				Assert.Equal(Vector3.zero, GameObject.Find("SaberBlade").transform.localScale);
+				// Three quick presses (on, off, on) leave it lit.
+				game.Run("tap Saber", "tap Saber", "tap Saber", "wait 0.5");
+				Assert.Contains("light SaberLight on", Look(game));
 				ScanHeld(game, GameObject.Find("PromoSpinner").GetComponent<UIProductSpinner>());
 				log = game.Log.ToString();
 				Assert.Contains("SFX/Beep/Success", log);

@@ -73,6 +73,13 @@ namespace Tests
 				Assert.Contains("State Results -> InGame", game.Log.ToString());
 				Assert.Equal("InGame", CurrentScreen());
 				Assert.Equal(0, GameLogicManager.Instance.Score);
+
+				// The next high score's pad shows the last signature as a guide; the blank default stays blank.
+				Until(game, () => ProductOnBelt() != null, 10f);
+				ScanFirstProduct(game);
+				LetAProductFall(game);
+				Assert.Equal("Sign", CurrentScreen());
+				Assert.Equal(4, Object.FindObjectOfType<FlowSignState>().DefaultSignatureTex.width);
 			}
 		}
 

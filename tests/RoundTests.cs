@@ -280,7 +280,7 @@ namespace Tests
 
 				// Since activated: three more rounds than the one already played.
 				AtLevel(1);
-				Assert.Equal("Play 4 rounds", Goal(0).LocalisedDescription);
+				Assert.Equal("Play 3 rounds", Goal(0).LocalisedDescription);
 				for (int round = 2; round <= 4; round++)
 				{
 					Assert.False(Goal(0).Completed);
@@ -351,7 +351,7 @@ namespace Tests
 				Assert.True(GameObject.Find("NewRank").renderer.enabled);
 				game.Run("wait 4");
 				// The next tier's goals, then the products unlocked at the new level.
-				Assert.Equal("Play 4 rounds", TextOf("Goal1Text"));
+				Assert.Equal("Play 3 rounds", TextOf("Goal1Text"));
 				game.Run("tap GoalsOK", "wait 1");
 				Assert.Equal("ProductUnlock", CurrentScreen());
 				Assert.Equal(new[] { "Steak", "Ketchup", "Apple" }, GameLogicManager.Instance.ProductUnlockList);
