@@ -22,8 +22,12 @@ public class InitActionGCS : InitAction
             GCS.Instance.lockCache(false);
             GCS.Instance.load();
         }
+        else
+        {
+            OnComplete();
+        }
 
-        // The action finishes only when OnComplete runs from GCSInitDone.
+        // The action finishes when OnComplete runs from GCSInitDone, or above when GCS is off.
         return WaitTillComplete();
     }
 

@@ -33,6 +33,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AddOnFromAnotherAssemblyListedByItsNameGetsItsConfiguration()
+		{
+			string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
+			string addOn = typeof(FrameworkTests).FullName;
+			File.WriteAllText(Path.Combine(resources, "AddOnTestConfig.txt"), "{\"systems\":[{\"system\":\"RensaVel.CoreUnitySystems.AddOnManager\",\"enabled\":true,\"values\":{\"addOns\":[\"" + addOn + "\"]}}]}");
+			File.WriteAllText(Path.Combine(resources, "defaultAddOnConfig.txt"), "{\"systems\":[{\"system\":\"" + addOn + "\",\"enabled\":true}]}");
+			try
+			{
+				Assert.True(new Configurator("AddOnTestConfig.txt").IsSystemEnabled(typeof(FrameworkTests)));
+			}
+			finally
+			{
+				File.Delete(Path.Combine(resources, "AddOnTestConfig.txt"));
+				File.Delete(Path.Combine(resources, "defaultAddOnConfig.txt"));
+			}
+		}
+
+		[Fact]
 		public void DispatcherRunsByPriorityAndStopsAtTrue()
 		{
 			EventDispatcher dispatcher = new EventDispatcher();

@@ -18,7 +18,7 @@ namespace Tests
 {
 	/// <summary>
 	/// The GCS client against the configuration-server stand-in. The client keeps static state: GCS.Instance, the
-	/// requester's queue and flags, and isUsingAPIV1, which only ever turns false. So every test (run one after
+	/// requester's queue and flags, and isUsingAPIV1. So every test (run one after
 	/// another, see TestGame.cs) starts a fresh engine (EngineHost.Reset destroys the last GCS, so the next one becomes
 	/// Instance), uses a data folder of its own, and first puts the requester's static flags back as a new process
 	/// has them (FreshProcess); any order of the tests then works.
@@ -97,6 +97,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WithGcsDisabledStartUpCompletes()
+		{
+			GCS.ForceDisableGCS = true;
+			try
+			{
+				StartGame(null);
+			}
+			finally
+			{
+				GCS.ForceDisableGCS = false;
+			}
+			Assert.Contains("All init actions complete", m_Log.ToString());
+		}
+
+		[Fact]
 		public void AboutOpensTheLinksOfTheServersDataAfterTheConfirm()
 		{
 			StartGame(WriteData("v1", DateTime.UtcNow.AddMinutes(-1)));
@@ -132,6 +147,10 @@ namespace Tests
 			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, Settings(ServerStatus.ServerStatus_Prod_V2)));
 			Assert.Equal(5, m_Server.Requests.Count);
 			Assert.Equal("https://tests.example/v2/terms", gcs.queryValue("parameters", "LINK_TOS", false, "en"));
+
+			// a V1 server after the V2 one
+			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, Settings(ServerStatus.ServerStatus_Prod_V1)));
+			Assert.Equal("/gcs/v1/lastupdated/checkout", m_Server.Requests[5].Path);
 		}
 
 		[Fact]
@@ -143,6 +162,10 @@ namespace Tests
 			Assert.Contains("Bad request to Server Unknown app: no-such-app", m_Log.ToString());
 			Assert.Equal(new[] { "/gcs/v1/lastupdated/no-such-app" }, m_Server.Requests.Select(r => r.Path));
 			Assert.False(m_Server.Requests[0].Headers.ContainsKey("gcs-api-key"));
+
+			// the next sync is sent
+			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, Settings(ServerStatus.ServerStatus_Prod_V1)));
+			Assert.Equal("/gcs/v1/getconfig/checkout", m_Server.Requests.Last().Path);
 		}
 
 		[Fact]
@@ -193,7 +216,8 @@ namespace Tests
 		public void QueryValueConvertsOnlyWithEnforceType()
 		{
 			GCS gcs = StartClient(WriteData("v1", DateTime.UtcNow.AddMinutes(-1),
-				Property("SPEED", "numeric", "2.5"), Property("SOUND", "boolean", true), Property("NAME", "numeric", "fast")));
+				Property("SPEED", "numeric", "2.5"), Property("SOUND", "boolean", true), Property("NAME", "numeric", "fast"),
+				new JsonObject { ["code"] = "PLAIN", ["values"] = new JsonArray(new JsonObject { ["language"] = "en", ["value"] = 7 }) }));
 			Assert.Equal(GCS.GCS_INIT_SUCCESS, Sync(gcs, Settings(ServerStatus.ServerStatus_Prod_V2)));
 
 			Assert.Equal("2.5", gcs.queryValue("parameters", "SPEED", false, "en"));
@@ -204,6 +228,19 @@ namespace Tests
 			Assert.Equal("fast", gcs.queryValue("parameters", "NAME", true, "en"));
 			Assert.Null(gcs.queryValue("parameters", "SPEED", true, "fr"));
 			Assert.Null(gcs.queryValue("parameters", "NONE", true, "en"));
+			Assert.Equal("7", gcs.queryValue("parameters", "PLAIN", true, "en"));
+		}
+
+		[Fact]
+		public void FirstSaveWithoutVersionFileWritesTheCacheFile()
+		{
+			Type type = typeof(GCS).Assembly.GetType("RensaVel.GCS.GcsResponseHandlerJson");
+			object handler = Activator.CreateInstance(type, Settings(ServerStatus.ServerStatus_Prod_V2));
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			type.GetMethod("onUpdate", flags).Invoke(handler, new object[] { new Dictionary<string, object> { ["sections"] = new List<object>() }, EventArgs.Empty });
+			type.GetMethod("onUpdateDone", flags).Invoke(handler, new object[] { EventArgs.Empty });
+
+			Assert.Equal("{}", File.ReadAllText(m_Dir + "/Caches/GCS/GCS.cache"));
 		}
 
 		// ---- helpers ----

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Cytera.ELVOFENAnalytics;
 using GooglePlayGames;
+using RensaVel.CoreUnitySystems;
 using UnityEngine;
 using Xunit;
 using static Tests.Play;
@@ -270,6 +272,24 @@ namespace Tests
 				game.Run(FormattableString.Invariant($"tap {p.center.x} {Screen.height - p.center.y}"), "wait 1");
 				Assert.True(Time.time > paused);
 			}
+		}
+
+		[Fact]
+		public void SupportEmailLinkCarriesTheWholeSubjectAndBody()
+		{
+			TextWriter previous = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				EngineHost.Reset();
+				new GameObject("Email").AddComponent<EmailManager>().ComposeEmail("help@checkout-game.example", "\"Checkout\" Support", "Fish & chips<br/>");
+			}
+			finally
+			{
+				Console.SetOut(previous);
+			}
+			Assert.Contains("Application.OpenURL: mailto:help@checkout-game.example?subject=%22Checkout%22%20Support&body=Fish%20%26%20chips%3Cbr%2F%3E", log.ToString());
 		}
 
 		[Fact]

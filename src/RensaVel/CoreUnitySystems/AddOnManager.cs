@@ -130,10 +130,9 @@ namespace RensaVel.CoreUnitySystems
                 //Make sure the split worked and then proceed.
                 int lastIndex = splitName.Length - 1;
                 // Swaps the last name segment for InitAction plus the type name, e.g.
-                // Game.AddOns.Ads becomes Game.AddOns.InitActionAds. Type.GetType without an
-                // assembly name searches only this assembly and mscorlib. The action needs a
-                // parameterless constructor and must derive from AddOnInitAction, or a fatal log
-                // is written and that add-on is skipped.
+                // Game.AddOns.Ads becomes Game.AddOns.InitActionAds, looked up in every loaded
+                // assembly. The action needs a parameterless constructor and must derive from
+                // AddOnInitAction, or a fatal log is written and that add-on is skipped.
                 if (lastIndex >= 0)
                 {
                     //Create the full name with the prepended "InitAction" name - eg: "InitActionMyAddOn"
@@ -143,7 +142,7 @@ namespace RensaVel.CoreUnitySystems
                     String fullName = String.Join(".", splitName);
                     
                     //Get the Type object that is the full name
-                    Type t = Type.GetType(fullName);
+                    Type t = ReflectionHelper.GetTypeInAllAssemblies(fullName);
                     
                     //Create an instance of the type...
                     AddOnInitAction instance = t != null ? Activator.CreateInstance(t) as AddOnInitAction : null;
@@ -188,12 +187,11 @@ namespace RensaVel.CoreUnitySystems
                 //Extract the list of AddOns from the config.
                 ArrayList addOns = managerDescription["values"].AsDic()["addOns"] as ArrayList;
 
-                // Names are resolved with Type.GetType here, so they must be assembly-qualified
-                // unless the type lives in this assembly or mscorlib.
+                // Names are resolved in every loaded assembly, as Configure resolves them.
                 for (int i = 0; i < addOns.Count; ++i)
                 {
                     //Get the type of the AddOn that was supplied.
-                    Type addOnType = Type.GetType(addOns[i].ToString());
+                    Type addOnType = ReflectionHelper.GetTypeInAllAssemblies(addOns[i].ToString());
             
                     //Find the configuration associated with that add-on
                     Configurator.ConfigurableSystem addOnConfig = configSystems.Find(delegate(Configurator.ConfigurableSystem addOn)

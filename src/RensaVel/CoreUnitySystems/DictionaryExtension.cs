@@ -22,7 +22,7 @@ namespace RensaVel.CoreUnitySystems
 				val = new Dictionary<string, object>();
 				// The new dictionary is stored before returning, so later writes to it appear
 				// under key.
-				thisDictionary.Add(key, val);
+				thisDictionary[key] = val;
 			}
 
 			// An existing value that is not an IDictionary<string, object> gives null and stays

@@ -30,6 +30,7 @@ namespace RensaVel.CoreUnitySystems
                     if (managerInstance != null)
                     {
                         managerInstance.Call("SendEmail", emailAddress, subject, body);
+                        managerInstance.Dispose();
                     }
                     else
                     {

@@ -77,7 +77,7 @@ namespace RensaVel.CoreUnitySystems
             // Errors from opening the URL are logged and swallowed, so callers never see them.
             try
             {
-                Application.OpenURL("mailto:" + emailAddress + "?subject=" + subject + "&body=" + body);
+                Application.OpenURL("mailto:" + emailAddress + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(body));
             }
             catch (Exception e)
             {

@@ -28,6 +28,7 @@ namespace RensaVel.CoreUnitySystems
             // If Init is not run, or the bridge is null, every call below does nothing and
             // IsSignedIn returns false.
             m_javaBridge = javaClass.CallStatic<AndroidJavaObject>("instance");
+            javaClass.Dispose();
         }
 
         /// <summary>

@@ -324,7 +324,7 @@ namespace RensaVel.GCS
             text = text.Trim (new char[]{ ' ', ';' });
             string[] splitStrings = text.Split (new char[]{ '=' });
 
-            string result = splitStrings [1].Trim ();
+            string result = splitStrings.Length > 1 ? splitStrings [1].Trim () : string.Empty;
             int version = 0;
 
             try {

@@ -62,8 +62,7 @@ namespace RensaVel.GCS
 			}
 
 			// The endpoint must be chosen before the URLs below are built, because they start with
-			// baseURL. isUsingAPIV1 is only ever set to false, never back to true, so a V2 server
-			// chosen earlier keeps later V1 instances on V2.
+			// baseURL. It also sets isUsingAPIV1 for this server.
 			setApiEndpoint(settings);
 			
 			//---------Set up lasupdatedURL and URL -----------
@@ -78,6 +77,7 @@ namespace RensaVel.GCS
 
 		private void setApiEndpoint(GcsSettings settings)
 		{
+			isUsingAPIV1 = true;
 			switch (settings.server)
 			{
 				case ServerStatus.ServerStatus_Dev_V1:
@@ -349,6 +349,8 @@ namespace RensaVel.GCS
 	        else
 	        {
 	            isCheckingNewDB = false;
+	            processRequest = false;
+	            cancelAllRequests();
 	            if (serverStatus != "OK" && exceptionThrown == false)
 	            {
 	                // This is reached only on V1, because only V1 can set serverStatus to

@@ -400,18 +400,21 @@ namespace RensaVel.GCS
         }
 
         /// <summary>
-        /// With no WritePath line, the write path is the directory path itself.
+        /// With no WritePath line (no Version.txt yet), the write path is GCS.cache in the directory.
         /// </summary>
         private string getWritePath()
         {
             string fPath = m_directoryPath;
 
             // currently not archiving pathless cache
-            // null path is old style persistence
             string path = extractFromPathsFilenameContent("WritePath");
             if (path != null)
             {
                 fPath += path;
+            }
+            else
+            {
+                fPath += "/GCS.cache";
             }
 
             return fPath;
@@ -545,7 +548,7 @@ namespace RensaVel.GCS
                             var value = valuesDict[lang];
                             if (enforceType && value != null)
                             {
-                                value = convertToType(value, paramObj[Type_Key] as string);
+                                value = convertToType(value, paramObj.ContainsKey(Type_Key) ? paramObj[Type_Key] as string : null);
                             }
 
                             return value;
