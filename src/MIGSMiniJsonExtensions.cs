@@ -16,11 +16,12 @@ public static class MIGSMiniJsonExtensions
     }
 
     /// <summary>
-    /// Deserialize builds lists of object, so this cast fails even when every element is an object.
+    /// Deserialize builds lists of object, so each element is cast in turn; throws InvalidCastException if one is not an object.
     /// </summary>
     public static List<Dictionary<string, object>> dictionaryListFromMIGSJson(this string json)
     {
-        return (List<Dictionary<string, object>>)MIGSMiniJSON.Json.Deserialize(json);
+        List<object> list = (List<object>)MIGSMiniJSON.Json.Deserialize(json);
+        return list == null ? null : list.ConvertAll(o => (Dictionary<string, object>)o);
     }
 
     public static Dictionary<string, object> dictionaryFromMIGSJson(this string json)

@@ -151,6 +151,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MigsJsonArrayOfObjectsReadsAsAListOfDictionaries()
+		{
+			Assert.Equal("Cleo", "[{\"nickname\":\"Cleo\"}]".dictionaryListFromMIGSJson()[0]["nickname"]);
+		}
+
+		[Fact]
 		public void MigsAccountIsFoundOrCreatedThenReusedFromTheStoredId()
 		{
 			string dataPath = TestGame.NewDataPath();
@@ -308,9 +314,9 @@ namespace Tests
 			using (MigsSession s = new MigsSession())
 			{
 				string id = s.Account();
-				s.Client.emailCustomerSupport("Help", "Stuck belt.");
-				Assert.True(s.Until(() => s.Game.Log.ToString().Contains("Application.OpenURL: mailto:support@checkout-game.example?subject=Help&body=Stuck belt.<br/>")));
-				Assert.Contains("-----Do Not Delete Below This Line-----<br/>" + id + "<br/>Game Version: 1.0.0", s.Game.Log.ToString());
+				s.Client.emailCustomerSupport("Help & more", "Stuck belt.");
+				Assert.True(s.Until(() => s.Game.Log.ToString().Contains("Application.OpenURL: mailto:support@checkout-game.example?subject=Help%20%26%20more&body=Stuck%20belt.%3Cbr%2F%3E")));
+				Assert.Contains("-----Do%20Not%20Delete%20Below%20This%20Line-----%3Cbr%2F%3E" + id + "%3Cbr%2F%3EGame%20Version%3A%201.0.0", s.Game.Log.ToString());
 
 				int sent = Email.EmailManager.Sent.Count;
 				string result = null;

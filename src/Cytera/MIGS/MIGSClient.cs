@@ -1413,6 +1413,10 @@ namespace Cytera.MIGS
 		// 300 seconds = 5 minutes, the time until the profile is flushed to the MIGS Server
 		private void _restartProfileSyncTimer() {     
 			mProfileSyncTimerHasElapsed = false;
+			if(mProfileSyncTimer != null) {
+				mProfileSyncTimer.Stop();
+				mProfileSyncTimer.Dispose();
+			}
 			mProfileSyncTimer = new System.Timers.Timer((double)kProfileSyncIntervalSeconds * (double)kMillisecondsPerSecond);
 			mProfileSyncTimer.Elapsed += new ElapsedEventHandler(_handleProfileSyncTimer);
 			mProfileSyncTimer.Start();
@@ -2066,7 +2070,7 @@ namespace Cytera.MIGS
 				fullBody = fullBody + "Device: " + SystemInfo.deviceModel + lineFeedDelimiter;
 				fullBody = fullBody + "OS: " + SystemInfo.operatingSystem;
 				
-				string mailURL = "mailto:" + emailAddress + "?subject=" + emailSubject + "&body=" + fullBody;
+				string mailURL = "mailto:" + emailAddress + "?subject=" + Uri.EscapeDataString(emailSubject ?? string.Empty) + "&body=" + Uri.EscapeDataString(fullBody);
 
 				try {
 					Application.OpenURL(mailURL);
