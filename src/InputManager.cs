@@ -101,8 +101,7 @@ public partial class InputManager : MonoBehaviour {
 						continue;
 					}
 
-					// A stationary or moved touch has no known camera if RefreshCameraList cleared
-					// the map, making ownerCamera -1.
+					// RefreshCameraList drops owners with their cameras, so an owner's camera is known.
 					Ray r = cameras[ownerCamera].ScreenPointToRay( position );
 					if( (collisionCheck(r,owner,out hit)) ) {
 						owner.fingerStayed( touchID, hit );
@@ -353,6 +352,11 @@ public partial class InputManager : MonoBehaviour {
 	public void RefreshCameraList()
 	{
 		//remove any queued finger to get rid of any old Camera ref.
+		// Its owner is told the touch was cancelled, as the finger is no longer its.
+		foreach( KeyValuePair<int,IInputHandler> finger in FingerOwners ) {
+			finger.Value.fingerUp( finger.Key, true );
+		}
+		FingerOwners.Clear();
 		FingerToCamera.Clear();
 		cameras = FindObjectsOfType(typeof(Camera)) as Camera[];
 	}

@@ -63,11 +63,8 @@ public class UIButton : UIWidgetBase, IInputHandler
 
         bool IInputHandler.releaseFingerLeft(int id)
         {
-            // An instantaneous button already fired in gotFinger, so this queues a second press
-            // for the next Update.
-            if(Instantaneous && HasFinger)
-				GoFire = true;
-			
+            // No press is queued: a normal button fires only on release over it, and an
+            // instantaneous one already fired in gotFinger.
 			HasFinger = false;
 			fingerGone();
 			
@@ -79,8 +76,8 @@ public class UIButton : UIWidgetBase, IInputHandler
         void IInputHandler.fingerUp(int id, bool wasCancel)
         {   
 			// A normal button fires on release only when the finger was on it and the touch was
-			// not cancelled.
-			if(HasFinger && !wasCancel)
+			// not cancelled; an instantaneous one already fired in gotFinger.
+			if(!Instantaneous && HasFinger && !wasCancel)
             	GoFire = true;
             
 			fingerGone();
@@ -88,9 +85,6 @@ public class UIButton : UIWidgetBase, IInputHandler
 		
         void IInputHandler.fingerStolen(int id)
         {
-            if(Instantaneous && HasFinger)
-				GoFire = true;
-            
 			fingerGone();
         }
 

@@ -58,6 +58,14 @@ public class UIFont : MonoBehaviour {
 		}
 	}
 
+	public void OnDestroy()
+	{
+		// The fonts are shared assets that outlive this component, so its callbacks leave with it.
+		foreach( LanguageFont lf in UnityFontList ) {
+			lf.font.textureRebuildCallback -= FontTextureRegenerated;
+		}
+	}
+
 	private void _setFont()
 	{
 		// The last matching entry wins; a previously chosen font is kept if no entry matches the

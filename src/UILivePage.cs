@@ -147,8 +147,9 @@ public class UILivePage : UIWidgetBase, IInputHandler
 			if (m_Turning)
 			{
 				// Example: speed 400 across a 400-wide page adds 2 * dt per frame, so half a
-				// second of that swipe covers a full turn.
-				m_TurnAmount = Mathf.Clamp(m_TurnAmount + ((m_FingerVel.x * 2.0f * Time.deltaTime) / GetComponent<UIRect>().Width), -1.0f, 1.0f) ;
+				// second of that swipe covers a full turn. Dragging back stops at 0, within the
+				// turn's own range.
+				m_TurnAmount = Mathf.Clamp(m_TurnAmount + ((m_FingerVel.x * 2.0f * Time.deltaTime) / GetComponent<UIRect>().Width), m_TurnMin, m_TurnMax) ;
 				
 				if (m_TurnAmount < 0.0f)
 				{

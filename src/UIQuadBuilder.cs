@@ -276,6 +276,9 @@ public class UIQuadBuilder : UIRect
 		{
 			return true;
 		}
+
+		// Trimmed on a copy, so the caller's array keeps its UVs for any other quad.
+		uvs = (Vector2[])uvs.Clone();
 		
 		if(posRect.x < clipMinX)
 		{

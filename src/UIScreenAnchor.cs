@@ -68,9 +68,9 @@ public class UIScreenAnchor : MonoBehaviour {
 			if( UICameraRef )
 			{	
 				
-				// Centers the camera on the rect: the pivot offset gives the top left corner, then
-				// half width right and half height down.
-				Vector3 CamPos = mRect.transform.position + new Vector3(mRect.getPivotAnchorOffset().x, mRect.getPivotAnchorOffset().y,0.0f );
+				// Centers the camera on the rect: the pivot offset (y down) gives the top left
+				// corner, then half width right and half height down.
+				Vector3 CamPos = mRect.transform.position + new Vector3(mRect.getPivotAnchorOffset().x, -mRect.getPivotAnchorOffset().y,0.0f );
 				CamPos += new Vector3( mRect.Width * 0.5f, mRect.Height * -0.5f, 0.0f );
 				// Keeps the camera's own depth so it stays in front of the UI plane.
 				CamPos.z = UICameraRef.transform.position.z;

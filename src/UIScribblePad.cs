@@ -167,10 +167,15 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
         }
 
         //else: generate new texture
+        if (_ScribbleTexture != null)
+        {
+            Object.Destroy(_ScribbleTexture);
+        }
         _ScribbleTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
-        // Converts thickness from rect units to texture pixels. It compounds on each regeneration
-        // because the field itself is changed.
-        PenThickness *= (float)width / (float)ScribbleImageRect.Width;
+        // Converts thickness from rect units to texture pixels; the scale of an earlier
+        // regeneration is divided out first, as the field itself holds pixels.
+        PenThickness *= ((float)width / (float)ScribbleImageRect.Width) / m_PenScale;
+        m_PenScale = (float)width / (float)ScribbleImageRect.Width;
 
         ScribbleImageRect.renderer.material.mainTexture = _ScribbleTexture;
         // Takes a CPU-side pixel array that matches the new dimensions; Clear then fills it.
@@ -346,6 +351,8 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
     private Texture2D _ScribbleTexture;
     private Color[] m_Pixels;
     private bool m_TextureDirty;
+    // Texture pixels per rect unit that PenThickness was last converted by.
+    private float m_PenScale = 1f;
 
     public float TextureScale = 2f;
     public Color ClearColor = Color.clear;

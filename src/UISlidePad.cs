@@ -86,8 +86,9 @@ public class UISlidePad : UIWidgetBase, IInputHandler
         {
             gotFinger(id, localPos);
         }
-        else
+        else if (id == FingerID)
         {
+            // Only the owning finger moves the pad; other fingers staying on it are ignored.
             updateFinger(localPos);
         }
     }
@@ -101,7 +102,11 @@ public class UISlidePad : UIWidgetBase, IInputHandler
 
     void IInputHandler.fingerUp(int id, bool wasCancel)
     {
-        fingerGone();
+        // Only the owning finger's lift releases the pad.
+        if (id == FingerID)
+        {
+            fingerGone();
+        }
     }
 
     void IInputHandler.fingerStolen(int id)

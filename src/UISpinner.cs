@@ -53,7 +53,11 @@ public class UISpinner : UIWidgetBase, IInputHandler
 
     void IInputHandler.fingerUp(int id, bool wasCancel)
     {
-        fingerGone();
+        // Only the spinning finger's lift ends the spin.
+        if (id == FingerID)
+        {
+            fingerGone();
+        }
     }
 
     void IInputHandler.fingerStolen(int id)

@@ -157,11 +157,10 @@ public class UITextRect : UIQuadBuilder
 			// Special command sequence.  Render settings don't count as visual characters.
 			if (ch == '<')  // Start bracket  '<'
 			{
-				// Advances c past the closing '>', so the character read next is the first one
-				// after the tag; a tag at the very end leaves c on its own '>', which is then
-				// drawn.
+				// Leaves c on the closing '>', so the loop goes on with the first character after
+				// the tag, which may open another tag.
 				_processCommand(ref msg, ref c);
-				ch = msg[c];
+				continue;
 			}
 
 			// New-line!  All attributes on the first character of a line can be ignored, since
@@ -288,7 +287,7 @@ public class UITextRect : UIQuadBuilder
 				_skipCommand(ref s, ref c);
 				// Skips tags the same way rebuildQuads processes them, so measured and drawn lines
 				// line up.
-				ch = s[c];
+				continue;
 			}
 
 			// New-line
@@ -370,9 +369,9 @@ public class UITextRect : UIQuadBuilder
 
 				_skipCommand(ref s, ref c);
 
-				// The copied length stops at the index _skipCommand leaves, so the character that
-				// index lands on is still handled by the rest of this pass.
-				wrappedString += currentWord + s.Substring(originalC, c - originalC);
+				// The copy runs through the index _skipCommand leaves, the tag's '>' (or the lone
+				// '<' of an unfinished tag).
+				wrappedString += currentWord + s.Substring(originalC, c + 1 - originalC);
 
 				// The flushed word's width counts toward the line, but wordHeight is not cleared,
 				// so descenders still count at the end.
@@ -381,7 +380,7 @@ public class UITextRect : UIQuadBuilder
 				currentWord = string.Empty;
 				wordWidth = 0.0f;
 
-				ch = s[c];
+				continue;
 			}
 
 			// Return/linebreak causes immediate break because we know we're at the end of a line.
@@ -420,7 +419,7 @@ public class UITextRect : UIQuadBuilder
 
 				// The break goes before the current word; a single word wider than wrapWidth is
 				// never split and overflows its line.
-				if (lineWidth + wordWidth > wrapWidth)
+				if (lineWidth > 0.0f && lineWidth + wordWidth > wrapWidth)
 				{
 					lineWidth = 0.0f;
 					lineHeight += (FontRef.LineSpacing + LineSpacingAdjustment)* scale;
@@ -475,9 +474,9 @@ public class UITextRect : UIQuadBuilder
 
 		// Test against the rect, which the wrap function handles the dimension/metric conversion internally.
 		string wrappedString;
-		// Loops until the height fits; for an empty wrapHeight or one smaller than any scale can
-		// reach, this never ends unless shrinking makes the line height small enough.
-		while (!wrapString(text, scale, wrapWidth, wrapHeight, out wrappedString))
+		// Loops until the height fits; no scale fits an empty wrapHeight, which keeps the
+		// starting scale.
+		while (wrapHeight > 0.0f && !wrapString(text, scale, wrapWidth, wrapHeight, out wrappedString))
 		{
 			// Example: after 69 passes the scale is about 0.5 of where it started, since 0.99 to
 			// the 69th is about 0.50.
@@ -573,11 +572,11 @@ public class UITextRect : UIQuadBuilder
 				{
 					try
 					{
-						// byte.Parse throws OverflowException for values above 255, which these
-						// catches do not handle.
+						// byte.Parse throws OverflowException for values above 255, caught here like a
+						// format error.
 						color = new Color32(byte.Parse(subparts[0]), byte.Parse(subparts[1]), byte.Parse(subparts[2]), 255);
 					}
-					catch (System.FormatException e)
+					catch (System.SystemException e)
 					{
 						Debug.LogError(e.Message);
 					}
@@ -588,7 +587,7 @@ public class UITextRect : UIQuadBuilder
 					{
 						color = new Color32(byte.Parse(subparts[0]), byte.Parse(subparts[1]), byte.Parse(subparts[2]), byte.Parse(subparts[3]));
 					}
-					catch (System.FormatException e)
+					catch (System.SystemException e)
 					{
 						Debug.LogError(e.Message);
 					}
@@ -605,7 +604,7 @@ public class UITextRect : UIQuadBuilder
 				{
 					// Multiplies rather than sets, so nested tags compound: "ls:2" inside "ls:2"
 					// gives 4 times the spacing.
-					LineSpacingAdjustment *= float.Parse(parts[1]);
+					LineSpacingAdjustment *= float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch (System.FormatException e)
 				{
@@ -620,7 +619,7 @@ public class UITextRect : UIQuadBuilder
 				// Scale of the original attribuite can be changed.
 				try
 				{
-					CharacterSpacingAdjustment *= float.Parse(parts[1]);
+					CharacterSpacingAdjustment *= float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch (System.FormatException e)
 				{
@@ -667,7 +666,6 @@ public class UITextRect : UIQuadBuilder
 			{
 				// Only one character is consumed, so an unclosed '<' before another '<' lets the
 				// next '<' start its own command.
-				i = Mathf.Min(i + 1, s.Length - 1);
 				return string.Empty;
 			}
 
@@ -679,9 +677,8 @@ public class UITextRect : UIQuadBuilder
 		// everything, since this seems like the programmer made a mistake.
 		if (j == s.Length)
 		{
-			// With no closing '>', i moves one past the '<' and the rest of the string renders as
-			// plain text.
-			i = Mathf.Min(i + 1, s.Length - 1);
+			// With no closing '>', i stays on the '<' and the rest of the string renders as plain
+			// text.
 			return string.Empty;
 		}
 
@@ -689,9 +686,8 @@ public class UITextRect : UIQuadBuilder
 		int len = j - i - 1;
 		string command = s.Substring(i + 1, len);
 
-		// Clamped to the last index so the caller's s[i] read stays in range; for a tag ending the
-		// string that read is its own '>', which then counts as a character.
-		i = Mathf.Min(j + 1, s.Length - 1);
+		// On the closing '>', so the caller's loop steps to the character after the tag.
+		i = j;
 
 		return command;
 	}

@@ -70,10 +70,7 @@ public class UIToggle : UIWidgetBase, IInputHandler
 
     void IInputHandler.fingerStolen(int id)
     {
-        if (HasFinger)
-        {
-            GoFire = true;
-        }
+        // A stolen finger was never released on the toggle, so the state does not flip.
         fingerGone();
     }
 
