@@ -59,8 +59,8 @@ public class UIScrollView : UIWidgetBase, IInputHandler
         Vector3 pos;
         if (Scrolling)
         {
-            // Reads the position again from the manager rather than using lp. That result is not
-            // y-flipped like ScrollPrevPos, so the y delta is flipped here.
+            // Reads the position again from the manager rather than using lp. That result is
+            // y-flipped like ScrollPrevPos, so the y delta is flipped back here.
             if (InputMgr.getLocalFingerPosition(GetComponent<UIRect>(), PendingFinger, out pos))
             {
                 Vector3 deltaPos = pos - ScrollPrevPos;
