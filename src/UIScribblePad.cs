@@ -174,8 +174,9 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
         _ScribbleTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
         // Converts thickness from rect units to texture pixels; the scale of an earlier
         // regeneration is divided out first, as the field itself holds pixels.
-        PenThickness *= ((float)width / (float)ScribbleImageRect.Width) / m_PenScale;
-        m_PenScale = (float)width / (float)ScribbleImageRect.Width;
+        float penScale = (float)width / (float)ScribbleImageRect.Width;
+        PenThickness *= penScale / m_PenScale;
+        m_PenScale = penScale;
 
         ScribbleImageRect.renderer.material.mainTexture = _ScribbleTexture;
         // Takes a CPU-side pixel array that matches the new dimensions; Clear then fills it.

@@ -112,15 +112,10 @@ namespace Tests
 		/// <summary>A finger from start 50 pixels up, in steps of 10, then lifted.</summary>
 		static void DragUp(Vector2 start)
 		{
-			EngineHost.QueueTouch(0, TouchPhase.Began, start);
-			EngineHost.Step();
+			Touch(0, TouchPhase.Began, start);
 			for (int i = 1; i <= 5; i++)
-			{
-				EngineHost.QueueTouch(0, TouchPhase.Moved, start + new Vector2(0f, 10f * i));
-				EngineHost.Step();
-			}
-			EngineHost.QueueTouch(0, TouchPhase.Ended, start + new Vector2(0f, 50f));
-			EngineHost.Step();
+				Touch(0, TouchPhase.Moved, start + new Vector2(0f, 10f * i));
+			Touch(0, TouchPhase.Ended, start + new Vector2(0f, 50f));
 			EngineHost.Step();
 		}
 
