@@ -174,10 +174,7 @@ namespace Cytera.MIGS
 				if(mFacebookId == null || mFacebookId.CompareTo(facebookId) != 0) {
 					if(facebookId.Length > 0) {
 						facebookIdChanged = true;
-						string kExternalIdTypeFacebookCopy = kExternalIdTypeFacebook;
-						string facebookIdCopy = facebookId;
-						string authTokenCopy = authToken;
-						this._externalIdChangeDetected(kExternalIdTypeFacebookCopy, facebookIdCopy,  authTokenCopy);
+						this._externalIdChangeDetected(kExternalIdTypeFacebook, facebookId, authToken);
 					}
 				}
 			} else {
@@ -256,7 +253,7 @@ namespace Cytera.MIGS
 			_restoreFactoryProfileCacheFile();
 			DateTime timestamp = DateTime.UtcNow;
 			string timestampStr = timestamp.ToString(kTimestampFormat);
-			string resetDateStr = "{" + (char)(34) + "lastResetDate" + (char)(34) + ":" + (char)(34) + timestampStr + (char)(34) + "}";
+			string resetDateStr = "{\"lastResetDate\":\"" + timestampStr + "\"}";
 			
 			mProfileSyncTimerHasElapsed = true;
 			
@@ -355,7 +352,7 @@ namespace Cytera.MIGS
 					for(int x = 0; x < fieldNames.Length; x++){
 						fieldNamesStr += fieldNames[x];
 						if(x < fieldNames.Length - 1) {
-							fieldNamesStr += (char)(',');
+							fieldNamesStr += ',';
 						}
 					}
 				}
@@ -1378,8 +1375,7 @@ namespace Cytera.MIGS
 		}
 
 		private string _getMIGSDirectoryPath() {
-			string result = null;
-			result = Application.persistentDataPath + "/MIGS";
+			string result = Application.persistentDataPath + "/MIGS";
 			if(!MIGSFileIO.DirectoryExists(result)) {
 				result = null;
 			}
@@ -1398,7 +1394,7 @@ namespace Cytera.MIGS
 					// So we need to copy the default 'factory_profile.json' to the MIGS directory
 					this._copyFile(factoryProfilePath, profilePath);
 				}
-				mFactoryProfileJSON = (string)MIGSFileIO.ReadStringFromFile(mMIGSDirectory + "/factory_profile.json");
+				mFactoryProfileJSON = MIGSFileIO.ReadStringFromFile(mMIGSDirectory + "/factory_profile.json");
 				success = true;
 			}
 			if(success == false) {
@@ -1417,7 +1413,7 @@ namespace Cytera.MIGS
 				mProfileSyncTimer.Stop();
 				mProfileSyncTimer.Dispose();
 			}
-			mProfileSyncTimer = new System.Timers.Timer((double)kProfileSyncIntervalSeconds * (double)kMillisecondsPerSecond);
+			mProfileSyncTimer = new System.Timers.Timer(kProfileSyncIntervalSeconds * kMillisecondsPerSecond);
 			mProfileSyncTimer.Elapsed += new ElapsedEventHandler(_handleProfileSyncTimer);
 			mProfileSyncTimer.Start();
 		}
@@ -2178,7 +2174,7 @@ namespace Cytera.MIGS
 			string mJaggedGameId = "game_" + mGameId;
 
 			string finalProfileString = null;
-			Cytera.MIGS.DeepEquals.CompareObjects compareObjects = new Cytera.MIGS.DeepEquals.CompareObjects();
+			CompareObjects compareObjects = new CompareObjects();
 			
 			if(responseJSONObject == null) {
 				MIGSUtils.errorLog("_parseGetProfileResponse error: no responseJSONObject");
@@ -2320,22 +2316,18 @@ namespace Cytera.MIGS
 				MIGSUtils.debugLog("Did not get a profile for the external ID");
 				// A user profile doesn't exist for that external ID
 				
-				string mFDeviceToken = null;
 				jsonString = MIGSFileIO.ReadStringFromFile(mMIGSDirectory + "/profile.json");
 				Dictionary<string, object> localObject = null;
 				if(jsonString != null) {
 					localObject = MIGSMiniJsonExtensions.dictionaryFromMIGSJson(jsonString);
 				}
 				if(localObject != null) {
-					mFDeviceToken = mFacebookId;
-					if(mFDeviceToken != null) {
+					if(mFacebookId != null) {
 						// A different Facebook ID was already in use, so start a new profile
 						this.fabricateELVOFENId("random");
 					} else {
 						// Assign the external ID to the current account
-						string externalIdCopy = externalId;
-						string authTokenCopy = authToken;
-						this._setFacebookId(externalIdCopy, authTokenCopy);
+						this._setFacebookId(externalId, authToken);
 						backoff = false;
 					}
 				}

@@ -52,11 +52,7 @@ namespace Cytera.MIGS
         /// </summary>
         public static bool DirectoryExists(string filePath)
         {
-            bool returnValue = false;
-
-            returnValue = Directory.Exists(filePath);
-
-            return returnValue;
+            return Directory.Exists(filePath);
         }
     }
 }
