@@ -752,10 +752,10 @@ namespace Cytera.MIGS
 		}
 
 		public bool getAndClearIsFreshInstall() {
-			bool test = mIsFreshInstall;
+			bool isFreshInstall = mIsFreshInstall;
 			mIsFreshInstall = false;
 
-			return test;
+			return isFreshInstall;
 		}
 
 		private class LeaderboardEntryComparer : IComparer<Dictionary<string, object>>{
@@ -819,13 +819,13 @@ namespace Cytera.MIGS
 				
 				// On equal values the user's entry is placed first
 				int usersEntry = this._getUsersEntry(object1, object2);
-				int fieldToSortOn = this._getEntryValue(object1, mFieldToSortOn);
-				int fieldToSortOn1 = this._getEntryValue(object2, mFieldToSortOn);
+				int value1 = this._getEntryValue(object1, mFieldToSortOn);
+				int value2 = this._getEntryValue(object2, mFieldToSortOn);
 				
 				if(mSortOrder == SortOrder.Ascending) {
-					if(fieldToSortOn > fieldToSortOn1) {
+					if(value1 > value2) {
 						result = 1;
-					} else if(fieldToSortOn < fieldToSortOn1) {
+					} else if(value1 < value2) {
 						result = -1;
 					} else if(usersEntry == 1) {
 						result = -1;
@@ -833,9 +833,9 @@ namespace Cytera.MIGS
 						result = 1;
 					}
 				} else {
-					if(fieldToSortOn > fieldToSortOn1) {
+					if(value1 > value2) {
 						result = -1;
-					} else if(fieldToSortOn < fieldToSortOn1) {
+					} else if(value1 < value2) {
 						result = 1;
 					} else if(usersEntry == 1) {
 						result = -1; 
@@ -1747,10 +1747,10 @@ namespace Cytera.MIGS
 
 		// It will return all store items valid for the current user
 		private void _sendGetStoreRequest(MIGSServerConnection connection) {
-			string dmid = mRensaVelId;
-			if(dmid == null) {
+			string dmoid = mRensaVelId;
+			if(dmoid == null) {
 				MIGSUtils.debugLog("_sendGetStoreRequest: No Cytera Mobile ID (using guest ID instead)");
-				dmid = "no_dmoid";
+				dmoid = "no_dmoid";
 			}
 			
 			string endPoint = mServerUrl + "store";
@@ -1759,7 +1759,7 @@ namespace Cytera.MIGS
 			string trafficReducerCode = MIGSUtils.getStringFromDictionary(mTrafficReducerCodes, "store");
 			
 			Dictionary<string, object> post_vars = new Dictionary<string, object>();
-			post_vars.Add("ELVOFENId", dmid);
+			post_vars.Add("ELVOFENId", dmoid);
 			post_vars.Add("lang", mLanguageCode);
 			post_vars.Add("applyIncentives", true);
 
@@ -2171,7 +2171,7 @@ namespace Cytera.MIGS
 			Dictionary<string, object> accountObject = null;
 			Dictionary<string, object> gameObject = null;
 
-			string mJaggedGameId = "game_" + mGameId;
+			string gameKey = "game_" + mGameId;
 
 			string finalProfileString = null;
 			CompareObjects compareObjects = new CompareObjects();
@@ -2210,7 +2210,7 @@ namespace Cytera.MIGS
 			}
 			if(errorCode == kErrorCodeNoError) {
 				try {
-					gameObject = (Dictionary<string, object>)accountObject[mJaggedGameId];
+					gameObject = (Dictionary<string, object>)accountObject[gameKey];
 				}
 				catch(Exception) {
 				}
@@ -2458,8 +2458,8 @@ namespace Cytera.MIGS
 							storeJSONToSave.Add("storeItems", storeItems);
 							
 							// Compare against the cached store to see if it has changed
-							string test = this._getStoreItemsFromCache(null);
-							Dictionary<string, object> objectToCompare = MIGSMiniJsonExtensions.dictionaryFromMIGSJson(test);
+							string cachedStoreJSON = this._getStoreItemsFromCache(null);
+							Dictionary<string, object> objectToCompare = MIGSMiniJsonExtensions.dictionaryFromMIGSJson(cachedStoreJSON);
 							CompareObjects compareLogic = new CompareObjects();
 							// If the store has changed, raise the StoreItemsChanged event
 							if(!compareLogic.Compare(objectToCompare, storeJSONToSave)) {

@@ -73,11 +73,11 @@ namespace Cytera.MIGS
 
             // The handshake is the SHA-1 of "data=" plus the JSON plus the private key; the server
             // must hash the same text, so key order and formatting must match what is posted.
-            string text1 = "data=" + parameters.toMIGSJson();
+            string handshakeText = "data=" + parameters.toMIGSJson();
 
             if (mPrivateKey != null)
             {
-                mHandshakeValue = MIGSUtils.getSHA1String(text1 + mPrivateKey);
+                mHandshakeValue = MIGSUtils.getSHA1String(handshakeText + mPrivateKey);
             }
 
             // Serialized again from the same dictionary, so it should equal the hashed JSON text.

@@ -34,8 +34,8 @@ namespace Cytera.MIGS
             {
                 // step 1, calculate SHA1 hash from input
                 byte[] inputBytes = Encoding.UTF8.GetBytes(input);
-                SHA1CryptoServiceProvider md5 = new SHA1CryptoServiceProvider();
-                byte[] hash = md5.ComputeHash(inputBytes);
+                SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
+                byte[] hash = sha1.ComputeHash(inputBytes);
 
                 return _getStringFromByteArray(hash);
             }
