@@ -706,7 +706,7 @@ public class UIProductSpinner : UIWidgetBase, IInputHandler
 		{
 			// After the offset, only results 0..9 count as digit keys. Any other button is
 			// ignored.
-			int num = (int)gb.ButtonType - 29;
+			int num = (int)gb.ButtonType - (int)GameButton.ButtonFunction.Keypad_0;
 			if( num >= 0 &&
 				num <= 9 )
 			{
