@@ -1017,14 +1017,14 @@ public class GameLogicManager : MonoBehaviour
 	
 	public void OnToggle( UIToggle t )
 	{
-		GameButton goalButton = t.GetComponent<GameButton>();
-		if( goalButton != null )
+		GameButton gameButton = t.GetComponent<GameButton>();
+		if( gameButton != null )
 		{
-			if( goalButton.ButtonType == GameButton.ButtonFunction.MusicToggle )
+			if( gameButton.ButtonType == GameButton.ButtonFunction.MusicToggle )
 			{
 				MUSIC_Enabled = t.IsOn;
 			}
-			else if( goalButton.ButtonType == GameButton.ButtonFunction.SFXToggle )
+			else if( gameButton.ButtonType == GameButton.ButtonFunction.SFXToggle )
 			{
 				SFX_Enabled = t.IsOn;
 			}
