@@ -247,13 +247,13 @@ namespace RensaVel.CoreUnitySystems
         private bool OnInitActionComplete(InitActionCompleteEvent evt)
         {
             //Check if this is an AddOnInitAction
-            AddOnInitAction addOnActiona = evt.initAction as AddOnInitAction;
+            AddOnInitAction addOnAction = evt.initAction as AddOnInitAction;
             // Actions that are not add-on actions pass through without being recorded.
-            if(addOnActiona != null) //Since we're a C# purist, we don't like IS
+            if(addOnAction != null) //Since we're a C# purist, we don't like IS
             {
                 // Keyed by runtime type: a second add-on of the same type makes Add throw
                 // ArgumentException.
-                m_loadedAddOns.Add(addOnActiona.InitializedObject.GetType(), addOnActiona.InitializedObject);
+                m_loadedAddOns.Add(addOnAction.InitializedObject.GetType(), addOnAction.InitializedObject);
             }
 
             //We really don't care about the event in the long run... it should continue to propagate.

@@ -279,9 +279,9 @@ namespace RensaVel.CoreUnitySystems
         {
             IDictionary<string, object> dictionary = LitJson.JsonMapper.ToObjectSimple(json).AsDic();
             Logger.LogDebug(this, "OnAchievementStepsSet");
-            string obj = dictionary["achievementId"] as string;
-            int arg = (int)dictionary["currentValue"];
-            GooglePlayGameServicesManager.AchievementStepsSetEvent(obj, arg);
+            string achievementId = dictionary["achievementId"] as string;
+            int currentValue = (int)dictionary["currentValue"];
+            GooglePlayGameServicesManager.AchievementStepsSetEvent(achievementId, currentValue);
         }
 
         public virtual void OnAchievementUnknown(string achievementId)
@@ -351,25 +351,25 @@ namespace RensaVel.CoreUnitySystems
             {
                 foreach (object item in dictionary["achievements"] as ArrayList)
                 {
-                    IDictionary<string, object> dictionary2 = item as IDictionary<string, object>;
+                    IDictionary<string, object> achievementDictionary = item as IDictionary<string, object>;
                     AchievementMetaData achievementMetaData = new AchievementMetaData();
-                    achievementMetaData.achievementId = (dictionary2["achievementId"] as string);
+                    achievementMetaData.achievementId = (achievementDictionary["achievementId"] as string);
                     // Numeric fields are read as strings, so a field that is not a string becomes
                     // null, and Convert.ToInt32(null) returns 0 instead of throwing.
-                    achievementMetaData.currentSteps = Convert.ToInt32(dictionary2["currentSteps"] as string);
-                    achievementMetaData.description = (dictionary2["description"] as string);
-                    achievementMetaData.formattedCurrentSteps = (dictionary2["formattedCurrentSteps"] as string);
-                    achievementMetaData.formattedTotalSteps = (dictionary2["formattedTotalSteps"] as string);
-                    achievementMetaData.lastUpdatedTimestamp = Convert.ToInt64(dictionary2["lastUpdatedTimestamp"] as string);
-                    achievementMetaData.name = (dictionary2["name"] as string);
-                    achievementMetaData.revealedImageUri = (dictionary2["revealedImageUri"] as string);
+                    achievementMetaData.currentSteps = Convert.ToInt32(achievementDictionary["currentSteps"] as string);
+                    achievementMetaData.description = (achievementDictionary["description"] as string);
+                    achievementMetaData.formattedCurrentSteps = (achievementDictionary["formattedCurrentSteps"] as string);
+                    achievementMetaData.formattedTotalSteps = (achievementDictionary["formattedTotalSteps"] as string);
+                    achievementMetaData.lastUpdatedTimestamp = Convert.ToInt64(achievementDictionary["lastUpdatedTimestamp"] as string);
+                    achievementMetaData.name = (achievementDictionary["name"] as string);
+                    achievementMetaData.revealedImageUri = (achievementDictionary["revealedImageUri"] as string);
                     // The cast maps integer codes by enum order (0 UNLOCKED, 1 REVEALED, 2
                     // HIDDEN). Changing the member order changes how incoming codes are read.
-                    achievementMetaData.state = (AchievementState)Convert.ToInt32(dictionary2["state"] as string);
-                    achievementMetaData.totalSteps = Convert.ToInt32(dictionary2["totalSteps"] as string);
+                    achievementMetaData.state = (AchievementState)Convert.ToInt32(achievementDictionary["state"] as string);
+                    achievementMetaData.totalSteps = Convert.ToInt32(achievementDictionary["totalSteps"] as string);
                     // Codes follow the declaration order: 0 STANDARD, 1 INCREMENTAL.
-                    achievementMetaData.type = (AchievementType)Convert.ToInt32(dictionary2["type"] as string);
-                    achievementMetaData.unlockedImageUri = (dictionary2["unlockedImageUri"] as string);
+                    achievementMetaData.type = (AchievementType)Convert.ToInt32(achievementDictionary["type"] as string);
+                    achievementMetaData.unlockedImageUri = (achievementDictionary["unlockedImageUri"] as string);
                     // Progress runs from 0 to 1. Standard achievements are either 0 or 1, and
                     // incremental ones are steps divided by total.
                     achievementMetaData.progress = 0.0;
@@ -399,10 +399,10 @@ namespace RensaVel.CoreUnitySystems
         {
             // Expects the payload fields nested under a "result" object.
             IDictionary<string, object> dictionary = LitJson.JsonMapper.ToObjectSimple(json).AsDic()["result"].AsDic();
-            string obj = dictionary["leaderboardId"] as string;
-            string arg = dictionary["error"] as string;
+            string leaderboardId = dictionary["leaderboardId"] as string;
+            string error = dictionary["error"] as string;
             Logger.LogDebug(this, "OnSubmitScoreFailed: " + json);
-            GooglePlayGameServicesManager.SubmitScoreFailedEvent(obj, arg);
+            GooglePlayGameServicesManager.SubmitScoreFailedEvent(leaderboardId, error);
         }
 
         public virtual void OnSubmitScoreSucceeded(string json)

@@ -41,11 +41,11 @@ namespace RensaVel.CoreUnitySystems {
             			// Copied before the client is constructed so the factory files are on disk
             			// when it starts.
             			_CopyMIGSFactoryCacheFiles();
-					UnityEngine.MonoBehaviour fooMB = BaseGameController.Instance;
+					UnityEngine.MonoBehaviour gameController = BaseGameController.Instance;
 					 	   
 					Cytera.MIGS.MIGSClient.ServerEnvironment serverEnvironment = _GetServerEnvironmentFromString(mServerEnvironment);
 					Version appVersion = EnvironmentManager.BundleVersion;
-					mMIGSClient = new Cytera.MIGS.MIGSClient(fooMB, this, mGameId, serverEnvironment, mPrivateKey, appVersion.ToString(), mAppLayer);
+					mMIGSClient = new Cytera.MIGS.MIGSClient(gameController, this, mGameId, serverEnvironment, mPrivateKey, appVersion.ToString(), mAppLayer);
 				} else {
 					Logger.LogFatal(this, "One or more MIGS configuration settings has not been set", Logger.TagFlags.INIT);
 				}

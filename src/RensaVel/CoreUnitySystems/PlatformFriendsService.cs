@@ -24,13 +24,13 @@ namespace RensaVel.CoreUnitySystems {
 				string leaderboardJSON = null;
 				if( this._MIGSIsReady() ) {					
 					// Any direction other than Descending maps to Ascending.
-					Cytera.MIGS.MIGSClient.SortOrder sortOrderStr = Cytera.MIGS.MIGSClient.SortOrder.Ascending;
+					Cytera.MIGS.MIGSClient.SortOrder migsSortOrder = Cytera.MIGS.MIGSClient.SortOrder.Ascending;
 					if( sortOrder == ListSortDirection.Descending ) {
-						sortOrderStr = Cytera.MIGS.MIGSClient.SortOrder.Descending;
+						migsSortOrder = Cytera.MIGS.MIGSClient.SortOrder.Descending;
 					} 
 					// Returns null when the client is missing; results also reach the delegate
 					// through onGetLeaderboard.
-					leaderboardJSON = mMIGSClient.getLeaderboard(fieldNames, fieldToSortOn, sortOrderStr, numEntriesToReturn, numEntriesAfterUser);
+					leaderboardJSON = mMIGSClient.getLeaderboard(fieldNames, fieldToSortOn, migsSortOrder, numEntriesToReturn, numEntriesAfterUser);
 				}
 				return leaderboardJSON;				
 			}

@@ -74,10 +74,10 @@ namespace RensaVel.GCS
 
             m_cache = new GcsCache (settings, this);
 
-            string temp = string.Empty;
+            string statuses = string.Empty;
 
             foreach (DataStatus s in settings.dataStatuses) {
-                temp += s.ToString () + ", ";
+                statuses += s.ToString () + ", ";
             }
 
             // get cache and bundled text asset ready
@@ -86,7 +86,7 @@ namespace RensaVel.GCS
 
             Logger.LogInfo (this, "!!!GCS Init in C##, appname = " + settings.appName + " server = " + settings.server.ToString () + " ver = " + settings.gcsAppVersion, Logger.TagFlags.CORE);
 
-            Logger.LogDebug (this, "=== Current GCS server is " + settings.server.ToString () + " Status = " + temp + " ver = " + settings.gcsAppVersion, Logger.TagFlags.CORE);
+            Logger.LogDebug (this, "=== Current GCS server is " + settings.server.ToString () + " Status = " + statuses + " ver = " + settings.gcsAppVersion, Logger.TagFlags.CORE);
             callback = cbk;
             // first, sync cache
             sync ();

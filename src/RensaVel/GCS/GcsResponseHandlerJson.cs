@@ -223,13 +223,13 @@ namespace RensaVel.GCS
                                         {
                                             if (v is IDictionary)
                                             {
-                                                IDictionary value2 = v as IDictionary;
-                                                if (value2 != null
-                                                    && value2.Contains("language")
-                                                    && value2.Contains("value"))
+                                                IDictionary languageValue = v as IDictionary;
+                                                if (languageValue != null
+                                                    && languageValue.Contains("language")
+                                                    && languageValue.Contains("value"))
                                                 {
-                                                    string lang = value2["language"] as string;
-                                                    convertedValues[lang] = value2["value"];
+                                                    string lang = languageValue["language"] as string;
+                                                    convertedValues[lang] = languageValue["value"];
                                                 }
                                             }
                                         }
