@@ -56,8 +56,7 @@ public class ABTestManager : MonoBehaviour, IConfigurable {
         // The tester ID is stored in PlayerPrefs under "ABTestID". An empty string means no ID is
         // set, and the Android init treats that as not ready.
         if ( PlayerPrefs.HasKey("ABTestID") ) {
-            string AB_ID = PlayerPrefs.GetString("ABTestID", string.Empty);
-            return AB_ID;
+            return PlayerPrefs.GetString("ABTestID", string.Empty);
         }
         return string.Empty;
     }

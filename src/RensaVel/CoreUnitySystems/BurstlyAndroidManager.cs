@@ -100,9 +100,7 @@ namespace RensaVel.CoreUnitySystems
 		
 		public override bool BannerAdIsCached(string zoneName)
 		{
-			bool cached = false;
-			cached = BurstlyAds.isAdCached(zoneName);
-			return cached;
+			return BurstlyAds.isAdCached(zoneName);
 		}
 		
 		public override void LoadInterstitial(string zoneName,  string customTargeting)

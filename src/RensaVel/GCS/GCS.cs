@@ -119,8 +119,7 @@ namespace RensaVel.GCS
         public IDictionary<string, object> cache ()
         {
             if (m_cache != null) {
-                IDictionary<string, object> cache = m_cache.cache;
-                return cache;
+                return m_cache.cache;
             } else {
                 return null;
             }

@@ -46,8 +46,7 @@ namespace RensaVel.GCS
             } 
             else
             {
-                int j = m_writeCache.Keys.Count;
-                Logger.LogDebug(this, "Read in cache with " + j.ToString() + "sections", Logger.TagFlags.CORE);
+                Logger.LogDebug(this, "Read in cache with " + m_writeCache.Keys.Count.ToString() + "sections", Logger.TagFlags.CORE);
             }
         }
 
@@ -495,8 +494,7 @@ namespace RensaVel.GCS
                 {
                     try
                     {
-                        var floatOfString = float.Parse(value as string);
-                        value = floatOfString;
+                        value = float.Parse(value as string);
                     }
                     catch (Exception)
                     {
