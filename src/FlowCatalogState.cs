@@ -129,7 +129,7 @@ public class FlowCatalogState : MonoBehaviour
         }
         else if (gb.ButtonType >= GameButton.ButtonFunction.Catalog_Tab_0)
         {
-            int goalPage = (int)(gb.ButtonType - GameButton.ButtonFunction.Catalog_Tab_0);
+            int goalPage = gb.ButtonType - GameButton.ButtonFunction.Catalog_Tab_0;
             // Restarting by name replaces a turn already in progress.
             StopCoroutine("AutomateTurn");
             StartCoroutine("AutomateTurn", goalPage);
@@ -142,7 +142,7 @@ public class FlowCatalogState : MonoBehaviour
         // m_Page through OnPageTurn.
         while (m_Page != goalPage)
         {
-            int change = (int)Mathf.Sign((float)goalPage - (float)m_Page);
+            int change = (int)Mathf.Sign(goalPage - m_Page);
             yield return StartCoroutine(PageRef.AutomateTurn(change));
         }
     }

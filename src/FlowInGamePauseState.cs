@@ -48,7 +48,7 @@ public class FlowInGamePauseState : MonoBehaviour
 		IM.SingleInputMode = true;
 
 		// Pause always hears music at normal pitch, whatever speed-up was active in play.
-		Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, (object)1.0f);
+		Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, 1.0f);
 		
 		PauseMenuRootRef.SetActive(true);
 		ToggleSFXRef.IsOn = GameLogicManager.Instance.SFX_Enabled;
@@ -124,11 +124,11 @@ public class FlowInGamePauseState : MonoBehaviour
 		{
 			if(AudioObject.audioPitchState == 1)
 			{
-				Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, (object)2.0f);
+				Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, 2.0f);
 			}
 			else if(AudioObject.audioPitchState == 0)
 			{
-				Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, (object)1.0f);
+				Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetPitch, 1.0f);
 			}
 		}
 

@@ -257,7 +257,7 @@ public class FlowInGameState : MonoBehaviour
 			go.SetText(RensaVel.Localization.LocUtil.Localize("{READY}", new object[]{}));
 		}
 		Fabric.EventManager.Instance.PostEvent("VO/Ready");
-		Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetSwitch, (object)"InGame", AudioObject.audioObject);
+		Fabric.EventManager.Instance.PostEvent("Music/Switch", Fabric.EventAction.SetSwitch, "InGame", AudioObject.audioObject);
 		Fabric.EventManager.Instance.PostEvent("Music/Drumroll", Fabric.EventAction.StopSound);
 
 		if(!Fabric.EventManager.Instance.IsEventActive("Music/Switch", AudioObject.audioObject))

@@ -82,7 +82,7 @@ public class FlowMainMenuState : MonoBehaviour
 				string txt_right = LocUtil.Localize("{OK}");
 				string txt_left  = LocUtil.Localize("{CANCEL}");
 				
-				EnvironmentManager.Instance.ShowAlert( new EnvironmentManager.ShowAlertDelegate(this.OnAlertViewDismissed), msg, txt_right, txt_left);
+				EnvironmentManager.Instance.ShowAlert( this.OnAlertViewDismissed, msg, txt_right, txt_left);
 			}
         }
         return false;
