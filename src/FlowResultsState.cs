@@ -215,7 +215,7 @@ public class FlowResultsState : MonoBehaviour
 		Vector3 cumulativePosition = HeaderRef.transform.localPosition;
 		cumulativePosition += new Vector3(0.0f, -HeaderRef.Height, 0.0f);
 
-		for(int i = 0; i < 10 ; ++i)
+		for(int i = 0; i < HighScoreManager.MAX_SCORES ; ++i)
 		{
 			GameObject go = null;
 			

@@ -162,7 +162,7 @@ public class FlowScoresState : MonoBehaviour
 	{	
 		Vector3 cumulativePosition = ScoreItemRootRef.transform.localPosition;
 			
-		for(int i = 0; i < 10 ; ++i)
+		for(int i = 0; i < HighScoreManager.MAX_SCORES ; ++i)
 		{
 			GameObject go = null;
 			
