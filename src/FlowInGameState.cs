@@ -240,7 +240,7 @@ public class FlowInGameState : MonoBehaviour
 		GameMenuRootRef.SetActive(true);
 		
 		bool showingMini = false;
-		if(PlayerPrefs.HasKey("HasShownTutorial") == true)
+		if(PlayerPrefs.HasKey(GameLogicManager.PREF_HAS_SHOWN_TUTORIAL) == true)
 		{
 			int completeCount; bool allDone; bool atMax;
 			ChallengeManager.Instance.CheckCompletionStatus(out completeCount, out allDone, out atMax);
@@ -318,7 +318,7 @@ public class FlowInGameState : MonoBehaviour
 		// The challenge popup stays up 3 s into the round before it is hidden.
 		yield return new WaitForSeconds(3.0f);
 		
-		if(PlayerPrefs.HasKey("HasShownTutorial") == true && showingMini)
+		if(PlayerPrefs.HasKey(GameLogicManager.PREF_HAS_SHOWN_TUTORIAL) == true && showingMini)
 		{
 			ChallengeUIRef.HideMini();
 		}

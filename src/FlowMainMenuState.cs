@@ -278,7 +278,7 @@ public class FlowMainMenuState : MonoBehaviour
         
         // A missing PlayerAge reads as 3, so auto sign-in is skipped until an age of 13 or more is
         // stored.
-        int age = PlayerPrefs.GetInt("PlayerAge", 3);
+        int age = PlayerPrefs.GetInt(FlowAgeGateState.PrefAge, 3);
         if (age >= 13)
         {
             GooglePlayServicesEventReceiver.Instance.SuppressDialogs();
@@ -290,7 +290,7 @@ public class FlowMainMenuState : MonoBehaviour
     {
 		// Same under-13 rule: gate=0 below 13, gate=1 from 13 up. A missing age counts as under
 		// 13.
-		int age = PlayerPrefs.GetInt ("PlayerAge", 3 );
+		int age = PlayerPrefs.GetInt (FlowAgeGateState.PrefAge, 3 );
         string gateString = string.Empty;
         if (age < 13)
         {

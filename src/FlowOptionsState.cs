@@ -56,7 +56,7 @@ public class FlowOptionsState : MonoBehaviour
         
         // The Play toggle shows only on Google builds when the stored age is 13 or more. A missing
         // PlayerAge reads as 3 and hides it.
-        int age = PlayerPrefs.GetInt("PlayerAge", 3);
+        int age = PlayerPrefs.GetInt(FlowAgeGateState.PrefAge, 3);
         if (EnvironmentManager.IsGoogle && age >= 13)
         {
             ToggleGPlayRef.gameObject.SetActive(true);

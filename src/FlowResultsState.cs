@@ -98,7 +98,7 @@ public class FlowResultsState : MonoBehaviour
 		{	
 			ResultsMenuRootRef.SetActive(true);
 				
-			int age = PlayerPrefs.GetInt("PlayerAge", 3);
+			int age = PlayerPrefs.GetInt(FlowAgeGateState.PrefAge, 3);
 						
 			
 			if(age < 13)

@@ -54,7 +54,7 @@ public class FlowScoresState : MonoBehaviour
 		
 		// dis/enable scores based on OS and kid mode
 		bool enabled = true;
-		int age = PlayerPrefs.GetInt("PlayerAge", 3);
+		int age = PlayerPrefs.GetInt(FlowAgeGateState.PrefAge, 3);
 		if(age < 13)
 		{
 			enabled = false;
