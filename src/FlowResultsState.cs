@@ -113,8 +113,8 @@ public class FlowResultsState : MonoBehaviour
 				
 			_rebuildReceipt();
 			
-			int caserIndex = UnityEngine.Random.Range(0,3);
-			CashierNoteRef.SetText(string.Format(LocUtil.Localize("{RESULTS_CASHIER}"), LocUtil.Localize("{CASHIER_NAME_" + caserIndex + "}")));
+			int cashierIndex = UnityEngine.Random.Range(0,3);
+			CashierNoteRef.SetText(string.Format(LocUtil.Localize("{RESULTS_CASHIER}"), LocUtil.Localize("{CASHIER_NAME_" + cashierIndex + "}")));
 			
 			ScrollArrow.SetActive(true);
 			string descr = GameLogicManager.Instance.ReceiptItems.Count + ", " + GameLogicManager.Instance.Score + ", " + GameLogicManager.Instance.SessionDuration;
