@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Path=System.IO.Path;
 using StackFrame =  System.Diagnostics.StackFrame;
-using AssertHandled=RensaVel;
 
 public class DebugUtil
 {
