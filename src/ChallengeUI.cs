@@ -145,7 +145,7 @@ public class ChallengeUI : MonoBehaviour
 			
 			// Missing age defaults to 3, so the platform button stays hidden until an age of 13 or
 			// more is saved.
-			int age = PlayerPrefs.GetInt("PlayerAge",3);
+			int age = PlayerPrefs.GetInt(FlowAgeGateState.PrefAge,3);
 			if(age<13)
 				showOSbutton = false;
 			
