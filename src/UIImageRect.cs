@@ -70,10 +70,10 @@ public class UIImageRect : UIQuadBuilder
 		float normHeight = 1.0f;
 
 		//set defaults based on border sizes
-		float topBorderPixels = (float)TopBorderPixels;
-		float bottomBorderPixels = (float)BottomBorderPixels;
-		float leftBorderPixels = (float)LeftBorderPixels;
-		float rightBorderPixels = (float)RightBorderPixels;
+		float topBorderPixels = TopBorderPixels;
+		float bottomBorderPixels = BottomBorderPixels;
+		float leftBorderPixels = LeftBorderPixels;
+		float rightBorderPixels = RightBorderPixels;
 		
 		// Despite the name this multiplies pixels into units: a 4 pixel border at 5.0 becomes 20
 		// units wide regardless of the rect's size.
@@ -119,21 +119,21 @@ public class UIImageRect : UIQuadBuilder
 
 		
 
-		float useValue = topBorderPixels*PixelsToUnitsVal;
+		float boundTop = topBorderPixels*PixelsToUnitsVal;
 		// Border as a fraction of the source rect, scaled to the atlas fraction; e.g. 8 of 32
 		// pixels in a rect 0.25 tall gives 0.0625.
-		float useValuePixels = topBorderPixels/texHeight*normHeight;
-		float fBottomBorderPixels = bottomBorderPixels*PixelsToUnitsVal;
-		float fBottomBorderPixelsUse = bottomBorderPixels/texHeight*normHeight;
+		float boundTop_normalized = topBorderPixels/texHeight*normHeight;
+		float boundBottom = bottomBorderPixels*PixelsToUnitsVal;
+		float boundBottom_normalized = bottomBorderPixels/texHeight*normHeight;
 		// The center row takes whatever height the borders leave; it goes negative if the borders
 		// exceed the rect height.
-		float centerValue = Size.y - (useValue + fBottomBorderPixels);
-		float NormCenterPixels = normHeight - (useValuePixels +fBottomBorderPixelsUse);
+		float centerValue = Size.y - (boundTop + boundBottom);
+		float NormCenterPixels = normHeight - (boundTop_normalized +boundBottom_normalized);
 
 		//if there is a border to the top, add the value (which will be unit space, which is independent of the source texture size) and the normalized pixels (which is how much of the normalized space of the atlas rect to skip to set the region in the atlas)
-		if( useValue > 0 ) {
-			Rows.Add( useValue ); 
-			NormRows.Add( useValuePixels );
+		if( boundTop > 0 ) {
+			Rows.Add( boundTop ); 
+			NormRows.Add( boundTop_normalized );
 		}
 
 		//Rows in the middle are the "streaching" spots for Unity.
@@ -142,9 +142,9 @@ public class UIImageRect : UIQuadBuilder
 		NormRows.Add( NormCenterPixels );
 
 		// if there is a bottom border, store the border size, and percentage (normalized to the full image)
-		if( fBottomBorderPixels > 0 ) {
-			Rows.Add( fBottomBorderPixels );
-			NormRows.Add( fBottomBorderPixelsUse );
+		if( boundBottom > 0 ) {
+			Rows.Add( boundBottom );
+			NormRows.Add( boundBottom_normalized );
 		}
 
 		float boundLeft_normalized = leftBorderPixels / texWidth * normWidth;
@@ -173,7 +173,7 @@ public class UIImageRect : UIQuadBuilder
 
 		// Without an atlas the UVs start at the top left of the whole texture, V = 1.
 		Vector3 normView = HaveAtlasRect ? new Vector3( AtlasRect.NormalizedTopLeft.x, AtlasRect.NormalizedTopLeft.y, 0.0f ) : new Vector3( 0.0f, 1.0f,0.0f );
-		float TargetRAvalue = normView.x;
+		float rowStartU = normView.x;
 
 		for( int row = 0; row < Rows.Count; row++ ) {
 			
@@ -194,7 +194,7 @@ public class UIImageRect : UIQuadBuilder
 			}
 			origin.x = 0.0f;
 			// Each row restarts at the left edge in both space and UV.
-			normView.x = TargetRAvalue;
+			normView.x = rowStartU;
 
 			// Y grows downward per row, matching the rect's top left layout used by addQuad.
 			origin.y += Rows[row];
