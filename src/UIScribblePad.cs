@@ -174,7 +174,7 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
         _ScribbleTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
         // Converts thickness from rect units to texture pixels; the scale of an earlier
         // regeneration is divided out first, as the field itself holds pixels.
-        float penScale = (float)width / (float)ScribbleImageRect.Width;
+        float penScale = width / ScribbleImageRect.Width;
         PenThickness *= penScale / m_PenScale;
         m_PenScale = penScale;
 
@@ -227,19 +227,19 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
     private void handleMovement(Vector3 localPos)
     {
         //update pixels
-        Vector2 prevLocalUnitPos = _RectPosToTexturePos(new Vector2(LastFingerPos.x, -LastFingerPos.y));
-        Vector2 curLocalUnitPos = _RectPosToTexturePos(new Vector2(localPos.x, -localPos.y));
+        Vector2 prevTexturePos = _RectPosToTexturePos(new Vector2(LastFingerPos.x, -LastFingerPos.y));
+        Vector2 curTexturePos = _RectPosToTexturePos(new Vector2(localPos.x, -localPos.y));
 
         //bounds check: from the smallest xy to the largest xy
-        Vector2 delta = curLocalUnitPos - prevLocalUnitPos; 
-        // On a tap with no movement, delta is zero, so deltann is zero and dt clamps to 0; the
+        Vector2 delta = curTexturePos - prevTexturePos; 
+        // On a tap with no movement, delta is zero, so direction is zero and along clamps to 0; the
         // stroke becomes a dot at the previous position.
-        Vector2 deltann = delta.normalized;
+        Vector2 direction = delta.normalized;
         float mag = delta.magnitude;
 
         //get square
-        Vector2 square_min = Vector2.Min(prevLocalUnitPos, curLocalUnitPos) - new Vector2(PenThickness, PenThickness);
-        Vector2 square_max = Vector2.Max(prevLocalUnitPos, curLocalUnitPos) + new Vector2(PenThickness, PenThickness);
+        Vector2 square_min = Vector2.Min(prevTexturePos, curTexturePos) - new Vector2(PenThickness, PenThickness);
+        Vector2 square_max = Vector2.Max(prevTexturePos, curTexturePos) + new Vector2(PenThickness, PenThickness);
         int width = ScribbleTexture.width;
         int height = ScribbleTexture.height;
 
@@ -249,24 +249,24 @@ public class UIScribblePad : UIWidgetBase, IInputHandler
         // wholly off the texture.
         square_max = Vector2.Max(Vector2.Min(square_max, new Vector2(width - 1, height - 1)), Vector2.zero);
 
-        float prt2 = PenThickness * PenThickness; //we do sqrmag checks
+        float penThicknessSqr = PenThickness * PenThickness; //we do sqrmag checks
         for (int y = (int)square_min.y; y <= (int)square_max.y; ++y)
         {
             for (int x = (int)square_min.x; x <= (int)square_max.x; ++x)
             {
                 //determine if the pixel is within the square...
                 Vector2 pixelpos = new Vector2(x, y);
-                Vector2 toCenter = pixelpos - prevLocalUnitPos;
+                Vector2 toCenter = pixelpos - prevTexturePos;
                 // Projects the pixel onto the segment and clamps it to the segment's ends, so this
                 // is a distance-to-capsule test.
-                float dt = Mathf.Clamp(Vector2.Dot(deltann, toCenter), 0.0f, mag);
-                Vector2 nearestPoint = prevLocalUnitPos + deltann * dt;
+                float along = Mathf.Clamp(Vector2.Dot(direction, toCenter), 0.0f, mag);
+                Vector2 nearestPoint = prevTexturePos + direction * along;
 
                 float distanceSqr = Vector2.SqrMagnitude(nearestPoint - pixelpos);
-                if (distanceSqr < prt2)
+                if (distanceSqr < penThicknessSqr)
                 {
                     //ok, this point falls within our pen's radius...
-                    float penStrengthAtThisPoint = PenFalloffCurve.Evaluate(distanceSqr / prt2);
+                    float penStrengthAtThisPoint = PenFalloffCurve.Evaluate(distanceSqr / penThicknessSqr);
                     float penStrengthInverse = 1.0f - penStrengthAtThisPoint;
                     // Row index is flipped because m_Pixels row 0 is the bottom of the texture,
                     // while y here counts from the top.
