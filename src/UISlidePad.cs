@@ -191,10 +191,9 @@ public class UISlidePad : UIWidgetBase, IInputHandler
     #region Fcns-Helpers
     private void sendMsg(string name)
     {
-        GameObject test = Target;
         if (Target != null)
         {
-            test.SendMessage(name, this, SendMessageOptions.DontRequireReceiver);
+            Target.SendMessage(name, this, SendMessageOptions.DontRequireReceiver);
         }
         gameObject.SendMessage(name, this, SendMessageOptions.DontRequireReceiver);
     }
