@@ -132,7 +132,7 @@ public partial class InputManager : MonoBehaviour {
 			}
 
 			// we have a touch without an owner, or the owner accepts the touch..
-			int startPOI = 0;
+			int minPriority = 0;
 			// The list is sorted by ascending priority, so the last entry holds the highest
 			// priority.
 			int maxAbovePriority = 0; 
@@ -144,9 +144,9 @@ public partial class InputManager : MonoBehaviour {
 				Ray r;
 				Vector3 hit;
 				int ownerCameraIndex; 
-				// Offers the touch to handlers in ascending priority from startPOI; a refusal
+				// Offers the touch to handlers in ascending priority from minPriority; a refusal
 				// moves the search past that handler's priority.
-				IInputHandler potentialOwner = findPotentialOwner( position, out r, out ownerCameraIndex, out hit, startPOI, int.MaxValue );
+				IInputHandler potentialOwner = findPotentialOwner( position, out r, out ownerCameraIndex, out hit, minPriority, int.MaxValue );
 				if(potentialOwner != null )
 				{
 
@@ -165,10 +165,10 @@ public partial class InputManager : MonoBehaviour {
 					} else 
 					{
 						// continue processing 
-						startPOI = potentialOwner.getPriority()+1;
+						minPriority = potentialOwner.getPriority()+1;
 						// Stops once no handler has a higher priority, so refusals cannot loop
 						// forever.
-						if( startPOI > maxAbovePriority ) {
+						if( minPriority > maxAbovePriority ) {
 							break;
 						}
 					}

@@ -54,12 +54,12 @@ public class UIScrollView : UIWidgetBase, IInputHandler
         return false; //let this pass through until we've accepted the finger
     }
 
-    void IInputHandler.fingerStayed(int id, Vector3 lp)
+    void IInputHandler.fingerStayed(int id, Vector3 localPos)
     {
         Vector3 pos;
         if (Scrolling)
         {
-            // Reads the position again from the manager rather than using lp. That result is
+            // Reads the position again from the manager rather than using localPos. That result is
             // y-flipped like ScrollPrevPos, so the y delta is flipped back here.
             if (InputMgr.getLocalFingerPosition(GetComponent<UIRect>(), PendingFinger, out pos))
             {

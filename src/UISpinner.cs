@@ -108,11 +108,11 @@ public class UISpinner : UIWidgetBase, IInputHandler
 
             //get delta-angle as the delta of the two angles
             Vector3 pivot = transform.GetChild(0).localPosition;
-            Vector3 prevPosWorld = PrevFingerPos - pivot;
-            Vector3 curPosWorld = curPos - pivot;
+            Vector3 prevFromPivot = PrevFingerPos - pivot;
+            Vector3 curFromPivot = curPos - pivot;
             // asin of the cross product's z gives a signed angle in radians, limited to ±π/2 per
             // frame; RotateAround below takes it in degrees.
-            DeltaAngle = Mathf.Asin(Vector3.Cross(prevPosWorld.normalized, curPosWorld.normalized).z);
+            DeltaAngle = Mathf.Asin(Vector3.Cross(prevFromPivot.normalized, curFromPivot.normalized).z);
             if (Mathf.Abs(DeltaAngle) > 0.001f)
             {
                 if (Target != null)
