@@ -41,9 +41,9 @@ public class UIAtlasRect
 	{
 		// UV origin is bottom left while Top counts from the image top, so the V of the top edge
 		// is (texHeight - Top) / texHeight; e.g. Top 0 on 256 gives 1.
-		NormalizedTopLeft = new Vector2((float)Left / (float)texWidth,(float)(texHeight-Top) / (float)texHeight);
+		NormalizedTopLeft = new Vector2((float)Left / texWidth,(float)(texHeight-Top) / texHeight);
 		// Size as a fraction of the texture, e.g. width 64 on 256 gives 0.25.
-		NormalizedSize = new Vector2((float)Width / (float)texWidth, (float)Height / (float)texHeight);
+		NormalizedSize = new Vector2((float)Width / texWidth, (float)Height / texHeight);
 	}
 }
 

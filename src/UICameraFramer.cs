@@ -29,7 +29,7 @@ public class UICameraFramer : MonoBehaviour {
 		if( UIRootRect == null )
 		{ return; }
 
-		float aspect = (float)Screen.width / (float)Screen.height;
+		float aspect = (float)Screen.width / Screen.height;
 		if( AspectBasis != null )
 		{
 			aspect = AspectBasis.Width/AspectBasis.Height;

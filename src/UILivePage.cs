@@ -326,7 +326,7 @@ public class UILivePage : UIWidgetBase, IInputHandler
 		
 		ContentCameraRef.targetTexture = m_RTT;
 		// Matches the camera to the texture so content is not stretched.
-		ContentCameraRef.aspect = (float)m_RTT.width / (float)m_RTT.height;
+		ContentCameraRef.aspect = (float)m_RTT.width / m_RTT.height;
 		
 		Pages[0].renderer.material.mainTexture = m_RTT;
 		Pages[0].TurnAmount = 0.0f;

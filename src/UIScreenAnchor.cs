@@ -48,7 +48,7 @@ public class UIScreenAnchor : MonoBehaviour {
 		}
 		if( mRect )	{
 			
-			float aspect = (float)Screen.width / (float)Screen.height;
+			float aspect = (float)Screen.width / Screen.height;
 			float height = mRect.Height;
 			// Height is held fixed and width follows the screen aspect, e.g. height 10 on a
 			// 1920x1080 screen gives width about 17.8.
