@@ -74,8 +74,7 @@ public partial class InputManager : MonoBehaviour {
 			int touchID = (i < 0) ? i : Input.touches[i].fingerId;
 			TouchPhase phase = TouchPhase.Began;
 			Vector3 position = Vector3.zero;
-			bool ok = getTouchInfo( touchID, out phase, out position );
-			if( !ok) {continue;}
+			if( !getTouchInfo( touchID, out phase, out position ) ) {continue;}
 			// first we check to see if there is an owner, and if that owner accepts the input
 			IInputHandler owner = getOwner( touchID );
 			int ownerCamera = getOwnerCamera(touchID);
