@@ -24,7 +24,7 @@ namespace RensaVel.GCS
 	    private static Queue<DateTime> timeQueue = new Queue<DateTime>();
 	    private static bool internetReachable = true;
 	    private static bool exceptionThrown = false;
-	    private static bool geUpdated = false;
+	    private static bool cacheUpdated = false;
 	    private static string baseURL = string.Empty;
 		private static string headerKey = string.Empty;
 		private static bool processRequest = false;
@@ -204,7 +204,7 @@ namespace RensaVel.GCS
 	                // recorded and the per-sync flags are reset for the next run.
 	                downloadStatus = true;
 	                timeQueue.Enqueue(updateModified);
-	                geUpdated = false;
+	                cacheUpdated = false;
 	                exceptionThrown = false;
 	            }
 	        }
@@ -424,7 +424,7 @@ namespace RensaVel.GCS
 	                    onUpdateCache(resultObject);
 	                    // Stays set until StartRequest finds an empty queue, which then clears it
 	                    // after onUpdateCompleted has fired.
-	                    geUpdated = true;
+	                    cacheUpdated = true;
 	                }
 	            }
 	            else if (urlQueue.Count > 0)
@@ -442,7 +442,7 @@ namespace RensaVel.GCS
 
 	        if (exceptionThrown == false)
 	        {
-	            if (geUpdated == true)
+	            if (cacheUpdated == true)
 	            {
 	                onUpdateCompleted();
 	            }
