@@ -128,7 +128,7 @@ public class UIImageRect : UIQuadBuilder
 		// The center row takes whatever height the borders leave; it goes negative if the borders
 		// exceed the rect height.
 		float centerValue = Size.y - (boundTop + boundBottom);
-		float NormCenterPixels = normHeight - (boundTop_normalized +boundBottom_normalized);
+		float centerValue_normalized = normHeight - (boundTop_normalized +boundBottom_normalized);
 
 		//if there is a border to the top, add the value (which will be unit space, which is independent of the source texture size) and the normalized pixels (which is how much of the normalized space of the atlas rect to skip to set the region in the atlas)
 		if( boundTop > 0 ) {
@@ -139,7 +139,7 @@ public class UIImageRect : UIQuadBuilder
 		//Rows in the middle are the "streaching" spots for Unity.
 		//store the amount of space allocated for center portion.
 		Rows.Add( centerValue );
-		NormRows.Add( NormCenterPixels );
+		NormRows.Add( centerValue_normalized );
 
 		// if there is a bottom border, store the border size, and percentage (normalized to the full image)
 		if( boundBottom > 0 ) {
@@ -152,7 +152,7 @@ public class UIImageRect : UIQuadBuilder
 		float boundLeft = leftBorderPixels * PixelsToUnitsVal;
 		float boundRight = rightBorderPixels * PixelsToUnitsVal;
 		centerValue = Size.x - ( boundLeft + boundRight );
-		NormCenterPixels = normWidth - (boundLeft_normalized + boundRight_normalized );
+		centerValue_normalized = normWidth - (boundLeft_normalized + boundRight_normalized );
 		
 		// add the left border if ti's greater than 0
 		if( boundLeft > 0 ) {
@@ -161,7 +161,7 @@ public class UIImageRect : UIQuadBuilder
 		}
 		// always have a center... this matches what was done for rows...
 		Columns.Add( centerValue );
-		NormColumns.Add( NormCenterPixels );
+		NormColumns.Add( centerValue_normalized );
 
 		if( boundRight > 0 ) {
 			Columns.Add( boundRight );
