@@ -8,7 +8,6 @@ namespace RensaVel.CoreUnitySystems
 	/// </summary>
 	public class GameObjectPool
 	{
-		private List<GameObject> mActiveInstances = new List<GameObject>();
 		private Stack<GameObject> mInactiveInstances = new Stack<GameObject>();
 
 		/// <summary>
@@ -16,12 +15,13 @@ namespace RensaVel.CoreUnitySystems
 		/// </summary>
 		public void Unspawn(GameObject instance)
 		{
-			if (!mActiveInstances.Remove(instance))
+			PooledComponent pooled = instance.GetComponent<PooledComponent>();
+			if (pooled == null || !pooled.IsSpawned)
 			{
 				return;
 			}
 			instance.SendMessage("Reset", SendMessageOptions.DontRequireReceiver);
-			instance.GetComponent<PooledComponent>().IsSpawned = false;
+			pooled.IsSpawned = false;
 			instance.SetActive(false);
 			mInactiveInstances.Push(instance);
 		}
