@@ -124,9 +124,8 @@ namespace Tests
 		UIScrollView List()
 		{
 			// The view measures its content from its upper left corner, y down.
-			UIRect window = SceneKit.Rect<UIRect>(m_UI, "List", 300f, 300f, new Vector3(-150f, 150f, 0f));
-			window.PivotAnchor = TextAnchor.UpperLeft;
-			SceneKit.Rect<UIRect>(window.transform, "Page", 300f, 1000f, Vector3.zero).PivotAnchor = TextAnchor.UpperLeft;
+			UIRect window = SceneKit.UpperLeftRect<UIRect>(m_UI, "List", 300f, 300f, new Vector3(-150f, 150f, 0f));
+			SceneKit.UpperLeftRect<UIRect>(window.transform, "Page", 300f, 1000f, Vector3.zero);
 			UIScrollView view = window.gameObject.AddComponent<UIScrollView>();
 			view.AllowedMovement = (int)UIScrollView.MovementDirection.UpDown;
 			view.Priority = 10;
@@ -136,10 +135,8 @@ namespace Tests
 
 		static void Tap(Vector2 pos)
 		{
-			EngineHost.QueueTouch(0, TouchPhase.Began, pos);
-			EngineHost.Step();
-			EngineHost.QueueTouch(0, TouchPhase.Ended, pos);
-			EngineHost.Step();
+			Touch(0, TouchPhase.Began, pos);
+			Touch(0, TouchPhase.Ended, pos);
 			EngineHost.Step();
 		}
 
@@ -160,16 +157,11 @@ namespace Tests
 
 			Vector2 start = ScreenPoint(button);
 			float before = button.transform.localPosition.y;
-			EngineHost.QueueTouch(0, TouchPhase.Began, start);
-			EngineHost.Step();
+			Touch(0, TouchPhase.Began, start);
 			for (int i = 1; i <= 5; i++)
-			{
-				EngineHost.QueueTouch(0, TouchPhase.Moved, start + new Vector2(0f, 10f * i));
-				EngineHost.Step();
-			}
+				Touch(0, TouchPhase.Moved, start + new Vector2(0f, 10f * i));
 			float during = button.transform.localPosition.y;
-			EngineHost.QueueTouch(0, TouchPhase.Ended, start + new Vector2(0f, 50f));
-			EngineHost.Step();
+			Touch(0, TouchPhase.Ended, start + new Vector2(0f, 50f));
 			EngineHost.Step();
 
 			Assert.True(during > before, "content did not follow the finger up: " + before + " -> " + during);
